@@ -436,7 +436,9 @@ public class EnemyMovementBase : MonoBehaviour
         SetWhiteEffect();
     }
 
-    public IEnumerator MeleeAttack(BoxCollider2D hitbox, int damage, Vector2 direction, bool knockdown = false, bool parriable = true)
+    // Nothing in a melee hit restricts the camera, so restrictCam (only ever passed false) changes
+    // nothing; noFlinch reaches GetHit like knockdown.
+    public IEnumerator MeleeAttack(BoxCollider2D hitbox, int damage, Vector2 direction, bool knockdown = false, bool parriable = true, bool restrictCam = false, bool noFlinch = false)
     {
         float clock = 0f;
         bool alreadyHit = false;
@@ -448,7 +450,7 @@ public class EnemyMovementBase : MonoBehaviour
                 // alreadyHit limits this swing to one hit on the player across its 0.2 s window.
                 if (hit.gameObject == player.gameObject && !alreadyHit)
                 {
-                    player.GetHit(damage, knockdown, direction, this, parriable);
+                    player.GetHit(damage, knockdown || noFlinch, direction, this, parriable);
                     alreadyHit = true;
                 }
             }

@@ -1,7 +1,9 @@
 public enum SpellEventName
 {
     HollowPortal1,
-    HollowPortal2
+    HollowPortal2,
+    PortalSpawn = HollowPortal1,
+    PortalSpawn2 = HollowPortal2
 }
 
 /// <summary>
@@ -49,7 +51,9 @@ public enum EventName
 public enum State
 {
     Idle,
-    Fighting
+    Fighting,
+    Watching,
+    Inactive
 }
 
 public enum ItemType
