@@ -142,6 +142,7 @@ public class TitleScreenSystem : MonoBehaviour
         // The stored value is 0 or 1. With no saved value this is 0, so a first run starts
         // windowed even though the field is initialised to true.
         fullScreen = System.Convert.ToBoolean(PlayerPrefs.GetInt("Fullscreen", 0));
+        optionsFullscreenText.text = fullScreen ? "FULLSCREEN" : "WINDOWED";
         
         // Set initial screen state
         mainScreen.rectTransform.anchoredPosition = new Vector2(0, 0);

@@ -419,7 +419,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
-        private static readonly List<MonoBehaviour> pendingWake = new List<MonoBehaviour>();
+        internal static readonly List<MonoBehaviour> pendingWake = new List<MonoBehaviour>();
         private static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
         internal static int loading;
         internal static int frameCount;

@@ -84,7 +84,14 @@ namespace UnityEngine
             {
                 g.isAsset = true;
                 Engine.objects.Remove(g);
-                foreach (Component c in g.components) if (c is MonoBehaviour mb) Engine.behaviours.Remove(mb);
+                foreach (Component c in g.components)
+                {
+                    if (c is MonoBehaviour mb)
+                    {
+                        Engine.behaviours.Remove(mb);
+                        Engine.pendingWake.Remove(mb);
+                    }
+                }
             }
             return root;
         }
