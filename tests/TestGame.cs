@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Live2D.Cubism.Core;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// What the tests share: a fresh game with its own save folder, the host's scenes, key presses, and
+/// enemies put beside the player with blank placeholders in their serialized fields.
+/// </summary>
+public static class TestGame
+{
+    /// <summary>A fresh engine, a save folder of its own, the game's statics back at their start, the host's scenes and assets registered.</summary>
+    public static string Fresh()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+        StandInHost.Reset();
+        PlayerMovement.saveSlot = 0;
+        PlayerMovement.movedArea = false;
+        PlayerMovement.startPosition = Vector3.zero;
+        PlayerMovement.areaLastBeen = AreaName.Forest;
+        EnemyRoomSystem.currentlyPlayerIsInABossFight = false;
+        Scenes.RegisterAll();
+        return dir;
+    }
+
+    /// <summary>Loads a level scene built by the host and runs its first frame; answers its player.</summary>
+    public static PlayerMovement Level(string name = "LevelForest")
+    {
+        StandInHost.LoadScene(name);
+        StandInHost.Frame();
+        return Scenes.Player;
+    }
+
+    /// <summary>Presses a control for one frame, releases it and runs one more frame.</summary>
+    public static void Press(string path)
+    {
+        StandInHost.SetControl(path, 1f);
+        StandInHost.Frame();
+        StandInHost.SetControl(path, 0f);
+        StandInHost.Frame();
+    }
+
+    public static int Health(object character) => Field.Get<int>(character, "health");
+
+    /// <summary>
+    /// Puts an enemy of type T at the position, on layer 6 with a 1x2 box and a Live2D model child, its empty serialized fields
+    /// filled with blank placeholders (see Fill), then lets configure set what the test needs.
+    /// </summary>
+    public static T Enemy<T>(Vector3 position, Action<T> configure = null) where T : MonoBehaviour
+    {
+        return StandInHost.Build(() =>
+        {
+            GameObject go = new GameObject(typeof(T).Name);
+            go.layer = 6;
+            go.transform.position = position;
+            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+            GameObject model = new GameObject("Model");
+            model.transform.SetParent(go.transform, false);
+            model.AddComponent<CubismModel>().AddParameters(64);
+            T enemy = go.AddComponent<T>();
+            Fill(enemy);
+            configure?.Invoke(enemy);
+            return enemy;
+        });
+    }
+
+    /// <summary>
+    /// Fills every empty serialized field as a scene file would, with blank placeholders: a prefab for a
+    /// GameObject, a child object carrying the component for a component (a Transform is the child itself,
+    /// a CubismModel gets 64 parameters), a named clip, material or sprite, arrays of two such.
+    /// </summary>
+    public static void Fill(Component owner)
+    {
+        for (Type t = owner.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                if (f.GetValue(owner) != null) continue;
+                if (f.FieldType.IsArray)
+                {
+                    Type element = f.FieldType.GetElementType();
+                    if (Blank(owner, element, f.Name + "0") == null) continue;
+                    Array array = Array.CreateInstance(element, 2);
+                    for (int i = 0; i < 2; i++) array.SetValue(Blank(owner, element, f.Name + i), i);
+                    f.SetValue(owner, array);
+                }
+                else
+                {
+                    object value = Blank(owner, f.FieldType, f.Name);
+                    if (value != null) f.SetValue(owner, value);
+                }
+            }
+        }
+    }
+
+    private static object Blank(Component owner, Type type, string name)
+    {
+        if (type == typeof(GameObject)) return Scenes.MakePrefab(name);
+        if (type == typeof(AudioClip)) return new AudioClip(name);
+        if (type == typeof(Material)) return new Material { name = name };
+        if (type == typeof(Sprite)) return new Sprite { name = name };
+        if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(owner.transform, false);
+        if (type == typeof(Transform)) return child.transform;
+        Component component = child.AddComponent(type);
+        if (component is CubismModel model) model.AddParameters(64);
+        return component;
+    }
+
+    /// <summary>Runs frames until the condition holds, at most the given seconds; answers whether it held.</summary>
+    public static bool RunUntil(Func<bool> condition, float seconds)
+    {
+        for (int i = 0; i < (int)(seconds * 60f); i++)
+        {
+            if (condition()) return true;
+            StandInHost.Frame();
+        }
+        return condition();
+    }
+
+    /// <summary>Every live object in the scene whose name starts with the given text.</summary>
+    public static List<GameObject> Named(string prefix)
+    {
+        List<GameObject> list = new List<GameObject>();
+        foreach (Transform t in ObjectsOf<Transform>()) if (t.name.StartsWith(prefix)) list.Add(t.gameObject);
+        return list;
+    }
+
+    /// <summary>Every live component of type T in the scene, through the engine stand-in's own list.</summary>
+    public static List<T> ObjectsOf<T>() where T : Component
+    {
+        MethodInfo findAll = typeof(UnityEngine.Object).GetMethod("FindAll", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(typeof(T));
+        return new List<T>((IEnumerable<T>)findAll.Invoke(null, null));
+    }
+}
