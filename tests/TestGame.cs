@@ -71,6 +71,27 @@ public static class TestGame
     }
 
     /// <summary>
+    /// A boss of type T at the position (see Enemy) in an EnemyRoomSystem of that name whose box (20 x 8) is centred on it;
+    /// the player enters the room when its transform is moved into that box.
+    /// </summary>
+    public static T BossInRoom<T>(EnemyRoomName room, Vector3 position, Action<T> configure = null) where T : EnemyMovementBase
+    {
+        T boss = Enemy(position, configure);
+        StandInHost.Build(() =>
+        {
+            GameObject go = new GameObject("EnemyRoomSystem");
+            go.transform.position = position;
+            BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(20f, 8f);
+            EnemyRoomSystem system = go.AddComponent<EnemyRoomSystem>();
+            Field.Set(system, "enemyRoomName", room);
+            Field.Set(system, "roomBox", box);
+            Field.Set(system, "enemies", new List<EnemyMovementBase> { boss });
+        });
+        return boss;
+    }
+
+    /// <summary>
     /// Fills every empty serialized field as a scene file would, with blank placeholders: a prefab for a
     /// GameObject, a child object carrying the component for a component (a Transform is the child itself,
     /// a CubismModel gets 64 parameters), a named clip, material or sprite, arrays of two such.
