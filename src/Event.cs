@@ -135,7 +135,8 @@ public enum AreaName
     Mine,
     Pit,
     Depth,
-    Above
+    Above,
+    Start
 }
 
 /// <summary>
