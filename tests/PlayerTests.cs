@@ -1,0 +1,177 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>P1-P6 of jobs.md: what enemies, bosses and level objects ask of the player, in a level scene built by the host.</summary>
+public class PlayerTests
+{
+    private static T UI<T>(PlayerMovement player, string name) where T : Component
+    {
+        foreach (T ui in player.GetComponentsInChildren<T>()) if (ui.name == name) return ui;
+        return null;
+    }
+
+    private static float Fill(PlayerMovement player, string name) => UI<Image>(player, name).rectTransform.localScale.x;
+
+    private static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.05f)
+    {
+        Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
+    }
+
+    private static void AssertNoExceptions()
+    {
+        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
+    }
+
+    [Fact]
+    public void P1_GetHit_LowersHealthAndBarAndAtZeroOpensTheLoseAnimationOfTheArea()
+    {
+        TestGame.Fresh();
+        SaveData save = SaveDataManager.GetInitializedSaveData();
+        save.areaName = AreaName.Hollow;
+        SaveDataManager.Save(save, 0);
+        PlayerMovement player = TestGame.Level("LevelHollow");
+
+        Assert.False(player.GetHit(30, false, Vector2.right));
+        Assert.Equal(70, TestGame.Health(player));
+        Assert.False(player.IsKnocked());
+        StandInHost.Seconds(1.1f);
+        Assert.Equal(0.7f, Fill(player, "HealthFill"), 2);
+
+        LoseAnimationScreen.lost = false;
+        player.GetHit(100, false, Vector2.left);
+        Assert.Equal(0, TestGame.Health(player));
+        StandInHost.Frame();
+        Assert.Equal(Scenes.LoseAnimation, StandInHost.CurrentScene);
+        Assert.True(LoseAnimationScreen.lost);
+        Assert.Equal(AreaName.Hollow, PlayerMovement.areaLastBeen);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void P1_Rule_NoDamageWhileKnocked()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+
+        player.GetHit(10, true, Vector2.right);
+        Assert.True(player.IsKnocked());
+        StandInHost.Seconds(0.5f);
+        Assert.False(player.GetHit(10, true, Vector2.right));
+        Assert.Equal(90, TestGame.Health(player));
+        Assert.True(TestGame.RunUntil(() => !player.IsKnocked(), 0.6f));
+        Assert.False(player.GetHit(10, false, Vector2.right));
+        Assert.Equal(80, TestGame.Health(player));
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void P2_BossBar_ShowsNameAndFillAndHides()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        Assert.False(UI<Image>(player, "BossHealthFrame").enabled);
+
+        player.SetBossName("ANIMATED ARMOR");
+        player.SetBossHealth(100, 400);
+        StandInHost.Seconds(1f);
+        Assert.True(UI<Text>(player, "BossName").enabled);
+        Assert.Equal("ANIMATED ARMOR", UI<Text>(player, "BossName").text);
+        Assert.True(UI<Image>(player, "BossHealthFrame").enabled && UI<Image>(player, "BossHealthFill").enabled);
+        Assert.Equal(0.25f, Fill(player, "BossHealthFill"), 2);
+
+        player.HideBossHealth();
+        Assert.False(UI<Text>(player, "BossName").enabled || UI<Image>(player, "BossHealthFrame").enabled || UI<Image>(player, "BossHealthFill").enabled);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void P3_Camera_FollowsIsTakenOverAndReleasedAndChangesDistance()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        Transform camera = Camera.main.transform;
+
+        player.transform.position = new Vector3(6f, 3f, 0f);
+        StandInHost.Seconds(2f);
+        Near(new Vector3(6f, 3f, -8f), camera.position);
+
+        player.TakeOverCamera(new Vector3(20f, 5f, 0f));
+        player.SetFixedCameraDistance(12f);
+        StandInHost.Seconds(3f);
+        Near(new Vector3(20f, 5f, -12f), camera.position);
+
+        player.TakeOverCamera(new Vector3(-4f, 9f, 0f), true);
+        StandInHost.Seconds(2f);
+        Near(new Vector3(-4f, 3f, -12f), camera.position);
+
+        player.ReleaseCamera();
+        player.UnsetFixedCameraDistance();
+        StandInHost.Seconds(3f);
+        Near(new Vector3(6f, 3f, -8f), camera.position);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void P4_ChangeScene_SavesDestinationAndStartsThePlayerThere()
+    {
+        TestGame.Fresh();
+        PlayerMovement.saveSlot = 2;
+        PlayerMovement player = TestGame.Level();
+
+        player.ChangeScene("LevelMineBoss", new Vector2(-17f, 6.5f));
+        StandInHost.Frame();
+
+        Assert.Equal("LevelMineBoss", StandInHost.CurrentScene);
+        Assert.Equal(new Vector3(-17f, 6.5f, 0f), Scenes.Player.transform.position);
+        SaveData save = SaveDataManager.Load(2);
+        Assert.Equal(AreaName.Mine, save.areaName);
+        Assert.Equal(new Vector2(-17f, 6.5f), save.position);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void P5_WorldState_IsKeptInTheSlotAndReadAfterLoad()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        Assert.False(player.IsBreakableObjectBroken(BreakableObjectName.HollowBreakableWall2));
+
+        player.RegisterBreakableObject(BreakableObjectName.HollowBreakableWall2);
+        player.FinishSpellEvent(SpellEventName.PortalSpawn2);
+        player.StartEvent(EventName.Pillar);
+        player.SetRespawnPosition(new Vector3(4f, 2f, 0f));
+        Assert.Equal(new Vector3(4f, 2f, 0f), Field.Get<Vector3>(player, "respawnPosition"));
+
+        player = TestGame.Level();
+        Assert.True(player.IsBreakableObjectBroken(BreakableObjectName.HollowBreakableWall2));
+        Assert.False(player.IsBreakableObjectBroken(BreakableObjectName.HollowBreakableWall1));
+        Assert.True(player.IsSpellEventFinished(SpellEventName.PortalSpawn2));
+        Assert.False(player.IsSpellEventFinished(SpellEventName.PortalSpawn));
+        Assert.True(SaveDataManager.Load(0).events[(int)EventName.Pillar]);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void P6_GetVelocity_ReportsMotionAndKicksATouchableSwayingObject()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        SwayingObject plant = StandInHost.Build(() =>
+        {
+            SwayingObject s = new GameObject("Plant").AddComponent<SwayingObject>();
+            s.transform.position = new Vector3(0.5f, 1f, 0f);
+            Field.Set(s, "touchable", true);
+            return s;
+        });
+
+        StandInHost.Frames(2);
+        Assert.Equal(0f, Field.Get<float>(plant, "cooldown"));
+        player.transform.position += new Vector3(0.05f, 0f, 0f);
+        Near(new Vector3(3f, 0f, 0f), player.GetVelocity(), 0.01f);
+        StandInHost.Frame();
+        Assert.True(Field.Get<float>(plant, "angleVelocity") < -60f);
+        Assert.True(Field.Get<float>(plant, "cooldown") > 0f);
+        AssertNoExceptions();
+    }
+}
