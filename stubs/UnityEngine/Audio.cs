@@ -25,7 +25,9 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
+        private float volumeValue = 1f;
+        // As in Unity, kept between 0 and 1.
+        public float volume { get => volumeValue; set => volumeValue = System.Math.Clamp(value, 0f, 1f); }
         public float pitch = 1f;
         public bool loop;
         public List<AudioClip> played = new List<AudioClip>();
