@@ -254,6 +254,7 @@ public class BloomfolkMovement : EnemyMovementBase
         active = false;
         animator.SetBool("Knocked", true);
         Instantiate(beatenEffect, transform.position, Quaternion.identity);
+        GenerateMoney();
         StartCoroutine(DefeatAnimation());
     }
 

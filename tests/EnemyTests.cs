@@ -1,0 +1,468 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using Xunit;
+
+/// <summary>The plainest enemy: the base's own Start, Update (with SeePlayer) and LateUpdate.</summary>
+public class PlainEnemy : EnemyMovementBase
+{
+    private void Start()
+    {
+        healthMax = 100;
+        money = 13;
+        base.Start();
+    }
+
+    private void Update()
+    {
+        base.Update();
+        SeePlayer();
+    }
+
+    private void LateUpdate()
+    {
+        base.LateUpdate();
+    }
+}
+
+/// <summary>E0-E8, L8-L11, L13 and V13 of jobs.md: each enemy beside the player on a plain level, then the rules they rest on.</summary>
+public class EnemyTests
+{
+    private static PlayerMovement Start()
+    {
+        TestGame.Fresh();
+        return TestGame.Level();
+    }
+
+    /// <summary>A prefab carrying T, its serialized fields filled with blank placeholders.</summary>
+    private static GameObject Prefab<T>(string name, System.Action<T> configure = null) where T : Component
+    {
+        return Scenes.MakePrefab(name, go =>
+        {
+            T component = go.AddComponent<T>();
+            TestGame.Fill(component);
+            configure?.Invoke(component);
+        });
+    }
+
+    private static GameObject Shot(string name, float gravity = 0f) => Prefab<ProjectileMovement>(name, p => Field.Set(p, "gravity", gravity));
+
+    private static GameObject KnockedBody() => Scenes.MakePrefab("Knocked", go =>
+    {
+        go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+        go.AddComponent<EnemyKnockedMovement>();
+    });
+
+    private static GameObject Explosion() => Prefab<ExplosionMovement>("Explosion", e => Field.Set(e, "sfxPlayer", SfxPrefab()));
+
+    private static GameObject SfxPrefab() => Addressables.LoadAssetAsync<GameObject>("Assets/Prefabs/SfxPlayer.prefab").WaitForCompletion();
+
+    private static GameObject Box(Vector3 position, Vector2 size) => StandInHost.Build(() =>
+    {
+        GameObject go = new GameObject("Wall");
+        go.layer = 3;
+        go.transform.position = position;
+        go.AddComponent<BoxCollider2D>().size = size;
+        return go;
+    });
+
+    /// <summary>Waits for the animator to get the trigger, then sends the animation event as the clip would.</summary>
+    private static void AnimationEvent(EnemyMovementBase enemy, Animator animator, string trigger)
+    {
+        Assert.True(TestGame.RunUntil(() => animator.triggers.Contains(trigger), 5f), "no trigger " + trigger);
+        enemy.SetTrigger();
+        StandInHost.Frames(2);
+    }
+
+    private static int CoinValue() => TestGame.ObjectsOf<MoneyMovement>().Sum(m => Field.Get<int>(m, "value"));
+
+    /// <summary>Beats the enemy by GetHit: its knocked body (when it has one), the beaten effect and its money in coins.</summary>
+    private static void Beat(EnemyMovementBase enemy, bool knockedBody = true)
+    {
+        Field.Set(enemy, "knockedObject", KnockedBody());
+        int money = Field.Get<int>(enemy, "money");
+        Assert.True(enemy.GetHit(99999, true, PlayerAttackType.NormalAttack));
+        StandInHost.Frames(2);
+        Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
+        Assert.Equal(knockedBody, TestGame.ObjectsOf<EnemyKnockedMovement>().Count == 1);
+        Assert.InRange(CoinValue(), money, money + 2);
+        NoExceptions();
+    }
+
+    private static void NoExceptions()
+    {
+        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
+    }
+
+    //====================================================================================
+    // The jobs
+    //====================================================================================
+    [Fact]
+    public void E0_EnemyBase_FallsToTheFloorSeesThePlayerFlashesWhenHitAndIsBeaten()
+    {
+        PlayerMovement player = Start();
+        PlainEnemy enemy = TestGame.Enemy<PlainEnemy>(new Vector3(3f, 4f, 0f),
+            e => e.transform.GetChild(0).gameObject.AddComponent<MeshRenderer>().material = new Material { name = "Skin" });
+        Assert.True(TestGame.RunUntil(() => Field.Get<bool>(enemy, "onFloor"), 2f));
+        Assert.InRange(enemy.transform.position.y, 1f, 1.05f);
+        Assert.Same(player, Field.Get<PlayerMovement>(enemy, "player"));
+
+        Renderer mesh = enemy.GetComponentInChildren<MeshRenderer>();
+        Assert.True(enemy.GetHit(30, true, PlayerAttackType.NormalAttack));
+        Assert.Equal(70, TestGame.Health(enemy));
+        Assert.Equal("WhiteShaderGraph", mesh.material.name);
+        StandInHost.Seconds(0.2f);
+        Assert.True(enemy.transform.position.x > 3.05f);
+        Assert.StartsWith("Skin", mesh.material.name);
+
+        Beat(enemy);
+        Assert.False(enemy);
+    }
+
+    [Fact]
+    public void E1_Slime_CrawlsIntoThePlayerAndHurtsIt()
+    {
+        PlayerMovement player = Start();
+        // A slime is a low body: its box is 0.4 high, so its own floor cast (0.1 deep) reaches the ground.
+        SlimeMovement slime = TestGame.Enemy<SlimeMovement>(new Vector3(3f, 1.5f, 0f), e => e.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.4f));
+        Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 90, 3f));
+        Assert.InRange(slime.transform.position.x, 0.5f, 1f);
+        Beat(slime);
+    }
+
+    [Fact]
+    public void E2_GoblinMale_ThrowsAStoneOntoThePlayer()
+    {
+        PlayerMovement player = Start();
+        GoblinMaleMovement goblin = TestGame.Enemy<GoblinMaleMovement>(new Vector3(4f, 1f, 0f), e => Field.Set(e, "stone", Shot("Stone", 18f)));
+        AnimationEvent(goblin, Field.Get<Animator>(goblin, "animator"), "Attack");
+        Assert.Single(TestGame.Named("Stone(Clone)"));
+        Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 85, 1.5f));
+        Beat(goblin);
+    }
+
+    [Fact]
+    public void E3_GoblinFemale_RunsUpAndSwings()
+    {
+        PlayerMovement player = Start();
+        GoblinFemaleMovement goblin = TestGame.Enemy<GoblinFemaleMovement>(new Vector3(3f, 1f, 0f));
+        AnimationEvent(goblin, Field.Get<Animator>(goblin, "animator"), "Attack");
+        Assert.InRange(goblin.transform.position.x, 0.5f, 1f);
+        Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 0.3f));
+        Beat(goblin);
+    }
+
+    [Fact]
+    public void E4_BiteTrap_BitesThePlayerBelow()
+    {
+        PlayerMovement player = Start();
+        BiteTrapMovement trap = TestGame.Enemy<BiteTrapMovement>(new Vector3(0.5f, 1.5f, 0f));
+        AnimationEvent(trap, Field.Get<Animator>(trap, "animator"), "Attack");
+        Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 0.3f));
+        Assert.Equal(new Vector3(0.5f, 1.5f, 0f), trap.transform.position);
+        Beat(trap, knockedBody: true);
+    }
+
+    [Fact]
+    public void E5_Fairy_ClosesInAndShootsABullet()
+    {
+        PlayerMovement player = Start();
+        FairyMovement fairy = TestGame.Enemy<FairyMovement>(new Vector3(4.5f, 3f, 0f), e => Field.Set(e, "bullet", Shot("Bullet")));
+        Assert.True(TestGame.RunUntil(() => TestGame.Named("Bullet(Clone)").Count == 1, 3f));
+        Assert.True(Vector2.Distance(fairy.transform.position, player.transform.position) < 4.5f);
+        Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 1f));
+
+        Beat(fairy, knockedBody: false);
+        Assert.True(fairy.GetComponentInChildren<Animator>().GetBool("Knocked"));
+        StandInHost.Seconds(5f);
+        Assert.False(fairy);
+    }
+
+    [Fact]
+    public void E6_Imp_FiresASpreadThatHomesOnThePlayer()
+    {
+        PlayerMovement player = Start();
+        Imp imp = TestGame.Enemy<Imp>(new Vector3(3f, 1f, 0f), e => Field.Set(e, "bullet", Shot("Bullet")));
+        AnimationEvent(imp, Field.Get<Animator>(imp, "animator"), "Attack");
+        Assert.Equal(3, TestGame.Named("Bullet(Clone)").Count);
+        Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 90, 2f));
+        Beat(imp, knockedBody: false);
+    }
+
+    [Fact]
+    public void E7_Bloomfolk_EmergesAndSwingsItsVineDown()
+    {
+        PlayerMovement player = Start();
+        BloomfolkMovement bloomfolk = TestGame.Enemy<BloomfolkMovement>(new Vector3(3.5f, 1f, 0f), e =>
+        {
+            BoxCollider2D hitbox = Field.Get<BoxCollider2D>(e, "vineHitbox");
+            hitbox.transform.SetParent(Field.Get<Animator>(e, "vine").transform, false);
+            hitbox.size = new Vector2(5f, 3f);
+            Field.Set(e, "wallObject", null);
+        });
+        StandInHost.Frame();
+        CubismModelHidden(bloomfolk, true);
+        player.transform.position = new Vector3(2f, 1f, 0f);
+        AnimationEvent(bloomfolk, Field.Get<Animator>(bloomfolk, "vine"), "Swing");
+        Assert.Contains("Emerge", Field.Get<Animator>(bloomfolk, "animator").triggers);
+        CubismModelHidden(bloomfolk, false);
+        Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 75, 0.3f));
+        Assert.True(player.IsKnocked());
+
+        Beat(bloomfolk, knockedBody: false);
+        Assert.True(TestGame.RunUntil(() => !bloomfolk, 5f));
+    }
+
+    private static void CubismModelHidden(BloomfolkMovement bloomfolk, bool hidden)
+    {
+        Assert.Equal(hidden, !Field.Get<Live2D.Cubism.Core.CubismModel>(bloomfolk, "model").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void E8_IlluvianMale_ThrowsDynamiteOntoThePlayer()
+    {
+        PlayerMovement player = Start();
+        IlluvianMale illuvian = TestGame.Enemy<IlluvianMale>(new Vector3(-4f, 1f, 0f), e => Field.Set(e, "dynamite", Shot("Dynamite", 18f)));
+        AnimationEvent(illuvian, Field.Get<Animator>(illuvian, "animator"), "Attack");
+        Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 70, 1.5f));
+        Beat(illuvian);
+    }
+
+    [Fact]
+    public void L8_Bomb_ExplodesAfterLandingOrAtOnceOnThePlayer()
+    {
+        PlayerMovement player = Start();
+        GameObject prefab = Prefab<BombMovement>("Bomb", b => Field.Set(b, "explosion", Explosion()));
+        GameObject away = Object.Instantiate(prefab, new Vector3(4f, 2f, 0f), Quaternion.identity);
+        Object.Instantiate(prefab, new Vector3(0f, 1.5f, 0f), Quaternion.identity);
+        StandInHost.Frame();
+        Assert.Equal(95, TestGame.Health(player));
+        Assert.Single(TestGame.Named("Explosion(Clone)"));
+
+        StandInHost.Seconds(1.5f);
+        Assert.True(away);
+        Assert.True(TestGame.RunUntil(() => !away, 1f));
+        Assert.Equal(2, TestGame.Named("Explosion(Clone)").Count);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void L9_Explosion_GrowsHitsThePlayerOnceWithItsSoundAndShrinksAway()
+    {
+        PlayerMovement player = Start();
+        GameObject explosion = Object.Instantiate(Explosion(), new Vector3(0.5f, 1f, 0f), Quaternion.identity);
+        StandInHost.Seconds(0.3f);
+        Assert.Equal(70, TestGame.Health(player));
+        Assert.True(player.IsKnocked());
+        Assert.Contains("sound: explosionSound", StandInHost.TakeReports());
+        StandInHost.Seconds(0.6f);
+        Assert.Equal(70, TestGame.Health(player));
+        StandInHost.Seconds(0.2f);
+        Assert.Equal(40, TestGame.Health(player));
+        Assert.True(TestGame.RunUntil(() => !explosion, 1.5f));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void L10_Projectile_FliesHurtsThePlayerAndEndsOnGround()
+    {
+        PlayerMovement player = Start();
+        GameObject prefab = Shot("Shot");
+        ProjectileMovement hitting = Object.Instantiate(prefab, new Vector3(3f, 1f, 0f), Quaternion.identity).GetComponent<ProjectileMovement>();
+        hitting.SetVelocity(new Vector2(-10f, 0f));
+        hitting.SetDamage(12);
+        ProjectileMovement falling = Object.Instantiate(prefab, new Vector3(5f, 1f, 0f), Quaternion.identity).GetComponent<ProjectileMovement>();
+        falling.SetVelocity(new Vector2(0f, -5f));
+        StandInHost.Seconds(0.5f);
+        Assert.Equal(88, TestGame.Health(player));
+        Assert.False(hitting);
+        Assert.False(falling);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void L11_Shockwave_RunsAlongTheGroundIntoThePlayer()
+    {
+        PlayerMovement player = Start();
+        ShockwaveMovemnet wave = Object.Instantiate(Prefab<ShockwaveMovemnet>("Shockwave"), new Vector3(4f, 0f, 0f), Quaternion.identity).GetComponent<ShockwaveMovemnet>();
+        wave.SetToRight(false);
+        wave.SetDamage(25);
+        wave.SetHeight(1.5f);
+        StandInHost.Seconds(0.5f);
+        Assert.Equal(75, TestGame.Health(player));
+        Assert.True(wave.transform.position.x < 0f);
+        Assert.Equal(0f, wave.transform.position.y);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void L13_SfxAudioPlayer_PlaysItsClipAtARandomPitchAndGoesWhenDone()
+    {
+        Start();
+        SfxAudioPlayer sfx = Object.Instantiate(SfxPrefab(), Vector3.zero, Quaternion.identity).GetComponent<SfxAudioPlayer>();
+        sfx.SetAudioClip(new AudioClip("Hit") { length = 0.5f }, true);
+        float pitch = sfx.GetComponent<AudioSource>().pitch;
+        Assert.InRange(pitch, 0.9f, 1.1f);
+        Assert.Contains("sound: Hit", StandInHost.TakeReports());
+        StandInHost.Seconds(0.5f / pitch - 0.05f);
+        Assert.True(sfx);
+        StandInHost.Seconds(0.1f);
+        Assert.False(sfx);
+    }
+
+    [Fact]
+    public void V13_AnimationEventInterface_PassesTheClipsEventToItsEnemy()
+    {
+        PlayerMovement player = Start();
+        GoblinMaleMovement goblin = TestGame.Enemy<GoblinMaleMovement>(new Vector3(4f, 1f, 0f), e => Field.Set(e, "stone", Shot("Stone", 18f)));
+        Animator animator = Field.Get<Animator>(goblin, "animator");
+        AnimationEventInterface relay = animator.gameObject.AddComponent<AnimationEventInterface>();
+        Field.Set(relay, "enemyMovementBase", goblin);
+        Assert.True(TestGame.RunUntil(() => animator.triggers.Contains("Attack"), 2f));
+        typeof(AnimationEventInterface).GetMethod("SetTrigger", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(relay, null);
+        StandInHost.Frames(2);
+        Assert.Single(TestGame.Named("Stone(Clone)"));
+        NoExceptions();
+    }
+
+    //====================================================================================
+    // The rules they rest on
+    //====================================================================================
+    [Fact]
+    public void GetParried_KnocksBackAndFlashesWithoutDamage()
+    {
+        Start();
+        PlainEnemy enemy = TestGame.Enemy<PlainEnemy>(new Vector3(3f, 1f, 0f),
+            e => e.transform.GetChild(0).gameObject.AddComponent<MeshRenderer>().material = new Material { name = "Skin" });
+        StandInHost.Frame();
+        enemy.GetParried(false);
+        Assert.Equal("WhiteShaderGraph", enemy.GetComponentInChildren<MeshRenderer>().material.name);
+        StandInHost.Seconds(0.2f);
+        Assert.True(enemy.transform.position.x < 2.95f);
+        Assert.Equal(100, TestGame.Health(enemy));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void MeleeAttack_HitsThePlayerOnceASwing()
+    {
+        PlayerMovement player = Start();
+        PlainEnemy enemy = TestGame.Enemy<PlainEnemy>(new Vector3(1f, 1f, 0f));
+        StandInHost.Frame();
+        BoxCollider2D hitbox = enemy.gameObject.AddComponent<BoxCollider2D>();
+        hitbox.size = new Vector2(3f, 1f);
+        for (int swing = 1; swing <= 2; swing++)
+        {
+            enemy.StartCoroutine(enemy.MeleeAttack(hitbox, 20, Vector2.left));
+            for (int i = 0; i < 20; i++)
+            {
+                Field.Set(player, "invincibleFrame", 0f);
+                StandInHost.Frame();
+            }
+            Assert.Equal(100 - 20 * swing, TestGame.Health(player));
+        }
+        NoExceptions();
+    }
+
+    [Fact]
+    public void SpawnRedWarningEffect_PlaysTheWarningAndPutsBothEffectsThereOrOnTheSource()
+    {
+        Start();
+        PlainEnemy enemy = TestGame.Enemy<PlainEnemy>(new Vector3(3f, 1f, 0f));
+        StandInHost.Frame();
+        StandInHost.TakeReports();
+        enemy.SpawnRedWarningEffect(new Vector3(2f, 3f, 0f));
+        Assert.Contains("sound: RedAttack", StandInHost.TakeReports());
+        Assert.All(TestGame.Named("RedWarning"), w => Assert.Equal(new Vector3(2f, 3f, 0f), w.transform.position));
+        Assert.Equal(2, TestGame.Named("RedWarning").Count);
+
+        enemy.SpawnRedWarningEffect(enemy.transform);
+        List<GameObject> warnings = TestGame.Named("RedWarning").FindAll(w => w.transform.parent == enemy.transform);
+        Assert.Equal(2, warnings.Count);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void Ledge_StopsAGoblinChasingThePlayer()
+    {
+        PlayerMovement player = Start();
+        Box(new Vector3(7f, 2.5f, 0f), new Vector2(4f, 1f));
+        GoblinMaleMovement goblin = TestGame.Enemy<GoblinMaleMovement>(new Vector3(8f, 4f, 0f));
+        goblin.DetectPlayer(player);
+        StandInHost.Seconds(2f);
+        Assert.InRange(goblin.transform.position.x, 5.3f, 5.6f);
+        Assert.InRange(goblin.transform.position.y, 4f, 4.05f);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void SeePlayer_OnlyInRangeAndNotThroughGround()
+    {
+        PlayerMovement player = Start();
+        GameObject wall = Box(new Vector3(2f, 2f, 0f), new Vector2(0.5f, 4f));
+        PlainEnemy behindWall = TestGame.Enemy<PlainEnemy>(new Vector3(4f, 1f, 0f));
+        PlainEnemy tooFar = TestGame.Enemy<PlainEnemy>(new Vector3(-7.6f, 1f, 0f));
+        StandInHost.Frames(3);
+        Assert.Null(Field.Get<PlayerMovement>(behindWall, "player"));
+        Assert.Null(Field.Get<PlayerMovement>(tooFar, "player"));
+        Object.Destroy(wall);
+        StandInHost.Frames(2);
+        Assert.Same(player, Field.Get<PlayerMovement>(behindWall, "player"));
+        Assert.Equal(State.Fighting, Field.Get<State>(behindWall, "state"));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void Bomb_FliesOnThroughAKnockedPlayerAndExplodesOnceTheKnockEnds()
+    {
+        PlayerMovement player = Start();
+        player.GetHit(10, true, Vector2.zero);
+        Object.Instantiate(Prefab<BombMovement>("Bomb", b => Field.Set(b, "explosion", Explosion())), new Vector3(0f, 1.5f, 0f), Quaternion.identity);
+        StandInHost.Seconds(0.9f);
+        Assert.Empty(TestGame.Named("Explosion(Clone)"));
+        Assert.Single(TestGame.Named("Bomb(Clone)"));
+        StandInHost.Seconds(0.2f);
+        Assert.Empty(TestGame.Named("Bomb(Clone)"));
+        Assert.Single(TestGame.Named("Explosion(Clone)"));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void Projectile_FliesAtItsVelocityUntilItsActivationTimeThenAimsAtThePlayerAtItsSpeed()
+    {
+        PlayerMovement player = Start();
+        ProjectileMovement shot = Object.Instantiate(Shot("Shot"), new Vector3(3f, 2f, 0f), Quaternion.identity).GetComponent<ProjectileMovement>();
+        shot.SetVelocity(new Vector2(0f, 10f));
+        shot.SetSpeed(20f);
+        shot.SetActivationTime(0.5f);
+        StandInHost.Seconds(0.45f);
+        Assert.Equal(new Vector2(0f, 10f), Field.Get<Vector2>(shot, "velocity"));
+        StandInHost.Seconds(0.1f);
+        Vector2 velocity = Field.Get<Vector2>(shot, "velocity");
+        Assert.Equal(20f, velocity.magnitude, 3);
+        Assert.True(Vector2.Angle(velocity, player.transform.position - shot.transform.position) < 2f);
+
+        // Aimed once: a player who steps aside is missed and the shot ends on the ground.
+        player.transform.position += Vector3.right * 2f;
+        Assert.True(TestGame.RunUntil(() => !shot, 1f));
+        Assert.Equal(100, TestGame.Health(player));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void GenerateMoney_Splits61Into50And10And3()
+    {
+        Start();
+        PlainEnemy enemy = TestGame.Enemy<PlainEnemy>(new Vector3(3f, 1f, 0f));
+        StandInHost.Frame();
+        Field.Set(enemy, "money", 61);
+        enemy.GetHit(100, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frame();
+        List<MoneyMovement> coins = TestGame.ObjectsOf<MoneyMovement>();
+        Assert.Equal(new[] { 3, 10, 50 }, coins.Select(c => Field.Get<int>(c, "value")).OrderBy(v => v));
+        Assert.Equal(new[] { 0.5f, 1f, 1.5f }, coins.Select(c => c.transform.localScale.x).OrderBy(s => s));
+        NoExceptions();
+    }
+}
