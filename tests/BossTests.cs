@@ -17,6 +17,7 @@ public class BossTests
     /// <summary>Lets the boss start, then puts the player into its room box and runs a frame: the room activates it.</summary>
     private static void Enter(EnemyMovementBase boss)
     {
+        answered.Clear();
         StandInHost.Frame();
         Scenes.Player.transform.position = boss.transform.position + Vector3.left * 4f;
         StandInHost.Frame();
@@ -30,17 +31,32 @@ public class BossTests
         if (shown) Assert.Equal(name, Find<Text>("BossName").text);
     }
 
-    /// <summary>Runs frames until the animator got the trigger (after those it had), then after a frame sends the clip's events, 15 frames apart.</summary>
-    private static void Clip(EnemyMovementBase boss, Animator animator, string trigger, int events = 1, float seconds = 6f)
+    // Per animator, how many of its triggers were already answered.
+    private static readonly Dictionary<Animator, int> answered = new Dictionary<Animator, int>();
+
+    /// <summary>
+    /// Runs frames until one of the animators got the trigger (after those answered), then after a frame sends the clip's
+    /// events, 15 frames apart; answers that animator.
+    /// </summary>
+    private static Animator Clip(EnemyMovementBase boss, string trigger, int events, params Animator[] animators)
     {
-        int seen = animator.triggers.Count;
-        Assert.True(TestGame.RunUntil(() => animator.triggers.IndexOf(trigger, seen) >= 0, seconds), "no trigger " + trigger);
+        Animator got = null;
+        Assert.True(TestGame.RunUntil(() =>
+        {
+            foreach (Animator a in animators)
+            {
+                int at = a.triggers.IndexOf(trigger, answered.GetValueOrDefault(a));
+                if (at >= 0 && got == null) { got = a; answered[a] = at + 1; }
+            }
+            return got != null;
+        }, 6f), "no trigger " + trigger);
         StandInHost.Frame();
         for (int i = 0; i < events; i++)
         {
             boss.SetTrigger();
             StandInHost.Frames(15);
         }
+        return got;
     }
 
     private static Animator AnimatorOf(EnemyMovementBase boss, string field = "animator") => Field.Get<Animator>(boss, field);
@@ -74,9 +90,9 @@ public class BossTests
         Enter(boss);
         int health = TestGame.Health(player);
 
-        Clip(boss, AnimatorOf(boss), "Activate", 0);
+        Clip(boss, "Activate", 0, AnimatorOf(boss));
         AssertBar("ANIMATED ARMOR", true);
-        Clip(boss, AnimatorOf(boss), "Attack");
+        Clip(boss, "Attack", 1, AnimatorOf(boss));
         Assert.Equal(health - 30, TestGame.Health(player));
         Assert.True(TestGame.RunUntil(() => AnimatorOf(boss).triggers.Contains("AttackEnd"), 2f));
 
@@ -88,6 +104,128 @@ public class BossTests
         Defeat(boss);
         Assert.True(Saved().events[(int)EventName.AnimatedArmorWin]);
         Assert.True(Saved().enemyRooms[(int)EnemyRoomName.AnimatedArmor]);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void B2_AlrauneQueen_RisesInItsRoomSwingsAVineChangesPhaseAndIsBeaten()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        AlrauneQueen boss = TestGame.BossInRoom<AlrauneQueen>(EnemyRoomName.AlrauneQueen, BossPosition, b =>
+        {
+            foreach (string vine in new[] { "vineRight", "vineLeft" })
+            {
+                BoxCollider2D hitbox = Field.Get<BoxCollider2D>(b, vine + "Hitbox");
+                hitbox.transform.SetParent(Field.Get<Animator>(b, vine).transform, false);
+                hitbox.size = new Vector2(2f, 4f);
+            }
+        });
+        Enter(boss);
+        int health = TestGame.Health(player);
+
+        StandInHost.Frame();
+        AssertBar("BLOOMFOLK MOTHER", true);
+        Animator vine = Clip(boss, "SwingDown", 1, AnimatorOf(boss, "vineRight"), AnimatorOf(boss, "vineLeft"));
+        Assert.Equal(health - 30, TestGame.Health(player));
+        Assert.True(TestGame.RunUntil(() => !vine.gameObject.activeSelf, 2f));
+
+        boss.GetHit(800, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frames(2);
+        Assert.True(AnimatorOf(boss).GetBool("Knocked"));
+        StandInHost.Seconds(4f);
+        Assert.False(AnimatorOf(boss).GetBool("Knocked"));
+        Assert.Equal(800, Health(boss));
+
+        Defeat(boss);
+        Assert.True(Saved().events[(int)EventName.BloomfolkMotherWin]);
+        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.AlrauneQueen]);
+        AssertNoExceptions();
+    }
+
+    /// <summary>The elite's arena: 10 units either side of its spawn, a slash box that reaches the player.</summary>
+    private static void NoctideArena(NoctideEliteMovement boss)
+    {
+        Field.Get<Transform>(boss, "positionLimitRightTransform").localPosition = new Vector3(10f, 0f, 0f);
+        Field.Get<Transform>(boss, "positionLimitLeftTransform").localPosition = new Vector3(-10f, 0f, 0f);
+        Field.Get<BoxCollider2D>(boss, "slashHitbox").size = new Vector2(3f, 2f);
+    }
+
+    [Fact]
+    public void B3_NoctideElite_WarpsInFromItsRoomSlashesChangesPhaseAndIsBeaten()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        NoctideEliteMovement boss = TestGame.BossInRoom<NoctideEliteMovement>(EnemyRoomName.NoctideElite, BossPosition, NoctideArena);
+        Enter(boss);
+        int health = TestGame.Health(player);
+
+        StandInHost.Frame();
+        AssertBar("NOCTIDE ELITE", true);
+        Clip(boss, "DoubleSlash", 3, AnimatorOf(boss));
+        Assert.Equal(health - 20, TestGame.Health(player));
+        Assert.False(AnimatorOf(boss).gameObject.activeSelf);
+
+        boss.GetHit(350, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frames(2);
+        Assert.True(AnimatorOf(boss).GetBool("Knocked"));
+        StandInHost.Seconds(4f);
+        Assert.Equal(350, Health(boss));
+        Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
+
+        Defeat(boss, 0f);
+        Assert.True(AnimatorOf(boss).GetBool("Knocked"));
+        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.NoctideElite]);
+        AssertNoExceptions();
+    }
+
+    /// <summary>
+    /// The administrator's arena (20 x 7 around it), its projectiles and bombers as prefabs carrying their movers, and three
+    /// coolants beside it that call back into it; answers the coolants.
+    /// </summary>
+    private static List<GolemAdminCoolant> GolemArena(GolemAdmin boss)
+    {
+        Field.Get<Transform>(boss, "areaTopLeft").localPosition = new Vector3(-10f, 6f, 0f);
+        Field.Get<Transform>(boss, "areaBottomRight").localPosition = new Vector3(10f, -1f, 0f);
+        foreach (string bullet in new[] { "bullet", "redBullet" }) Field.Set(boss, bullet, Scenes.MakePrefab(bullet, go => go.AddComponent<ProjectileMovement>()));
+        Field.Set(boss, "bomb", Scenes.MakePrefab("Bomb", go => go.AddComponent<BombMovement>()));
+        Field.Set(boss, "shockwave", Scenes.MakePrefab("Shockwave", go => go.AddComponent<ShockwaveMovemnet>()));
+        List<GolemAdminCoolant> coolants = new List<GolemAdminCoolant>();
+        for (int i = 0; i < 3; i++)
+        {
+            coolants.Add(TestGame.Enemy<GolemAdminCoolant>(boss.transform.position + new Vector3(3f * i - 3f, 3f, 0f), c =>
+            {
+                Field.Get<GolemAdmin>(c, "golemAdmin").gameObject.SetActive(false);
+                Field.Set(c, "golemAdmin", boss);
+            }));
+        }
+        Field.Set(boss, "coolants", coolants.ConvertAll(c => c.gameObject).ToArray());
+        return coolants;
+    }
+
+    [Fact]
+    public void B4_GolemAdmin_WakesWithItsCoolantsShootsLosesThemChangesPhaseAndIsBeaten()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        GolemAdmin boss = TestGame.BossInRoom<GolemAdmin>(EnemyRoomName.GolemAdmin, BossPosition);
+        List<GolemAdminCoolant> coolants = GolemArena(boss);
+        Enter(boss);
+
+        StandInHost.Frame();
+        AssertBar("GOLEM ADMINISTRATOR", true);
+        Clip(boss, "Attack", 0, AnimatorOf(boss, "cannon1Animator"), AnimatorOf(boss, "cannon2Animator"));
+        Assert.NotEmpty(TestGame.ObjectsOf<ProjectileMovement>());
+
+        foreach (GolemAdminCoolant coolant in coolants) Assert.True(coolant.GetHit(400, true, PlayerAttackType.NormalAttack));
+        StandInHost.Frames(2);
+        Assert.Contains("Strip", AnimatorOf(boss).triggers);
+        StandInHost.Seconds(4f);
+        Assert.Equal(2, Field.Get<int>(boss, "phase"));
+
+        Defeat(boss, 0f);
+        Assert.True(AnimatorOf(boss).GetBool("Knocked"));
+        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.GolemAdmin]);
         AssertNoExceptions();
     }
 }
