@@ -73,7 +73,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsInitOnly || (field.Attributes & FieldAttributes.NotSerialized) != 0)
+                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false))
                     {
                         continue;
                     }
