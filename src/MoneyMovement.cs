@@ -60,7 +60,7 @@ public class MoneyMovement : MonoBehaviour
             {
                 if (velocity.y < -0.1f)
                 {
-                    velocity.y *= 0.7f;
+                    velocity.y *= -0.7f;
                 }
                 else
                 {
