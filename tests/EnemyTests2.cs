@@ -1,0 +1,257 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// E9-E17 of jobs.md: each enemy beside the player on a plain level sees the player, moves, attacks
+/// on its animation event and is beaten into its knocked body and coins.
+/// </summary>
+public class EnemyTests2
+{
+    private int triggersSeen;
+
+    /// <summary>A prefab placeholder carrying the component T the enemy fetches from it.</summary>
+    private static GameObject Prefab<T>(string name) where T : Component => Scenes.MakePrefab(name, go => go.AddComponent<T>());
+
+    /// <summary>A knocked-body prefab (box and EnemyKnockedMovement) as the enemy's knockedObject.</summary>
+    private static void SetKnocked(EnemyMovementBase enemy) => Field.Set(enemy, "knockedObject", Scenes.MakePrefab("Knocked", go =>
+    {
+        go.AddComponent<BoxCollider2D>();
+        go.AddComponent<EnemyKnockedMovement>();
+    }));
+
+    private static Animator AnimatorOf(EnemyMovementBase enemy) => Field.Get<Animator>(enemy, "animator");
+
+    /// <summary>Runs frames until the animator got one of the triggers (after those already answered), then sends the clip's event.</summary>
+    private string Event(EnemyMovementBase enemy, params string[] names)
+    {
+        List<string> triggers = AnimatorOf(enemy).triggers;
+        int Found() => triggers.FindIndex(triggersSeen, t => System.Array.IndexOf(names, t) >= 0);
+        Assert.True(TestGame.RunUntil(() => Found() >= 0, 5f), "no trigger " + string.Join("/", names));
+        triggersSeen = Found() + 1;
+        enemy.SetTrigger();
+        return triggers[triggersSeen - 1];
+    }
+
+    /// <summary>Runs frames until an object carrying T is in the scene.</summary>
+    private static bool Appears<T>() where T : Component => TestGame.RunUntil(() => TestGame.ObjectsOf<T>().Count > 0, 0.5f);
+
+    /// <summary>Runs frames until the player has lost health; answers how much.</summary>
+    private static int Damage(PlayerMovement player, int health, float seconds = 1f)
+    {
+        TestGame.RunUntil(() => TestGame.Health(player) < health, seconds);
+        return health - TestGame.Health(player);
+    }
+
+    /// <summary>Hits the enemy for all its health; checks it is gone into its knocked body, the beaten effect and coins.</summary>
+    private static void Beat(EnemyMovementBase enemy, bool coins = true)
+    {
+        Assert.True(enemy.GetHit(1000, true, PlayerAttackType.NormalAttack));
+        StandInHost.Frames(2);
+        Assert.True(enemy == null);
+        Assert.NotEmpty(TestGame.ObjectsOf<EnemyKnockedMovement>());
+        Assert.NotEmpty(TestGame.Named("BeatenEffect"));
+        Assert.Equal(coins, TestGame.ObjectsOf<MoneyMovement>().Count > 0);
+        AssertNoExceptions();
+    }
+
+    private static void AssertNoExceptions()
+    {
+        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
+    }
+
+    private static State StateOf(EnemyMovementBase enemy) => Field.Get<State>(enemy, "state");
+
+    [Fact]
+    public void E9_IlluvianFemale_ApproachesWindsUpStrikesAndIsBeaten()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        IlluvianFemale enemy = TestGame.Enemy<IlluvianFemale>(new Vector3(3.5f, 1f, 0f), SetKnocked);
+        int health = TestGame.Health(player);
+
+        StandInHost.Frames(10);
+        Assert.Equal(State.Fighting, StateOf(enemy));
+        Assert.True(enemy.transform.position.x < 3.4f);
+        Event(enemy, "AttackReady");
+        Event(enemy, "Attack", "RapidAttack");
+        Assert.Equal(20, Damage(player, health));
+        Beat(enemy);
+    }
+
+    [Fact]
+    public void E10_IlluvianHammer_SendsAShockwaveThatHurtsThePlayer()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        IlluvianHammer enemy = TestGame.Enemy<IlluvianHammer>(new Vector3(3.5f, 1f, 0f), e =>
+        {
+            SetKnocked(e);
+            Field.Set(e, "shockwave", Prefab<ShockwaveMovemnet>("Shockwave"));
+        });
+        int health = TestGame.Health(player);
+
+        StandInHost.Frames(10);
+        Assert.True(enemy.transform.position.x < 3.4f);
+        Event(enemy, "Attack");
+        Assert.True(Appears<ShockwaveMovemnet>());
+        Assert.Equal(25, Damage(player, health));
+        Beat(enemy);
+    }
+
+    [Fact]
+    public void E11_NoctideMale_AimsThenThrowsASpear()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        NoctideMale enemy = TestGame.Enemy<NoctideMale>(new Vector3(-4f, 1f, 0f), e =>
+        {
+            SetKnocked(e);
+            Field.Set(e, "spear", Prefab<ProjectileMovement>("Spear"));
+        });
+        int health = TestGame.Health(player);
+
+        StandInHost.Frames(3);
+        Assert.True(Field.Get<bool>(enemy, "facingRight"));
+        Assert.True(Field.Get<LineRenderer>(enemy, "lineRenderer").gameObject.activeSelf);
+        Event(enemy, "Attack");
+        Assert.True(Appears<ProjectileMovement>());
+        Assert.Equal(15, Damage(player, health));
+        Beat(enemy);
+    }
+
+    [Fact]
+    public void E12_NoctideFemale_ApproachesAndSlashes()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        NoctideFemale enemy = TestGame.Enemy<NoctideFemale>(new Vector3(3.5f, 1f, 0f), e =>
+        {
+            SetKnocked(e);
+            BoxCollider2D hitbox = Field.Get<BoxCollider2D>(e, "attackHitbox");
+            hitbox.offset = new Vector2(-1f, 0f);
+            hitbox.size = new Vector2(2f, 2f);
+        });
+        int health = TestGame.Health(player);
+
+        StandInHost.Frames(10);
+        Assert.True(enemy.transform.position.x < 3.4f);
+        Event(enemy, "Attack", "SlideAttack");
+        Assert.Equal(20, Damage(player, health));
+        Beat(enemy);
+    }
+
+    [Fact]
+    public void E13_GolemBlade_GlidesInAndHops()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        GolemBlade enemy = TestGame.Enemy<GolemBlade>(new Vector3(4f, 1f, 0f), SetKnocked);
+        int health = TestGame.Health(player);
+
+        Event(enemy, "Attack");
+        Assert.True(Mathf.Abs(enemy.transform.position.x) < 0.5f);
+        Assert.Equal(25, Damage(player, health));
+        Beat(enemy);
+    }
+
+    /// <summary>A bomb prefab whose explosion prefab carries a filled ExplosionMovement and a sound player.</summary>
+    private static GameObject Bomb()
+    {
+        GameObject sfxPlayer = Scenes.MakePrefab("SfxPlayer", go =>
+        {
+            go.AddComponent<AudioSource>();
+            go.AddComponent<SfxAudioPlayer>();
+        });
+        GameObject explosion = Scenes.MakePrefab("Explosion", go =>
+        {
+            ExplosionMovement movement = go.AddComponent<ExplosionMovement>();
+            Field.Set(movement, "sfxPlayer", sfxPlayer);
+            TestGame.Fill(movement);
+        });
+        return Scenes.MakePrefab("Bomb", go => Field.Set(go.AddComponent<BombMovement>(), "explosion", explosion));
+    }
+
+    [Fact]
+    public void E14_GolemBomber_HoversAboveAndDropsABomb()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        GolemBomber enemy = TestGame.Enemy<GolemBomber>(new Vector3(-1f, 6f, 0f), e => Field.Set(e, "bomb", Bomb()));
+        int health = TestGame.Health(player);
+
+        Event(enemy, "Attack");
+        Assert.True(Appears<BombMovement>());
+        Assert.Equal(5, Damage(player, health, 2f));
+        Assert.NotEmpty(TestGame.ObjectsOf<ExplosionMovement>());
+
+        Assert.True(enemy.GetHit(1000, true, PlayerAttackType.NormalAttack));
+        StandInHost.Frames(2);
+        Assert.True(AnimatorOf(enemy).GetBool("Knocked"));
+        Assert.NotEmpty(TestGame.Named("BeatenEffect"));
+        Assert.NotEmpty(TestGame.ObjectsOf<MoneyMovement>());
+        Assert.True(TestGame.RunUntil(() => enemy == null, 5.1f));
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void E15_GolemTank_FiresAtThePlayer()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        GolemTank enemy = TestGame.Enemy<GolemTank>(new Vector3(4f, 1f, 0f), e =>
+        {
+            SetKnocked(e);
+            Field.Set(e, "bullet", Prefab<ProjectileMovement>("Bullet"));
+            Field.Set(e, "redBullet", Prefab<ProjectileMovement>("RedBullet"));
+        });
+        int health = TestGame.Health(player);
+
+        Event(enemy, "AttackReady");
+        Assert.True(Appears<ProjectileMovement>());
+        Assert.Contains(Damage(player, health), new[] { 10, 30 });
+        Beat(enemy);
+    }
+
+    [Fact]
+    public void E16_Pyroclast_FliesUpAndShootsOrDives()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        Pyroclast enemy = TestGame.Enemy<Pyroclast>(new Vector3(3f, 3f, 0f), e =>
+        {
+            SetKnocked(e);
+            Field.Set(e, "bullet", Prefab<ProjectileMovement>("Bullet"));
+        });
+        int health = TestGame.Health(player);
+
+        StandInHost.Frames(10);
+        Assert.True(enemy.transform.position.y > 3f);
+        if (Event(enemy, "Attack1Ready", "Attack2") == "Attack1Ready")
+        {
+            Assert.True(Appears<ProjectileMovement>());
+        }
+        Assert.Equal(20, Damage(player, health));
+        Beat(enemy);
+    }
+
+    [Fact]
+    public void E17_TargetMovement_FallsTakesHitsAndBreaks()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        TargetMovement target = TestGame.Enemy<TargetMovement>(new Vector3(2f, 3f, 0f), e =>
+        {
+            SetKnocked(e);
+            e.SetHealth(30);
+        });
+
+        StandInHost.Seconds(1f);
+        Assert.InRange(target.transform.position.y, 1f, 1.05f);
+        Assert.True(target.GetHit(10, true, PlayerAttackType.NormalAttack));
+        StandInHost.Frames(10);
+        Assert.Equal(20, TestGame.Health(target));
+        Assert.True(target.transform.position.x > 2f);
+        Beat(target, coins: false);
+    }
+}
