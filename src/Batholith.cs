@@ -58,6 +58,7 @@ public class Batholith : EnemyMovementBase {
             // change instead of a defeat. The changingPhase check stops the coroutine from being
             // started again on later frames while health is still zero.
             if (health <= 0 && phase == 1 && !changingPhase) {
+                StopActions();
                 StartCoroutine(ChangePhase());
             }
 
@@ -464,7 +465,6 @@ public class Batholith : EnemyMovementBase {
     /// boss returns at full health with a shorter cooldown and can now be defeated.
     /// </summary>
     private IEnumerator ChangePhase() {
-        StopActions();
         active = false;
         changingPhase = true;
         gravity = 18f;
@@ -483,13 +483,7 @@ public class Batholith : EnemyMovementBase {
         active = true;
     }
     private void StopActions() {
-        StopCoroutine("WaitForTrigger");
-        StopCoroutine("Attack");
-        StopCoroutine("DoubleAttack");
-        StopCoroutine("GroundFire");
-        StopCoroutine("HomingBullet");
-        StopCoroutine("GroundFireAll");
-        StopCoroutine("GroundFire");
+        StopAllCoroutines();
     }
     public override void Defeated() {
         StopActions();
