@@ -249,7 +249,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void L9_Explosion_GrowsHitsThePlayerOnceWithItsSoundAndShrinksAway()
+    public void L9_Explosion_HitsThePlayerOnceASecondWithItsSoundThenShrinksAway()
     {
         PlayerMovement player = Start();
         GameObject explosion = Object.Instantiate(Explosion(), new Vector3(0.5f, 1f, 0f), Quaternion.identity);
@@ -426,6 +426,19 @@ public class EnemyTests
         StandInHost.Seconds(0.2f);
         Assert.Empty(TestGame.Named("Bomb(Clone)"));
         Assert.Single(TestGame.Named("Explosion(Clone)"));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void Explosion_MadeThePlayersHitsEnemiesForHalfAndSparesThePlayer()
+    {
+        PlayerMovement player = Start();
+        PlainEnemy enemy = TestGame.Enemy<PlainEnemy>(new Vector3(1.5f, 1f, 0f));
+        StandInHost.Frame();
+        Object.Instantiate(Explosion(), new Vector3(0.5f, 1f, 0f), Quaternion.identity).GetComponent<ExplosionMovement>().SetPlayerAttack();
+        StandInHost.Seconds(0.3f);
+        Assert.Equal(85, TestGame.Health(enemy));
+        Assert.Equal(100, TestGame.Health(player));
         NoExceptions();
     }
 
