@@ -162,7 +162,7 @@ public class EnemyTests
         AnimationEvent(trap, Field.Get<Animator>(trap, "animator"), "Attack");
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 0.3f));
         Assert.Equal(new Vector3(0.5f, 1.5f, 0f), trap.transform.position);
-        Beat(trap, knockedBody: true);
+        Beat(trap);
     }
 
     [Fact]
