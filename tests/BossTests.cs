@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Live2D.Cubism.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -18,6 +19,7 @@ public class BossTests
     private static void Enter(EnemyMovementBase boss)
     {
         answered.Clear();
+        Random.InitState(6);
         StandInHost.Frame();
         Scenes.Player.transform.position = boss.transform.position + Vector3.left * 4f;
         StandInHost.Frame();
@@ -28,7 +30,7 @@ public class BossTests
     {
         Assert.Equal(shown, Find<Text>("BossName").enabled);
         Assert.Equal(shown, Find<Image>("BossHealthFill").enabled);
-        if (shown) Assert.Equal(name, Find<Text>("BossName").text);
+        if (name != null) Assert.Equal(name, Find<Text>("BossName").text);
     }
 
     // Per animator, how many of its triggers were already answered.
@@ -180,7 +182,7 @@ public class BossTests
     }
 
     /// <summary>
-    /// The administrator's arena (20 x 7 around it), its projectiles and bombers as prefabs carrying their movers, and three
+    /// The administrator's arena (20 x 7 around it), its projectiles, bombs, shockwaves and bombers as prefabs carrying their movers, and three
     /// coolants beside it that call back into it; answers the coolants.
     /// </summary>
     private static List<GolemAdminCoolant> GolemArena(GolemAdmin boss)
@@ -188,8 +190,17 @@ public class BossTests
         Field.Get<Transform>(boss, "areaTopLeft").localPosition = new Vector3(-10f, 6f, 0f);
         Field.Get<Transform>(boss, "areaBottomRight").localPosition = new Vector3(10f, -1f, 0f);
         foreach (string bullet in new[] { "bullet", "redBullet" }) Field.Set(boss, bullet, Scenes.MakePrefab(bullet, go => go.AddComponent<ProjectileMovement>()));
-        Field.Set(boss, "bomb", Scenes.MakePrefab("Bomb", go => go.AddComponent<BombMovement>()));
+        Field.Set(boss, "bomb", Scenes.MakePrefab("Bomb", go => TestGame.Fill(go.AddComponent<BombMovement>())));
         Field.Set(boss, "shockwave", Scenes.MakePrefab("Shockwave", go => go.AddComponent<ShockwaveMovemnet>()));
+        Field.Set(boss, "golemBomber", Scenes.MakePrefab("GolemBomber", go =>
+        {
+            go.AddComponent<BoxCollider2D>();
+            GameObject model = new GameObject("Model");
+            model.transform.SetParent(go.transform, false);
+            model.AddComponent<CubismModel>().AddParameters(64);
+            model.AddComponent<SortingOrderChanger>();
+            TestGame.Fill(go.AddComponent<GolemBomber>());
+        }));
         List<GolemAdminCoolant> coolants = new List<GolemAdminCoolant>();
         for (int i = 0; i < 3; i++)
         {
@@ -226,6 +237,99 @@ public class BossTests
         Defeat(boss, 0f);
         Assert.True(AnimatorOf(boss).GetBool("Knocked"));
         Assert.True(Saved().enemyRooms[(int)EnemyRoomName.GolemAdmin]);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void GolemAdmin_IsImmuneUntilEachOfItsCoolantsIsBeatenOnce()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        GolemAdmin boss = TestGame.BossInRoom<GolemAdmin>(EnemyRoomName.GolemAdmin, BossPosition);
+        List<GolemAdminCoolant> coolants = GolemArena(boss);
+        Enter(boss);
+        StandInHost.TakeReports();
+
+        Assert.True(boss.GetHit(100, true, PlayerAttackType.NormalAttack));
+        StandInHost.Frame();
+        Assert.Equal(500, Health(boss));
+        Assert.Contains("sound: metalHitSound", StandInHost.TakeReports());
+
+        coolants[0].GetHit(400, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frames(2);
+        Assert.False(coolants[0].GetHit(400, true, PlayerAttackType.NormalAttack));
+        coolants[1].GetHit(400, true, PlayerAttackType.NormalAttack);
+        StandInHost.Seconds(5f);
+        Assert.Equal(1, Field.Get<int>(boss, "phase"));
+        boss.GetHit(100, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frame();
+        Assert.Equal(500, Health(boss));
+
+        coolants[2].GetHit(400, true, PlayerAttackType.NormalAttack);
+        StandInHost.Seconds(4.1f);
+        Assert.Equal(2, Field.Get<int>(boss, "phase"));
+        boss.GetHit(100, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frame();
+        Assert.Equal(400, Health(boss));
+        AssertNoExceptions();
+    }
+
+    /// <summary>A boss with a second phase, in its room, already entered; answers it.</summary>
+    private static EnemyMovementBase PhaseBoss(int which) => which switch
+    {
+        0 => TestGame.BossInRoom<AnimatedArmorMovement>(EnemyRoomName.AnimatedArmor, BossPosition),
+        1 => TestGame.BossInRoom<AlrauneQueen>(EnemyRoomName.AlrauneQueen, BossPosition),
+        _ => TestGame.BossInRoom<NoctideEliteMovement>(EnemyRoomName.NoctideElite, BossPosition, NoctideArena),
+    };
+
+    [Fact]
+    public void ZeroHealthInTheFirstPhase_ChangesPhaseInsteadOfDefeat_EvenWhenHitAgainDuringTheChange()
+    {
+        int[] healthMax = { 400, 800, 350 };
+        EnemyRoomName[] rooms = { EnemyRoomName.AnimatedArmor, EnemyRoomName.AlrauneQueen, EnemyRoomName.NoctideElite };
+        for (int which = 0; which < 3; which++)
+        {
+            TestGame.Fresh();
+            TestGame.Level();
+            EnemyMovementBase boss = PhaseBoss(which);
+            Enter(boss);
+            StandInHost.Seconds(2.1f);
+
+            Assert.True(boss.GetHit(5000, true, PlayerAttackType.NormalAttack));
+            StandInHost.Frames(30);
+            boss.GetHit(5000, true, PlayerAttackType.NormalAttack);
+            StandInHost.Seconds(8f);
+
+            Assert.Equal(healthMax[which], Health(boss));
+            Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
+            AssertBar(null, true);
+            Assert.False(Saved().enemyRooms[(int)rooms[which]]);
+            Assert.False(Saved().events[(int)EventName.AnimatedArmorWin] || Saved().events[(int)EventName.BloomfolkMotherWin]);
+            AssertNoExceptions();
+        }
+    }
+
+    [Fact]
+    public void ABeatenBossRoom_StaysClearedOnTheNextLoad_AndDoesNotWakeItsBoss()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        AnimatedArmorMovement boss = TestGame.BossInRoom<AnimatedArmorMovement>(EnemyRoomName.AnimatedArmor, BossPosition);
+        Enter(boss);
+        StandInHost.Seconds(2.1f);
+        boss.GetHit(400, true, PlayerAttackType.NormalAttack);
+        StandInHost.Seconds(2.1f);
+        Defeat(boss);
+
+        TestGame.Level();
+        boss = TestGame.BossInRoom<AnimatedArmorMovement>(EnemyRoomName.AnimatedArmor, BossPosition);
+        StandInHost.Frame();
+        Assert.False(boss.gameObject.activeSelf);
+        Scenes.Player.transform.position = BossPosition;
+        StandInHost.Seconds(2.5f);
+        Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
+        Assert.False(boss.gameObject.activeSelf);
+        AssertBar(null, false);
         AssertNoExceptions();
     }
 }
