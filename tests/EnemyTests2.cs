@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Live2D.Cubism.Core;
 using UnityEngine;
 using Xunit;
 
@@ -44,15 +45,23 @@ public class EnemyTests2
     }
 
     /// <summary>Hits the enemy for all its health; checks it is gone into its knocked body, the beaten effect and coins.</summary>
-    private static void Beat(EnemyMovementBase enemy, bool coins = true)
+    private static void Beat(EnemyMovementBase enemy)
     {
+        int money = Field.Get<int>(enemy, "money");
         Assert.True(enemy.GetHit(1000, true, PlayerAttackType.NormalAttack));
         StandInHost.Frames(2);
         Assert.True(enemy == null);
-        Assert.NotEmpty(TestGame.ObjectsOf<EnemyKnockedMovement>());
-        Assert.NotEmpty(TestGame.Named("BeatenEffect"));
-        Assert.Equal(coins, TestGame.ObjectsOf<MoneyMovement>().Count > 0);
+        Assert.Single(TestGame.ObjectsOf<EnemyKnockedMovement>());
+        Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
+        Assert.InRange(CoinValue(), money, money + 2);
         AssertNoExceptions();
+    }
+
+    private static int CoinValue()
+    {
+        int value = 0;
+        foreach (MoneyMovement coin in TestGame.ObjectsOf<MoneyMovement>()) value += Field.Get<int>(coin, "value");
+        return value;
     }
 
     private static void AssertNoExceptions()
@@ -183,13 +192,15 @@ public class EnemyTests2
         Event(enemy, "Attack");
         Assert.True(Appears<BombMovement>());
         Assert.Equal(5, Damage(player, health, 2f));
+        Assert.True(enemy.transform.position.y > 5f);
         Assert.NotEmpty(TestGame.ObjectsOf<ExplosionMovement>());
 
+        int money = Field.Get<int>(enemy, "money");
         Assert.True(enemy.GetHit(1000, true, PlayerAttackType.NormalAttack));
         StandInHost.Frames(2);
         Assert.True(AnimatorOf(enemy).GetBool("Knocked"));
-        Assert.NotEmpty(TestGame.Named("BeatenEffect"));
-        Assert.NotEmpty(TestGame.ObjectsOf<MoneyMovement>());
+        Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
+        Assert.InRange(CoinValue(), money, money + 2);
         Assert.True(TestGame.RunUntil(() => enemy == null, 5.1f));
         AssertNoExceptions();
     }
@@ -199,7 +210,7 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
-        GolemTank enemy = TestGame.Enemy<GolemTank>(new Vector3(4f, 1f, 0f), e =>
+        GolemTank enemy = TestGame.Enemy<GolemTank>(new Vector3(-4f, 1f, 0f), e =>
         {
             SetKnocked(e);
             Field.Set(e, "bullet", Prefab<ProjectileMovement>("Bullet"));
@@ -208,6 +219,7 @@ public class EnemyTests2
         int health = TestGame.Health(player);
 
         Event(enemy, "AttackReady");
+        Assert.True(Field.Get<bool>(enemy, "facingRight"));
         Assert.True(Appears<ProjectileMovement>());
         Assert.Contains(Damage(player, health), new[] { 10, 30 });
         Beat(enemy);
@@ -252,6 +264,62 @@ public class EnemyTests2
         StandInHost.Frames(10);
         Assert.Equal(20, TestGame.Health(target));
         Assert.True(target.transform.position.x > 2f);
-        Beat(target, coins: false);
+        Beat(target);
+    }
+
+    //====================================================================================
+    // Rules these enemies rest on
+
+    [Fact]
+    public void NoctideMale_HoldsItsThrowAndHidesItsLineWhileABlockIsOnTheLine()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        NoctideMale enemy = TestGame.Enemy<NoctideMale>(new Vector3(-4f, 1f, 0f), e => Field.Set(e, "spear", Prefab<ProjectileMovement>("Spear")));
+        StandInHost.Frames(3);
+        GameObject block = StandInHost.Build(() =>
+        {
+            GameObject go = new GameObject("Block");
+            go.layer = 3;
+            go.tag = "Block";
+            go.transform.position = new Vector3(-2f, 1f, 0f);
+            go.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 4f);
+            return go;
+        });
+
+        StandInHost.Seconds(3f);
+        Assert.Empty(AnimatorOf(enemy).triggers);
+        Assert.False(Field.Get<LineRenderer>(enemy, "lineRenderer").gameObject.activeSelf);
+        Object.Destroy(block);
+        StandInHost.Seconds(0.9f);
+        Assert.Empty(AnimatorOf(enemy).triggers);
+        Assert.True(Field.Get<LineRenderer>(enemy, "lineRenderer").gameObject.activeSelf);
+        Assert.True(TestGame.RunUntil(() => AnimatorOf(enemy).triggers.Contains("Attack"), 1.2f));
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void Pyroclast_MaleShootsTwoBulletsFifteenDegreesEitherSideOfTheAim()
+    {
+        TestGame.Fresh();
+        // A seed whose first draw picks the shot: five dives in a row would beat the player first.
+        Random.InitState(3);
+        PlayerMovement player = TestGame.Level();
+        Pyroclast enemy = TestGame.Enemy<Pyroclast>(new Vector3(3f, 3f, 0f), e =>
+        {
+            Field.Set(e, "male", true);
+            Field.Set(e, "bullet", Prefab<ProjectileMovement>("Bullet"));
+        });
+
+        while (Event(enemy, "Attack1Ready", "Attack2") == "Attack2") { }
+        Assert.True(Appears<ProjectileMovement>());
+        List<ProjectileMovement> bullets = TestGame.ObjectsOf<ProjectileMovement>();
+        Assert.Equal(2, bullets.Count);
+        Vector2 first = Field.Get<Vector2>(bullets[0], "velocity"), second = Field.Get<Vector2>(bullets[1], "velocity");
+        Assert.Equal(30f, Vector2.Angle(first, second), 1);
+        Assert.True(Vector2.Angle(first + second, player.transform.position - bullets[0].transform.position) < 2f);
+        Assert.All(bullets, b => Assert.Equal(10, Field.Get<int>(b, "damage")));
+        Assert.Equal(1f, Field.Get<CubismModel>(enemy, "model").Parameters[14].Value);
+        AssertNoExceptions();
     }
 }
