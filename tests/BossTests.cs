@@ -102,6 +102,9 @@ public class BossTests
         StandInHost.Seconds(2.2f);
         Assert.Equal(400, Health(boss));
         Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
+        boss.GetHit(200, true, PlayerAttackType.NormalAttack);
+        StandInHost.Seconds(1f);
+        Assert.Equal(0.5f, Find<Image>("BossHealthFill").rectTransform.localScale.x, 2);
 
         Defeat(boss);
         Assert.True(Saved().events[(int)EventName.AnimatedArmorWin]);
