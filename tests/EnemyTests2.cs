@@ -322,4 +322,31 @@ public class EnemyTests2
         Assert.Equal(1f, Field.Get<CubismModel>(enemy, "model").Parameters[14].Value);
         AssertNoExceptions();
     }
+
+    [Fact]
+    public void Strip_AtHalfHealthOnceWithClothesParameterOffUnlessSfw()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        IlluvianHammer enemy = TestGame.Enemy<IlluvianHammer>(new Vector3(-6f, 1f, 0f));
+        StandInHost.Frame();
+        CubismModel model = Field.Get<CubismModel>(enemy, "model");
+        enemy.GetHit(124, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frame();
+        Assert.Empty(TestGame.Named("StripEffect(Clone)"));
+        Assert.Equal(1f, model.Parameters[4].Value);
+
+        enemy.GetHit(1, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frames(2);
+        enemy.GetHit(50, true, PlayerAttackType.NormalAttack);
+        StandInHost.Frame();
+        Assert.Single(TestGame.Named("StripEffect(Clone)"));
+        Assert.Equal(0f, model.Parameters[4].Value);
+        TitleScreenSystem.sfw = true;
+        StandInHost.Frame();
+        TitleScreenSystem.sfw = false;
+        Assert.Equal(1f, model.Parameters[4].Value);
+        Assert.Equal(1f, model.Parameters[5].Value);
+        AssertNoExceptions();
+    }
 }
