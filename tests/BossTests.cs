@@ -277,7 +277,7 @@ public class BossTests
         AssertNoExceptions();
     }
 
-    /// <summary>A boss with a second phase, in its room, already entered; answers it.</summary>
+    /// <summary>One of the bosses with a second phase (0 armour, 1 queen, 2 elite), in its room.</summary>
     private static EnemyMovementBase PhaseBoss(int which) => which switch
     {
         0 => TestGame.BossInRoom<AnimatedArmorMovement>(EnemyRoomName.AnimatedArmor, BossPosition),
