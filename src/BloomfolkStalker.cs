@@ -377,7 +377,8 @@ public class BloomfolkStalker : EnemyMovementBase
     private IEnumerator ChangePosition(Vector3 targetPosition)
     {
         yield return StartCoroutine(Hide());
-        yield return StartCoroutine(MoveTo(targetPosition));
+        // Beaten while hiding, it stays hidden rather than dropping back into the arena.
+        if (active) yield return StartCoroutine(MoveTo(targetPosition));
     }
 
     private IEnumerator MoveTo(Vector3 targetPosition)
