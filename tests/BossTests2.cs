@@ -12,6 +12,9 @@ using Xunit;
 public class BossTests2
 {
     private static PlayerMovement player;
+    // The clip events still to send, and the triggers already counted, across Fight calls.
+    private static Dictionary<Animator, int> counted;
+    private static int owed, wait;
 
     /// <summary>
     /// The clips that carry animation events (the triggers each boss waits on after setting them), and how many.
@@ -34,6 +37,8 @@ public class BossTests2
     {
         TestGame.Fresh();
         UnityEngine.Random.InitState(7);
+        counted = new Dictionary<Animator, int>();
+        owed = wait = 0;
         player = TestGame.Level(kind == "RockPiercer" ? "LevelMineBoss" : kind == "Deluge" ? "LevelAbove" : "LevelPit");
         Field.Set(player, "healthMax", 100000);
         Field.Set(player, "health", 100000);
@@ -121,16 +126,13 @@ public class BossTests2
 
     /// <summary>
     /// Runs the fight for the seconds. After each trigger set on the boss's animators whose clip has events
-    /// (Events), those events follow as boss.SetTrigger(), each 0.2 s after the last one was used;
-    /// each runs before every frame; the fight stops early, before any event is sent, once until holds
-    /// for the triggers seen. Answers the triggers set meanwhile.
+    /// (Events), those events follow as boss.SetTrigger(), each 0.2 s after the last one was used, unless a
+    /// Knocked clip cuts them off; each runs before every frame; the fight stops early, before any event is
+    /// sent, once until holds for the triggers seen. Answers the triggers set since the last call.
     /// </summary>
     private static List<string> Fight(EnemyMovementBase boss, float seconds, Action each = null, Func<List<string>, bool> until = null)
     {
         List<string> seen = new List<string>();
-        Dictionary<Animator, int> counted = new Dictionary<Animator, int>();
-        foreach (Animator animator in boss.GetComponentsInChildren<Animator>()) counted[animator] = animator.triggers.Count;
-        int owed = 0, wait = 0;
         for (int frame = 0; frame < (int)(seconds * 60f); frame++)
         {
             foreach (Animator animator in boss.GetComponentsInChildren<Animator>())
@@ -140,6 +142,7 @@ public class BossTests2
                 {
                     seen.Add(animator.triggers[i]);
                     if (Events.TryGetValue(animator.triggers[i], out int events)) owed += events;
+                    if (animator.triggers[i] == "Knocked") owed = 0;
                 }
                 counted[animator] = animator.triggers.Count;
             }
@@ -360,6 +363,25 @@ public class BossTests2
         Fight(boss, 9f);
         // The ending's own jump clip serves the ending, not the dropped attack.
         Assert.True(boss.transform.position.y > 400f);
+        AssertNoExceptions(StandInHost.TakeReports());
+    }
+
+    [Fact]
+    public void B8_Rule_BeatenWhileHidingToMove_TheStalkerStaysHidden()
+    {
+        BloomfolkStalker boss = (BloomfolkStalker)Place("BloomfolkStalker");
+        Enter();
+        Fight(boss, 2.5f);
+        Beat(boss);
+        Fight(boss, 4.5f);
+        // A move starts (its clock is drawn anew): the stalker rises out of sight for 1 s, then drops in elsewhere.
+        float last = Field.Get<float>(boss, "moveClock");
+        Assert.True(TestGame.RunUntil(() => last < (last = Field.Get<float>(boss, "moveClock")), 11f));
+        StandInHost.Seconds(0.3f);
+        Beat(boss);
+        Fight(boss, 3f);
+        AssertFightOver();
+        Assert.True(boss.transform.position.y > 30f);
         AssertNoExceptions(StandInHost.TakeReports());
     }
 }
