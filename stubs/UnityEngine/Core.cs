@@ -173,6 +173,11 @@ namespace UnityEngine
             if (!more)
             {
                 done = true;
+                // As in Unity, a coroutine waiting on this one goes on in the same frame.
+                foreach (Coroutine waiter in Engine.coroutines.ToArray())
+                {
+                    if (waiter.waiting == this && !waiter.done) waiter.Step();
+                }
                 return;
             }
             object current = routine.Current;
