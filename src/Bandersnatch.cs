@@ -237,7 +237,7 @@ public class Bandersnatch : EnemyMovementBase
     }
 
     shadowOverlay.color = new Color(0, 0, 0, 0);
-    shadowBack.color = new Color(0, 0, 0, 1);
+    shadowBack.color = new Color(0, 0, 0, 0);
   }
 
   private IEnumerator ChangePhase()
@@ -301,5 +301,6 @@ public class Bandersnatch : EnemyMovementBase
     player.HideBossHealth();
     player.UnsetFixedCameraDistance();
     EnemyRoomSystem.currentlyPlayerIsInABossFight = false;
+    StartCoroutine(HideShadow());
   }
 }
