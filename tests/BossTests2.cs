@@ -227,12 +227,14 @@ public class BossTests2
     }
 
     [Fact]
-    public void B7_Bandersnatch_ClawsAndSweepsChangesPhaseAndIsKnocked()
+    public void B7_Bandersnatch_DarkensClawsAndSweepsChangesPhaseAndIsKnocked()
     {
         Bandersnatch boss = (Bandersnatch)Place("Bandersnatch");
         Enter();
         List<string> triggers = Fight(boss, 8f);
         Assert.True(BarShows("BANDERSNATCH"));
+        SpriteRenderer[] shadows = { Field.Get<SpriteRenderer>(boss, "shadowOverlay"), Field.Get<SpriteRenderer>(boss, "shadowBack") };
+        Assert.All(shadows, shadow => Assert.Equal(1f, shadow.color.a));
         // The first attack is a claw, which always lands (25); tail sweeps follow in the 8 s.
         Assert.Contains("ArmAttack", triggers);
         Assert.True(TestGame.Health(player) <= 100000 - 25);
@@ -241,9 +243,11 @@ public class BossTests2
         Fight(boss, 4.5f);
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
         Beat(boss);
-        Fight(boss, 1f);
+        Fight(boss, 1.5f);
         AssertFightOver();
+        // Knocked, and its darkness lifts.
         Assert.True(Field.Get<Animator>(boss, "animator").GetBool("Knocked"));
+        Assert.All(shadows, shadow => Assert.Equal(0f, shadow.color.a));
         Assert.True(Saved().enemyRooms[(int)EnemyRoomName.Bandersnatch]);
         AssertNoExceptions(StandInHost.TakeReports());
     }
