@@ -354,8 +354,6 @@ public static class Scenes
             AudioSource audioSourceMain = system.AddComponent<AudioSource>();
             AudioSource audioSourceWetSound = new GameObject("WetSound").AddComponent<AudioSource>();
             audioSourceWetSound.transform.SetParent(system.transform, false);
-            audioSourceWetSound.clip = Clip("WetLoop");
-            audioSourceWetSound.loop = true;
             AudioSource audioSourceRandomPitch = new GameObject("RandomPitch").AddComponent<AudioSource>();
             audioSourceRandomPitch.transform.SetParent(system.transform, false);
             LoseAnimationScreen screen = system.AddComponent<LoseAnimationScreen>();

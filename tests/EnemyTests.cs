@@ -185,7 +185,9 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         Imp imp = TestGame.Enemy<Imp>(new Vector3(3f, 1f, 0f), e => Field.Set(e, "bullet", Shot("Bullet")));
-        AnimationEvent(imp, Field.Get<Animator>(imp, "animator"), "Attack");
+        Assert.True(TestGame.RunUntil(() => Field.Get<Animator>(imp, "animator").triggers.Contains("Attack"), 5f));
+        imp.SetTrigger();
+        StandInHost.Frame();
         Assert.Equal(3, TestGame.Named("Bullet(Clone)").Count);
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 90, 2f));
         Beat(imp, knockedBody: false);

@@ -1,9 +1,7 @@
 // Stand-in for UnityEngine (Unity engine): AudioClip, AudioSource and UnityEngine.Audio.AudioMixer. Not Unity's code.
-// Nothing is heard: every Play/PlayOneShot reports "sound: <clip name>" to StandInHost.
+// Nothing is heard: every PlayOneShot reports "sound: <clip name>" to StandInHost.
 // Stand-in extras (not in Unity): public constructors for AudioClip and AudioMixer; AudioClip.length
 // can be set (default 0); AudioSource.played lists every clip played on that source, in order.
-// isPlaying is true from Play until Stop or until clip.length seconds of game time have passed
-// (always while loop is set); a one-shot keeps it true for its clip's length too.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -24,39 +22,16 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         private float volumeValue = 1f;
         // As in Unity, kept between 0 and 1.
         public float volume { get => volumeValue; set => volumeValue = System.Math.Clamp(value, 0f, 1f); }
         public float pitch = 1f;
-        public bool loop;
         public List<AudioClip> played = new List<AudioClip>();
-
-        private float playingUntil = float.NegativeInfinity;
-
-        public bool isPlaying => Time.time < playingUntil;
-
-        public void Play()
-        {
-            Record(clip);
-            playingUntil = loop ? float.PositiveInfinity : Time.time + (clip != null ? clip.length : 0f);
-        }
-
-        public void Stop()
-        {
-            playingUntil = float.NegativeInfinity;
-        }
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
-            Record(clip);
-            playingUntil = Mathf.Max(playingUntil, Time.time + (clip != null ? clip.length : 0f));
-        }
-
-        private void Record(AudioClip sound)
-        {
-            played.Add(sound);
-            StandInHost.Report("sound: " + sound?.name);
+            played.Add(clip);
+            StandInHost.Report("sound: " + clip?.name);
         }
     }
 }

@@ -221,11 +221,6 @@ namespace UnityEngine
 
         public EmissionModule emission => new EmissionModule(this);
 
-        public void Play()
-        {
-            playing = true;
-        }
-
         public void Stop()
         {
             playing = false;

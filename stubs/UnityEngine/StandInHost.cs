@@ -15,7 +15,7 @@ namespace UnityEngine
         public static string CurrentScene { get; private set; }
         public static bool QuitRequested { get; internal set; }
 
-        /// <summary>Destroys everything and forgets scenes, assets, time, input and reports: a fresh start for a test.</summary>
+        /// <summary>Destroys everything and forgets scenes, assets, time, input and reports, and seeds Random the same way each time: a fresh start for a test.</summary>
         public static void Reset()
         {
             Engine.Clear();
@@ -23,6 +23,7 @@ namespace UnityEngine
             assets.Clear();
             reports.Clear();
             InputRuntime.Reset();
+            Random.InitState(0);
             CurrentScene = null;
             QuitRequested = false;
         }
