@@ -139,10 +139,10 @@ namespace UnityEngine
             this.routine = routine;
         }
 
+        /// <summary>As in Unity, a coroutine it is waiting on goes on.</summary>
         internal void Stop()
         {
             done = true;
-            if (waiting is Coroutine child) child.Stop();
         }
 
         internal bool Ready()
