@@ -9,12 +9,6 @@ public class BossTests
 {
     private static readonly Vector3 BossPosition = new Vector3(20f, 1f, 0f);
 
-    private static T Find<T>(string name) where T : Component
-    {
-        foreach (T ui in Scenes.Player.GetComponentsInChildren<T>()) if (ui.name == name) return ui;
-        return null;
-    }
-
     /// <summary>Lets the boss start, then puts the player into its room box and runs a frame: the room activates it.</summary>
     private static void Enter(EnemyMovementBase boss)
     {
@@ -28,9 +22,9 @@ public class BossTests
 
     private static void AssertBar(string name, bool shown)
     {
-        Assert.Equal(shown, Find<Text>("BossName").enabled);
-        Assert.Equal(shown, Find<Image>("BossHealthFill").enabled);
-        if (name != null) Assert.Equal(name, Find<Text>("BossName").text);
+        Assert.Equal(shown, TestGame.UI<Text>(Scenes.Player, "BossName").enabled);
+        Assert.Equal(shown, TestGame.UI<Image>(Scenes.Player, "BossHealthFill").enabled);
+        if (name != null) Assert.Equal(name, TestGame.UI<Text>(Scenes.Player, "BossName").text);
     }
 
     // Per animator, how many of its triggers were already answered.
@@ -61,12 +55,6 @@ public class BossTests
         return got;
     }
 
-    private static Animator AnimatorOf(EnemyMovementBase boss, string field = "animator") => Field.Get<Animator>(boss, field);
-
-    private static int Health(EnemyMovementBase boss) => Field.Get<int>(boss, "health");
-
-    private static SaveData Saved() => SaveDataManager.Load(0);
-
     /// <summary>Beats the boss (health to zero), checks the bar hides and the fight ends, then lets its ending run.</summary>
     private static void Defeat(EnemyMovementBase boss, float endingSeconds = 3.5f)
     {
@@ -75,11 +63,6 @@ public class BossTests
         AssertBar(null, false);
         Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
         StandInHost.Seconds(endingSeconds);
-    }
-
-    private static void AssertNoExceptions()
-    {
-        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
     }
 
     [Fact]
@@ -92,24 +75,24 @@ public class BossTests
         Enter(boss);
         int health = TestGame.Health(player);
 
-        Clip(boss, "Activate", 0, AnimatorOf(boss));
+        Clip(boss, "Activate", 0, TestGame.AnimatorOf(boss));
         AssertBar("ANIMATED ARMOR", true);
-        Clip(boss, "Attack", 1, AnimatorOf(boss));
+        Clip(boss, "Attack", 1, TestGame.AnimatorOf(boss));
         Assert.Equal(health - 30, TestGame.Health(player));
-        Assert.True(TestGame.RunUntil(() => AnimatorOf(boss).triggers.Contains("AttackEnd"), 2f));
+        Assert.True(TestGame.RunUntil(() => TestGame.AnimatorOf(boss).triggers.Contains("AttackEnd"), 2f));
 
         boss.GetHit(400, true, PlayerAttackType.NormalAttack);
         StandInHost.Seconds(2.2f);
-        Assert.Equal(400, Health(boss));
+        Assert.Equal(400, TestGame.Health(boss));
         Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
         boss.GetHit(200, true, PlayerAttackType.NormalAttack);
         StandInHost.Seconds(1f);
-        Assert.Equal(0.5f, Find<Image>("BossHealthFill").rectTransform.localScale.x, 2);
+        Assert.Equal(0.5f, TestGame.UI<Image>(Scenes.Player, "BossHealthFill").rectTransform.localScale.x, 2);
 
         Defeat(boss);
-        Assert.True(Saved().events[(int)EventName.AnimatedArmorWin]);
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.AnimatedArmor]);
-        AssertNoExceptions();
+        Assert.True(TestGame.Saved().events[(int)EventName.AnimatedArmorWin]);
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.AnimatedArmor]);
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -122,7 +105,7 @@ public class BossTests
             foreach (string vine in new[] { "vineRight", "vineLeft" })
             {
                 BoxCollider2D hitbox = Field.Get<BoxCollider2D>(b, vine + "Hitbox");
-                hitbox.transform.SetParent(Field.Get<Animator>(b, vine).transform, false);
+                hitbox.transform.SetParent(TestGame.AnimatorOf(b, vine).transform, false);
                 hitbox.size = new Vector2(2f, 4f);
             }
         });
@@ -131,21 +114,21 @@ public class BossTests
 
         StandInHost.Frame();
         AssertBar("BLOOMFOLK MOTHER", true);
-        Animator vine = Clip(boss, "SwingDown", 1, AnimatorOf(boss, "vineRight"), AnimatorOf(boss, "vineLeft"));
+        Animator vine = Clip(boss, "SwingDown", 1, TestGame.AnimatorOf(boss, "vineRight"), TestGame.AnimatorOf(boss, "vineLeft"));
         Assert.Equal(health - 30, TestGame.Health(player));
         Assert.True(TestGame.RunUntil(() => !vine.gameObject.activeSelf, 2f));
 
         boss.GetHit(800, true, PlayerAttackType.NormalAttack);
         StandInHost.Frames(2);
-        Assert.True(AnimatorOf(boss).GetBool("Knocked"));
+        Assert.True(TestGame.AnimatorOf(boss).GetBool("Knocked"));
         StandInHost.Seconds(4f);
-        Assert.False(AnimatorOf(boss).GetBool("Knocked"));
-        Assert.Equal(800, Health(boss));
+        Assert.False(TestGame.AnimatorOf(boss).GetBool("Knocked"));
+        Assert.Equal(800, TestGame.Health(boss));
 
         Defeat(boss);
-        Assert.True(Saved().events[(int)EventName.BloomfolkMotherWin]);
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.AlrauneQueen]);
-        AssertNoExceptions();
+        Assert.True(TestGame.Saved().events[(int)EventName.BloomfolkMotherWin]);
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.AlrauneQueen]);
+        TestGame.AssertNoExceptions();
     }
 
     /// <summary>The elite's arena: 10 units either side of its spawn, a slash box that reaches the player.</summary>
@@ -167,21 +150,21 @@ public class BossTests
 
         StandInHost.Frame();
         AssertBar("NOCTIDE ELITE", true);
-        Clip(boss, "DoubleSlash", 3, AnimatorOf(boss));
+        Clip(boss, "DoubleSlash", 3, TestGame.AnimatorOf(boss));
         Assert.Equal(health - 20, TestGame.Health(player));
-        Assert.False(AnimatorOf(boss).gameObject.activeSelf);
+        Assert.False(TestGame.AnimatorOf(boss).gameObject.activeSelf);
 
         boss.GetHit(350, true, PlayerAttackType.NormalAttack);
         StandInHost.Frames(2);
-        Assert.True(AnimatorOf(boss).GetBool("Knocked"));
+        Assert.True(TestGame.AnimatorOf(boss).GetBool("Knocked"));
         StandInHost.Seconds(4f);
-        Assert.Equal(350, Health(boss));
+        Assert.Equal(350, TestGame.Health(boss));
         Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
 
         Defeat(boss, 0f);
-        Assert.True(AnimatorOf(boss).GetBool("Knocked"));
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.NoctideElite]);
-        AssertNoExceptions();
+        Assert.True(TestGame.AnimatorOf(boss).GetBool("Knocked"));
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.NoctideElite]);
+        TestGame.AssertNoExceptions();
     }
 
     /// <summary>
@@ -228,19 +211,19 @@ public class BossTests
 
         StandInHost.Frame();
         AssertBar("GOLEM ADMINISTRATOR", true);
-        Clip(boss, "Attack", 0, AnimatorOf(boss, "cannon1Animator"), AnimatorOf(boss, "cannon2Animator"));
+        Clip(boss, "Attack", 0, TestGame.AnimatorOf(boss, "cannon1Animator"), TestGame.AnimatorOf(boss, "cannon2Animator"));
         Assert.NotEmpty(TestGame.ObjectsOf<ProjectileMovement>());
 
         foreach (GolemAdminCoolant coolant in coolants) Assert.True(coolant.GetHit(400, true, PlayerAttackType.NormalAttack));
         StandInHost.Frames(2);
-        Assert.Contains("Strip", AnimatorOf(boss).triggers);
+        Assert.Contains("Strip", TestGame.AnimatorOf(boss).triggers);
         StandInHost.Seconds(4f);
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
 
         Defeat(boss, 0f);
-        Assert.True(AnimatorOf(boss).GetBool("Knocked"));
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.GolemAdmin]);
-        AssertNoExceptions();
+        Assert.True(TestGame.AnimatorOf(boss).GetBool("Knocked"));
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.GolemAdmin]);
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -255,7 +238,7 @@ public class BossTests
 
         Assert.True(boss.GetHit(100, true, PlayerAttackType.NormalAttack));
         StandInHost.Frame();
-        Assert.Equal(500, Health(boss));
+        Assert.Equal(500, TestGame.Health(boss));
         Assert.Contains("sound: metalHitSound", StandInHost.TakeReports());
 
         coolants[0].GetHit(400, true, PlayerAttackType.NormalAttack);
@@ -266,15 +249,15 @@ public class BossTests
         Assert.Equal(1, Field.Get<int>(boss, "phase"));
         boss.GetHit(100, true, PlayerAttackType.NormalAttack);
         StandInHost.Frame();
-        Assert.Equal(500, Health(boss));
+        Assert.Equal(500, TestGame.Health(boss));
 
         coolants[2].GetHit(400, true, PlayerAttackType.NormalAttack);
         StandInHost.Seconds(4.1f);
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
         boss.GetHit(100, true, PlayerAttackType.NormalAttack);
         StandInHost.Frame();
-        Assert.Equal(400, Health(boss));
-        AssertNoExceptions();
+        Assert.Equal(400, TestGame.Health(boss));
+        TestGame.AssertNoExceptions();
     }
 
     /// <summary>One of the bosses with a second phase (0 armour, 1 queen, 2 elite), in its room.</summary>
@@ -303,12 +286,12 @@ public class BossTests
             boss.GetHit(5000, true, PlayerAttackType.NormalAttack);
             StandInHost.Seconds(8f);
 
-            Assert.Equal(healthMax[which], Health(boss));
+            Assert.Equal(healthMax[which], TestGame.Health(boss));
             Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
             AssertBar(null, true);
-            Assert.False(Saved().enemyRooms[(int)rooms[which]]);
-            Assert.False(Saved().events[(int)EventName.AnimatedArmorWin] || Saved().events[(int)EventName.BloomfolkMotherWin]);
-            AssertNoExceptions();
+            Assert.False(TestGame.Saved().enemyRooms[(int)rooms[which]]);
+            Assert.False(TestGame.Saved().events[(int)EventName.AnimatedArmorWin] || TestGame.Saved().events[(int)EventName.BloomfolkMotherWin]);
+            TestGame.AssertNoExceptions();
         }
     }
 
@@ -333,6 +316,6 @@ public class BossTests
         Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
         Assert.False(boss.gameObject.activeSelf);
         AssertBar(null, false);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 }

@@ -107,20 +107,14 @@ public class BossTests2
         return child;
     }
 
-    private static T Ui<T>(string name) where T : Component
-    {
-        foreach (T ui in player.GetComponentsInChildren<T>()) if (ui.name == name) return ui;
-        return null;
-    }
-
     private static bool BarShows(string name)
     {
-        return Ui<Text>("BossName").enabled && Ui<Text>("BossName").text == name && Ui<Image>("BossHealthFill").enabled;
+        return TestGame.UI<Text>(player, "BossName").enabled && TestGame.UI<Text>(player, "BossName").text == name && TestGame.UI<Image>(player, "BossHealthFill").enabled;
     }
 
     private static void AssertFightOver()
     {
-        Assert.False(Ui<Text>("BossName").enabled || Ui<Image>("BossHealthFill").enabled || Ui<Image>("BossHealthFrame").enabled);
+        Assert.False(TestGame.UI<Text>(player, "BossName").enabled || TestGame.UI<Image>(player, "BossHealthFill").enabled || TestGame.UI<Image>(player, "BossHealthFrame").enabled);
         Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
     }
 
@@ -167,13 +161,6 @@ public class BossTests2
 
     private static int Count(List<string> reports, string line) => reports.FindAll(r => r == line).Count;
 
-    private static void AssertNoExceptions(List<string> reports)
-    {
-        Assert.DoesNotContain(reports, r => r.StartsWith("exception"));
-    }
-
-    private static SaveData Saved() => SaveDataManager.Load(0);
-
     [Fact]
     public void B5_RockPiercer_ScrollsAttacksChangesPhaseAndEndsInThePit()
     {
@@ -196,11 +183,11 @@ public class BossTests2
         StandInHost.Frame();
         AssertFightOver();
         Assert.True(TestGame.RunUntil(() => StandInHost.CurrentScene == "LevelPit", 10f));
-        Assert.Equal(AreaName.Pit, Saved().areaName);
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.RockPiercer]);
+        Assert.Equal(AreaName.Pit, TestGame.Saved().areaName);
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.RockPiercer]);
         StandInHost.Frame();
         Assert.Equal(new Vector3(0f, 30f, 0f), Scenes.Player.transform.position);
-        AssertNoExceptions(StandInHost.TakeReports());
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -220,10 +207,10 @@ public class BossTests2
         Beat(boss);
         Fight(boss, 1f);
         AssertFightOver();
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.Batholith]);
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.Batholith]);
         Fight(boss, 7f);
         Assert.True(boss.transform.position.y > 400f);
-        AssertNoExceptions(StandInHost.TakeReports());
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -246,10 +233,10 @@ public class BossTests2
         Fight(boss, 1.5f);
         AssertFightOver();
         // Knocked, and its darkness lifts.
-        Assert.True(Field.Get<Animator>(boss, "animator").GetBool("Knocked"));
+        Assert.True(TestGame.AnimatorOf(boss).GetBool("Knocked"));
         Assert.All(shadows, shadow => Assert.Equal(0f, shadow.color.a));
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.Bandersnatch]);
-        AssertNoExceptions(StandInHost.TakeReports());
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.Bandersnatch]);
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -271,8 +258,8 @@ public class BossTests2
         Fight(boss, 1.5f);
         AssertFightOver();
         Assert.True(boss.transform.position.y > y + 20f);
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.BloomfolkStalker]);
-        AssertNoExceptions(StandInHost.TakeReports());
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.BloomfolkStalker]);
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -293,10 +280,10 @@ public class BossTests2
         Beat(boss);
         StandInHost.Frame();
         AssertFightOver();
-        Assert.True(Saved().events[(int)EventName.Ending]);
+        Assert.True(TestGame.Saved().events[(int)EventName.Ending]);
         StandInHost.Frame();
-        Assert.True(Saved().enemyRooms[(int)EnemyRoomName.Deluge]);
-        AssertNoExceptions(StandInHost.TakeReports());
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.Deluge]);
+        TestGame.AssertNoExceptions();
     }
 
     private static readonly Dictionary<string, string> BossNames = new Dictionary<string, string>
@@ -317,8 +304,8 @@ public class BossTests2
         StandInHost.Seconds(5f);
         Assert.False(boss.GetHit(100, true, PlayerAttackType.NormalAttack));
         StandInHost.Frame();
-        Assert.False(Ui<Text>("BossName").enabled || EnemyRoomSystem.currentlyPlayerIsInABossFight);
-        Assert.Empty(Field.Get<Animator>(boss, "animator").triggers);
+        Assert.False(TestGame.UI<Text>(player, "BossName").enabled || EnemyRoomSystem.currentlyPlayerIsInABossFight);
+        Assert.Empty(TestGame.AnimatorOf(boss).triggers);
         List<string> reports = StandInHost.TakeReports();
         Assert.DoesNotContain(reports, r => r.StartsWith("sound") || r.StartsWith("exception"));
     }
@@ -347,7 +334,7 @@ public class BossTests2
         Assert.Equal(Field.Get<int>(boss, "healthMax"), TestGame.Health(boss));
         Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight && BarShows(BossNames[kind]));
         Assert.True(Field.Get<bool>(boss, "defeatable"));
-        AssertNoExceptions(StandInHost.TakeReports());
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -366,7 +353,7 @@ public class BossTests2
         Fight(boss, 9f);
         // The ending's own jump clip serves the ending, not the dropped attack.
         Assert.True(boss.transform.position.y > 400f);
-        AssertNoExceptions(StandInHost.TakeReports());
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -385,6 +372,6 @@ public class BossTests2
         Fight(boss, 3f);
         AssertFightOver();
         Assert.True(boss.transform.position.y > 30f);
-        AssertNoExceptions(StandInHost.TakeReports());
+        TestGame.AssertNoExceptions();
     }
 }

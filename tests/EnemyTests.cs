@@ -76,8 +76,6 @@ public class EnemyTests
         StandInHost.Frames(2);
     }
 
-    private static int CoinValue() => TestGame.ObjectsOf<MoneyMovement>().Sum(m => Field.Get<int>(m, "value"));
-
     /// <summary>Beats the enemy by GetHit: its knocked body (when it has one), the beaten effect and its money in coins.</summary>
     private static void Beat(EnemyMovementBase enemy, bool knockedBody = true)
     {
@@ -87,13 +85,8 @@ public class EnemyTests
         StandInHost.Frames(2);
         Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
         Assert.Equal(knockedBody, TestGame.ObjectsOf<EnemyKnockedMovement>().Count == 1);
-        Assert.InRange(CoinValue(), money, money + 2);
-        NoExceptions();
-    }
-
-    private static void NoExceptions()
-    {
-        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
+        Assert.InRange(TestGame.CoinValue(), money, money + 2);
+        TestGame.AssertNoExceptions();
     }
 
     //====================================================================================
@@ -137,7 +130,7 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         GoblinMaleMovement goblin = TestGame.Enemy<GoblinMaleMovement>(new Vector3(4f, 1f, 0f), e => Field.Set(e, "stone", Shot("Stone", 18f)));
-        AnimationEvent(goblin, Field.Get<Animator>(goblin, "animator"), "Attack");
+        AnimationEvent(goblin, TestGame.AnimatorOf(goblin), "Attack");
         Assert.Single(TestGame.Named("Stone(Clone)"));
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 85, 1.5f));
         Beat(goblin);
@@ -148,7 +141,7 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         GoblinFemaleMovement goblin = TestGame.Enemy<GoblinFemaleMovement>(new Vector3(3f, 1f, 0f));
-        AnimationEvent(goblin, Field.Get<Animator>(goblin, "animator"), "Attack");
+        AnimationEvent(goblin, TestGame.AnimatorOf(goblin), "Attack");
         Assert.InRange(goblin.transform.position.x, 0.5f, 1f);
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 0.3f));
         Beat(goblin);
@@ -159,7 +152,7 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         BiteTrapMovement trap = TestGame.Enemy<BiteTrapMovement>(new Vector3(0.5f, 1.5f, 0f));
-        AnimationEvent(trap, Field.Get<Animator>(trap, "animator"), "Attack");
+        AnimationEvent(trap, TestGame.AnimatorOf(trap), "Attack");
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 0.3f));
         Assert.Equal(new Vector3(0.5f, 1.5f, 0f), trap.transform.position);
         Beat(trap);
@@ -185,7 +178,7 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         Imp imp = TestGame.Enemy<Imp>(new Vector3(3f, 1f, 0f), e => Field.Set(e, "bullet", Shot("Bullet")));
-        Assert.True(TestGame.RunUntil(() => Field.Get<Animator>(imp, "animator").triggers.Contains("Attack"), 5f));
+        Assert.True(TestGame.RunUntil(() => TestGame.AnimatorOf(imp).triggers.Contains("Attack"), 5f));
         imp.SetTrigger();
         StandInHost.Frame();
         Assert.Equal(3, TestGame.Named("Bullet(Clone)").Count);
@@ -200,15 +193,15 @@ public class EnemyTests
         BloomfolkMovement bloomfolk = TestGame.Enemy<BloomfolkMovement>(new Vector3(3.5f, 1f, 0f), e =>
         {
             BoxCollider2D hitbox = Field.Get<BoxCollider2D>(e, "vineHitbox");
-            hitbox.transform.SetParent(Field.Get<Animator>(e, "vine").transform, false);
+            hitbox.transform.SetParent(TestGame.AnimatorOf(e, "vine").transform, false);
             hitbox.size = new Vector2(5f, 3f);
             Field.Set(e, "wallObject", null);
         });
         StandInHost.Frame();
         CubismModelHidden(bloomfolk, true);
         player.transform.position = new Vector3(2f, 1f, 0f);
-        AnimationEvent(bloomfolk, Field.Get<Animator>(bloomfolk, "vine"), "Swing");
-        Assert.Contains("Emerge", Field.Get<Animator>(bloomfolk, "animator").triggers);
+        AnimationEvent(bloomfolk, TestGame.AnimatorOf(bloomfolk, "vine"), "Swing");
+        Assert.Contains("Emerge", TestGame.AnimatorOf(bloomfolk).triggers);
         CubismModelHidden(bloomfolk, false);
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 75, 0.3f));
         Assert.True(player.IsKnocked());
@@ -227,7 +220,7 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         IlluvianMale illuvian = TestGame.Enemy<IlluvianMale>(new Vector3(-4f, 1f, 0f), e => Field.Set(e, "dynamite", Shot("Dynamite", 18f)));
-        AnimationEvent(illuvian, Field.Get<Animator>(illuvian, "animator"), "Attack");
+        AnimationEvent(illuvian, TestGame.AnimatorOf(illuvian), "Attack");
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 70, 1.5f));
         Beat(illuvian);
     }
@@ -247,7 +240,7 @@ public class EnemyTests
         Assert.True(away);
         Assert.True(TestGame.RunUntil(() => !away, 1f));
         Assert.Equal(2, TestGame.Named("Explosion(Clone)").Count);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -264,7 +257,7 @@ public class EnemyTests
         StandInHost.Seconds(0.2f);
         Assert.Equal(40, TestGame.Health(player));
         Assert.True(TestGame.RunUntil(() => !explosion, 1.5f));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -281,7 +274,7 @@ public class EnemyTests
         Assert.Equal(88, TestGame.Health(player));
         Assert.False(hitting);
         Assert.False(falling);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -296,7 +289,7 @@ public class EnemyTests
         Assert.Equal(75, TestGame.Health(player));
         Assert.True(wave.transform.position.x < 0f);
         Assert.Equal(0f, wave.transform.position.y);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -319,14 +312,14 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         GoblinMaleMovement goblin = TestGame.Enemy<GoblinMaleMovement>(new Vector3(4f, 1f, 0f), e => Field.Set(e, "stone", Shot("Stone", 18f)));
-        Animator animator = Field.Get<Animator>(goblin, "animator");
+        Animator animator = TestGame.AnimatorOf(goblin);
         AnimationEventInterface relay = animator.gameObject.AddComponent<AnimationEventInterface>();
         Field.Set(relay, "enemyMovementBase", goblin);
         Assert.True(TestGame.RunUntil(() => animator.triggers.Contains("Attack"), 2f));
         typeof(AnimationEventInterface).GetMethod("SetTrigger", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(relay, null);
         StandInHost.Frames(2);
         Assert.Single(TestGame.Named("Stone(Clone)"));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     //====================================================================================
@@ -344,7 +337,7 @@ public class EnemyTests
         StandInHost.Seconds(0.2f);
         Assert.True(enemy.transform.position.x < 2.95f);
         Assert.Equal(100, TestGame.Health(enemy));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -365,7 +358,7 @@ public class EnemyTests
             }
             Assert.Equal(100 - 20 * swing, TestGame.Health(player));
         }
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -383,7 +376,7 @@ public class EnemyTests
         enemy.SpawnRedWarningEffect(enemy.transform);
         List<GameObject> warnings = TestGame.Named("RedWarning").FindAll(w => w.transform.parent == enemy.transform);
         Assert.Equal(2, warnings.Count);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -396,7 +389,7 @@ public class EnemyTests
         StandInHost.Seconds(2f);
         Assert.InRange(goblin.transform.position.x, 5.3f, 5.6f);
         Assert.InRange(goblin.transform.position.y, 4f, 4.05f);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -413,7 +406,7 @@ public class EnemyTests
         StandInHost.Frames(2);
         Assert.Same(player, Field.Get<PlayerMovement>(behindWall, "player"));
         Assert.Equal(State.Fighting, Field.Get<State>(behindWall, "state"));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -428,7 +421,7 @@ public class EnemyTests
         StandInHost.Seconds(0.2f);
         Assert.Empty(TestGame.Named("Bomb(Clone)"));
         Assert.Single(TestGame.Named("Explosion(Clone)"));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -441,7 +434,7 @@ public class EnemyTests
         StandInHost.Seconds(0.3f);
         Assert.Equal(85, TestGame.Health(enemy));
         Assert.Equal(100, TestGame.Health(player));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -463,7 +456,7 @@ public class EnemyTests
         player.transform.position += Vector3.right * 2f;
         Assert.True(TestGame.RunUntil(() => !shot, 1f));
         Assert.Equal(100, TestGame.Health(player));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -478,6 +471,6 @@ public class EnemyTests
         List<MoneyMovement> coins = TestGame.ObjectsOf<MoneyMovement>();
         Assert.Equal(new[] { 3, 10, 50 }, coins.Select(c => Field.Get<int>(c, "value")).OrderBy(v => v));
         Assert.Equal(new[] { 0.5f, 1f, 1.5f }, coins.Select(c => c.transform.localScale.x).OrderBy(s => s));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 }

@@ -21,12 +21,10 @@ public class EnemyTests2
         go.AddComponent<EnemyKnockedMovement>();
     }));
 
-    private static Animator AnimatorOf(EnemyMovementBase enemy) => Field.Get<Animator>(enemy, "animator");
-
     /// <summary>Runs frames until the animator got one of the triggers (after those already answered), then sends the clip's event.</summary>
     private string Event(EnemyMovementBase enemy, params string[] names)
     {
-        List<string> triggers = AnimatorOf(enemy).triggers;
+        List<string> triggers = TestGame.AnimatorOf(enemy).triggers;
         int Found() => triggers.FindIndex(triggersSeen, t => System.Array.IndexOf(names, t) >= 0);
         Assert.True(TestGame.RunUntil(() => Found() >= 0, 5f), "no trigger " + string.Join("/", names));
         triggersSeen = Found() + 1;
@@ -53,20 +51,8 @@ public class EnemyTests2
         Assert.True(enemy == null);
         Assert.Single(TestGame.ObjectsOf<EnemyKnockedMovement>());
         Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
-        Assert.InRange(CoinValue(), money, money + 2);
-        AssertNoExceptions();
-    }
-
-    private static int CoinValue()
-    {
-        int value = 0;
-        foreach (MoneyMovement coin in TestGame.ObjectsOf<MoneyMovement>()) value += Field.Get<int>(coin, "value");
-        return value;
-    }
-
-    private static void AssertNoExceptions()
-    {
-        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
+        Assert.InRange(TestGame.CoinValue(), money, money + 2);
+        TestGame.AssertNoExceptions();
     }
 
     private static State StateOf(EnemyMovementBase enemy) => Field.Get<State>(enemy, "state");
@@ -198,11 +184,11 @@ public class EnemyTests2
         int money = Field.Get<int>(enemy, "money");
         Assert.True(enemy.GetHit(1000, true, PlayerAttackType.NormalAttack));
         StandInHost.Frames(2);
-        Assert.True(AnimatorOf(enemy).GetBool("Knocked"));
+        Assert.True(TestGame.AnimatorOf(enemy).GetBool("Knocked"));
         Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
-        Assert.InRange(CoinValue(), money, money + 2);
+        Assert.InRange(TestGame.CoinValue(), money, money + 2);
         Assert.True(TestGame.RunUntil(() => enemy == null, 5.1f));
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -288,14 +274,14 @@ public class EnemyTests2
         });
 
         StandInHost.Seconds(3f);
-        Assert.Empty(AnimatorOf(enemy).triggers);
+        Assert.Empty(TestGame.AnimatorOf(enemy).triggers);
         Assert.False(Field.Get<LineRenderer>(enemy, "lineRenderer").gameObject.activeSelf);
         Object.Destroy(block);
         StandInHost.Seconds(0.9f);
-        Assert.Empty(AnimatorOf(enemy).triggers);
+        Assert.Empty(TestGame.AnimatorOf(enemy).triggers);
         Assert.True(Field.Get<LineRenderer>(enemy, "lineRenderer").gameObject.activeSelf);
-        Assert.True(TestGame.RunUntil(() => AnimatorOf(enemy).triggers.Contains("Attack"), 1.2f));
-        AssertNoExceptions();
+        Assert.True(TestGame.RunUntil(() => TestGame.AnimatorOf(enemy).triggers.Contains("Attack"), 1.2f));
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -320,7 +306,7 @@ public class EnemyTests2
         Assert.True(Vector2.Angle(first + second, player.transform.position - bullets[0].transform.position) < 2f);
         Assert.All(bullets, b => Assert.Equal(10, Field.Get<int>(b, "damage")));
         Assert.Equal(1f, Field.Get<CubismModel>(enemy, "model").Parameters[14].Value);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -347,6 +333,6 @@ public class EnemyTests2
         TitleScreenSystem.sfw = false;
         Assert.Equal(1f, model.Parameters[4].Value);
         Assert.Equal(1f, model.Parameters[5].Value);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 }

@@ -9,11 +9,6 @@ using Xunit;
 /// </summary>
 public class LevelObjectTests
 {
-    private static void AssertNoExceptions()
-    {
-        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
-    }
-
     private static void CameraAt(float x, float y)
     {
         Vector3 camera = Camera.main.transform.position;
@@ -77,8 +72,8 @@ public class LevelObjectTests
         StandInHost.Frames(2);
         Assert.Equal("LevelDeepForest", StandInHost.CurrentScene);
         Assert.Equal(new Vector3(-30f, 2f, 0f), Scenes.Player.transform.position);
-        Assert.Equal(AreaName.DeepForest, SaveDataManager.Load(0).areaName);
-        AssertNoExceptions();
+        Assert.Equal(AreaName.DeepForest, TestGame.Saved().areaName);
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -99,7 +94,7 @@ public class LevelObjectTests
         StandInHost.Frames(2);
         Assert.Equal("LevelPit", StandInHost.CurrentScene);
         Assert.Equal(new Vector3(0f, 30f, 0f), Scenes.Player.transform.position);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -120,7 +115,7 @@ public class LevelObjectTests
         CameraAt(-12f, 6f);
         Walk(player, 3f);
         CameraAt(3f, 1f);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     /// <summary>A room over x 5..15 holding the given enemies.</summary>
@@ -151,21 +146,21 @@ public class LevelObjectTests
         StandInHost.Frame();
         Assert.True(slime.gameObject.activeSelf);
         Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
-        Assert.True(TestGame.RunUntil(() => Field.Get<Animator>(armor, "animator").triggers.Contains("Activate"), 2.5f));
+        Assert.True(TestGame.RunUntil(() => TestGame.AnimatorOf(armor).triggers.Contains("Activate"), 2.5f));
 
         Assert.True(slime.GetHit(100, true, PlayerAttackType.NormalAttack));
         StandInHost.Frames(3);
         Assert.False(player.IsEnemyRoomCleared(EnemyRoomName.Hollow2));
         armor.Defeated();
         StandInHost.Frame();
-        Assert.True(SaveDataManager.Load(0).enemyRooms[(int)EnemyRoomName.Hollow2]);
+        Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.Hollow2]);
 
         player = TestGame.Level("LevelHollow");
         slime = TestGame.Enemy<SlimeMovement>(new Vector3(12f, 1f, 0f));
         Room(EnemyRoomName.Hollow2, slime);
         Walk(player, 10f);
         Assert.False(slime.gameObject.activeSelf);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     /// <summary>A breakable wall of the given kind ("Normal", "KineticBlast" or "PowerStrike") at x 3.</summary>
@@ -192,13 +187,13 @@ public class LevelObjectTests
         StandInHost.Frames(2);
         Assert.True(wall == null);
         Assert.NotEmpty(TestGame.Named("wallBreakEffect"));
-        Assert.True(SaveDataManager.Load(0).breakableObjects[(int)BreakableObjectName.ForestBreakableWall1]);
+        Assert.True(TestGame.Saved().breakableObjects[(int)BreakableObjectName.ForestBreakableWall1]);
 
         TestGame.Level();
         wall = Wall(BreakableObjectName.ForestBreakableWall1, "Normal");
         StandInHost.Frames(2);
         Assert.True(wall == null);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -227,7 +222,7 @@ public class LevelObjectTests
         strikeWall.GetHit(60, true, PlayerAttackType.PowerStrike);
         StandInHost.Frames(2);
         Assert.True(strikeWall == null);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     /// <summary>A PortalSpawn spell event whose target is a portal with an appear effect.</summary>
@@ -260,8 +255,8 @@ public class LevelObjectTests
         StandInHost.Frame();
         Assert.True(portal.gameObject.activeSelf);
         Assert.Single(TestGame.Named("AppearEffect"));
-        Assert.True(SaveDataManager.Load(0).spellEvents[(int)SpellEventName.PortalSpawn]);
-        AssertNoExceptions();
+        Assert.True(TestGame.Saved().spellEvents[(int)SpellEventName.PortalSpawn]);
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -278,7 +273,7 @@ public class LevelObjectTests
         spellEvent.Activate();
         StandInHost.Frame();
         Assert.Empty(TestGame.Named("AppearEffect"));
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -313,7 +308,7 @@ public class LevelObjectTests
         StandInHost.Frame();
         Assert.Equal(new Vector3(5f, 2f, 0f), Scenes.Player.transform.position);
         Assert.Equal(100, TestGame.Health(Scenes.Player));
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -333,6 +328,6 @@ public class LevelObjectTests
         Assert.Equal("After", animation.currentState);
         TestGame.Press("<Keyboard>/x");
         Assert.True(TestGame.RunUntil(() => StandInHost.CurrentScene == "LevelForest", 1.3f));
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 }

@@ -5,22 +5,11 @@ using Xunit;
 /// <summary>P1-P6 of jobs.md: what enemies, bosses and level objects ask of the player, in a level scene built by the host.</summary>
 public class PlayerTests
 {
-    private static T UI<T>(PlayerMovement player, string name) where T : Component
-    {
-        foreach (T ui in player.GetComponentsInChildren<T>()) if (ui.name == name) return ui;
-        return null;
-    }
-
-    private static float Fill(PlayerMovement player, string name) => UI<Image>(player, name).rectTransform.localScale.x;
+    private static float Fill(PlayerMovement player, string name) => TestGame.UI<Image>(player, name).rectTransform.localScale.x;
 
     private static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.05f)
     {
         Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
-    }
-
-    private static void AssertNoExceptions()
-    {
-        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
     }
 
     [Fact]
@@ -45,7 +34,7 @@ public class PlayerTests
         Assert.Equal(Scenes.LoseAnimation, StandInHost.CurrentScene);
         Assert.True(LoseAnimationScreen.lost);
         Assert.Equal(AreaName.Hollow, PlayerMovement.areaLastBeen);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -62,7 +51,7 @@ public class PlayerTests
         Assert.True(TestGame.RunUntil(() => !player.IsKnocked(), 0.6f));
         Assert.False(player.GetHit(10, false, Vector2.right));
         Assert.Equal(80, TestGame.Health(player));
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -70,19 +59,19 @@ public class PlayerTests
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
-        Assert.False(UI<Image>(player, "BossHealthFrame").enabled);
+        Assert.False(TestGame.UI<Image>(player, "BossHealthFrame").enabled);
 
         player.SetBossName("ANIMATED ARMOR");
         player.SetBossHealth(100, 400);
         StandInHost.Seconds(1f);
-        Assert.True(UI<Text>(player, "BossName").enabled);
-        Assert.Equal("ANIMATED ARMOR", UI<Text>(player, "BossName").text);
-        Assert.True(UI<Image>(player, "BossHealthFrame").enabled && UI<Image>(player, "BossHealthFill").enabled);
+        Assert.True(TestGame.UI<Text>(player, "BossName").enabled);
+        Assert.Equal("ANIMATED ARMOR", TestGame.UI<Text>(player, "BossName").text);
+        Assert.True(TestGame.UI<Image>(player, "BossHealthFrame").enabled && TestGame.UI<Image>(player, "BossHealthFill").enabled);
         Assert.Equal(0.25f, Fill(player, "BossHealthFill"), 2);
 
         player.HideBossHealth();
-        Assert.False(UI<Text>(player, "BossName").enabled || UI<Image>(player, "BossHealthFrame").enabled || UI<Image>(player, "BossHealthFill").enabled);
-        AssertNoExceptions();
+        Assert.False(TestGame.UI<Text>(player, "BossName").enabled || TestGame.UI<Image>(player, "BossHealthFrame").enabled || TestGame.UI<Image>(player, "BossHealthFill").enabled);
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -109,7 +98,7 @@ public class PlayerTests
         player.UnsetFixedCameraDistance();
         StandInHost.Seconds(3f);
         Near(new Vector3(6f, 3f, -8f), camera.position);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -127,7 +116,7 @@ public class PlayerTests
         SaveData save = SaveDataManager.Load(2);
         Assert.Equal(AreaName.Mine, save.areaName);
         Assert.Equal(new Vector2(-17f, 6.5f), save.position);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -148,8 +137,8 @@ public class PlayerTests
         Assert.False(player.IsBreakableObjectBroken(BreakableObjectName.HollowBreakableWall1));
         Assert.True(player.IsSpellEventFinished(SpellEventName.PortalSpawn2));
         Assert.False(player.IsSpellEventFinished(SpellEventName.PortalSpawn));
-        Assert.True(SaveDataManager.Load(0).events[(int)EventName.Pillar]);
-        AssertNoExceptions();
+        Assert.True(TestGame.Saved().events[(int)EventName.Pillar]);
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -172,6 +161,6 @@ public class PlayerTests
         StandInHost.Frame();
         Assert.True(Field.Get<float>(plant, "angleVelocity") < -60f);
         Assert.True(Field.Get<float>(plant, "cooldown") > 0f);
-        AssertNoExceptions();
+        TestGame.AssertNoExceptions();
     }
 }

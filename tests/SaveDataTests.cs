@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -7,19 +6,10 @@ using Xunit;
 /// <summary>Job S1 of jobs.md and the save rules it rests on, through SaveDataManager.</summary>
 public class SaveDataTests
 {
-    private static string FreshSaveFolder()
-    {
-        string dir = Path.Combine(Path.GetTempPath(), "save-tests", Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-        StandInHost.Reset();
-        return dir;
-    }
-
     [Fact]
     public void S1_SlotsAndCommonSave_SavedLoadedCheckedDeleted()
     {
-        FreshSaveFolder();
+        TestGame.Fresh();
         SaveData saveData = SaveDataManager.GetInitializedSaveData();
         Assert.Equal(AreaName.Forest, saveData.areaName);
         Assert.Empty(saveData.items);
@@ -56,7 +46,7 @@ public class SaveDataTests
     [Fact]
     public void Sanitize_GrowsNullAndShortArraysAndKeepsStoredValues()
     {
-        FreshSaveFolder();
+        TestGame.Fresh();
         SaveData saveData = new SaveData();
         saveData.enemyRooms = new bool[] { false, false, false, false, false, false, false, false, false, false, true };
         saveData.abilities = new bool[] { true };
@@ -80,7 +70,7 @@ public class SaveDataTests
     [Fact]
     public void LoadCommon_ACorruptFileAnswersHasSaveFalse()
     {
-        string dir = FreshSaveFolder();
+        string dir = TestGame.Fresh();
         SaveDataManager.SaveCommon(SaveDataManager.GetInitializedSaveDataCommon());
         foreach (string file in Directory.GetFiles(dir))
         {

@@ -29,9 +29,6 @@ public class SceneryTests
 
     private static GameObject SpritePrefab(string name) => Scenes.MakePrefab(name, go => go.AddComponent<SpriteRenderer>());
 
-    private static void NoExceptions() =>
-        Assert.DoesNotContain(StandInHost.TakeReports(), r => r.StartsWith("exception"));
-
     [Fact]
     public void L5_BreakableBackgroundObject_GetBroken_DropsCollider_ShowsBrokenSprite_SpawnsEffect()
     {
@@ -56,7 +53,7 @@ public class SceneryTests
         Assert.Same(broken, vase.GetComponentInChildren<SpriteRenderer>().sprite);
         GameObject spawned = Assert.Single(TestGame.Named("BreakEffect"));
         Assert.Equal(new Vector3(3f, 1f, 0f), spawned.transform.position);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -87,7 +84,7 @@ public class SceneryTests
         Assert.Equal(1, coin.gameObject.layer);
         StandInHost.Seconds(1.1f);
         Assert.True(coin == null);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -132,7 +129,7 @@ public class SceneryTests
         Assert.InRange(p.y, 0.97f, 1.01f);
         Assert.Equal(Vector2.zero, Field.Get<Vector2>(body, "velocity"));
         Assert.Equal(1f, body.transform.localScale.x);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -207,7 +204,7 @@ public class SceneryTests
         string[] expected = { "(0.00, -2.00)", "(10.00, -1.05)", "(0.00, -0.10)", "(-10.00, -1.05)", "(0.00, 6.00)", "(10.00, 6.95)", "(0.00, 7.90)", "(-10.00, 6.95)" };
         Assert.Equal(expected.OrderBy(s => s), walls.Select(w => ((Vector2)w.transform.position).ToString()).OrderBy(s => s));
         Assert.Contains(walls, w => w.GetComponent<SpriteRenderer>().size == new Vector2(20f, 50f));
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -359,7 +356,7 @@ public class SceneryTests
             StandInHost.Frame();
         }
         Assert.True(Field.Get<float>(touchable, "angle") < Field.Get<float>(still, "angle") - 3f);
-        NoExceptions();
+        TestGame.AssertNoExceptions();
     }
 
     [Fact]

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Live2D.Cubism.Core;
 using UnityEngine;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -47,6 +49,28 @@ public static class TestGame
     }
 
     public static int Health(object character) => Field.Get<int>(character, "health");
+
+    /// <summary>The animator the enemy keeps in the named field.</summary>
+    public static Animator AnimatorOf(EnemyMovementBase enemy, string field = "animator") => Field.Get<Animator>(enemy, field);
+
+    /// <summary>The player's UI element of type T with the given name.</summary>
+    public static T UI<T>(PlayerMovement player, string name) where T : Component
+    {
+        foreach (T ui in player.GetComponentsInChildren<T>()) if (ui.name == name) return ui;
+        return null;
+    }
+
+    /// <summary>The save data in slot 0.</summary>
+    public static SaveData Saved() => SaveDataManager.Load(0);
+
+    /// <summary>What all coins in the scene are worth together.</summary>
+    public static int CoinValue() => ObjectsOf<MoneyMovement>().Sum(m => Field.Get<int>(m, "value"));
+
+    /// <summary>Asserts no exception was reported since the reports were last taken.</summary>
+    public static void AssertNoExceptions() => AssertNoExceptions(StandInHost.TakeReports());
+
+    /// <summary>Asserts none of the reports is an exception.</summary>
+    public static void AssertNoExceptions(List<string> reports) => Assert.DoesNotContain(reports, r => r.StartsWith("exception"));
 
     /// <summary>
     /// Puts an enemy of type T at the position, on layer 6 with a 1x2 box and a Live2D model child, its empty serialized fields

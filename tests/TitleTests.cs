@@ -58,7 +58,7 @@ public class TitleTests
     private void NoExceptions()
     {
         reports.AddRange(StandInHost.TakeReports());
-        Assert.DoesNotContain(reports, r => r.StartsWith("exception"));
+        TestGame.AssertNoExceptions(reports);
     }
 
     private static float Mixer(TitleScreenSystem title, string name)
