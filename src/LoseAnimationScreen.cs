@@ -288,7 +288,6 @@ public class LoseAnimationScreen : MonoBehaviour
     {
         GameObject loseAnimationObject = null;
         Vector3 loseAnimationObjectPosition = Vector3.zero;
-        // Depth and Above pick no object, so Instantiate below gets null for them.
         switch (animationName)
         {
             case EventAnimationName.Forest:
@@ -329,8 +328,10 @@ public class LoseAnimationScreen : MonoBehaviour
                 loseAnimationObjectPosition = new Vector3(1.02f, 2.75f, 0f);
                 break;
             case EventAnimationName.Depth:
+                loseAnimationObject = loseAnimationDepth;
                 break;
             case EventAnimationName.Above:
+                loseAnimationObject = loseAnimationAbove;
                 break;
             case EventAnimationName.HoodedGoblin:
                 loseAnimationObject = animationHoodedGoblin;

@@ -312,6 +312,27 @@ public class LevelObjectTests
     }
 
     [Fact]
+    public void L14_Rule_ADefeatInDepthPlaysItsAnimationAndHoldingConfirmInLoopLeaves()
+    {
+        TestGame.Fresh();
+        SaveData save = SaveDataManager.GetInitializedSaveData();
+        save.areaName = AreaName.Depth;
+        SaveDataManager.Save(save, 0);
+        SaveDataManager.LoadScene(save);
+        StandInHost.Frame();
+
+        Scenes.Player.GetHit(500, false, Vector2.right);
+        StandInHost.Frames(2);
+        Assert.Equal(EventAnimationName.Depth, LoseAnimationScreen.animationName);
+        Animator animation = TestGame.ObjectsOf<CubismModel>()[0].GetComponent<Animator>();
+        Assert.Equal("Loop", animation.currentState);
+        StandInHost.Seconds(2.1f);
+        StandInHost.SetControl("<Keyboard>/z", 1f);
+        Assert.True(TestGame.RunUntil(() => StandInHost.CurrentScene == "LevelDepth", 1.6f));
+        TestGame.AssertNoExceptions();
+    }
+
+    [Fact]
     public void L14_Rule_GalleryLeavesOnOnePressInTheAfterState()
     {
         TestGame.Fresh();
