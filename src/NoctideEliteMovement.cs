@@ -40,6 +40,9 @@ public class NoctideEliteMovement : EnemyMovementBase
     private float attackCooldown = 1.35f;
     private Color lineColor;
     private int phase = 1;
+    // The attack running and the WaitForTrigger it waits on, so that StopActions can stop them.
+    private Coroutine action;
+    private Coroutine actionTrigger;
 
     private float positionLimitRight;
     private float positionLimitLeft;
@@ -125,23 +128,23 @@ public class NoctideEliteMovement : EnemyMovementBase
                 switch (subState)
                 {
                     case SubState.DoubleSlash:
-                        StartCoroutine(DoubleSlash());
+                        action = StartCoroutine(DoubleSlash());
                         ChangeAttacks();
                         break;
                     case SubState.Spear:
-                        StartCoroutine(Spear());
+                        action = StartCoroutine(Spear());
                         ChangeAttacks();
                         break;
                     case SubState.ThrowKnife:
-                        StartCoroutine(ThrowKnife());
+                        action = StartCoroutine(ThrowKnife());
                         ChangeAttacks();
                         break;
                     case SubState.ThrowDisc:
-                        StartCoroutine(ThrowDisc());
+                        action = StartCoroutine(ThrowDisc());
                         ChangeAttacks();
                         break;
                     case SubState.ThrowSpear:
-                        StartCoroutine(ThrowSpear());
+                        action = StartCoroutine(ThrowSpear());
                         ChangeAttacks();
                         break;
                 }
@@ -199,7 +202,7 @@ public class NoctideEliteMovement : EnemyMovementBase
         StartCoroutine(HideModelForAFrame(animator.gameObject));
         Instantiate(warpEffect, transform.position, Quaternion.identity);
         animator.SetTrigger("DoubleSlash");
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         // The first lunge going right scales with the distance (at least 24); going left it is
         // always 30.
@@ -212,7 +215,7 @@ public class NoctideEliteMovement : EnemyMovementBase
         StartCoroutine(MeleeAttack(slashHitbox, 20, facingRight ? Vector2.right : -Vector2.right, true, true));
 
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         // The second slash turns toward the player again, so it punishes dodging past him.
         if (player.transform.position.x > transform.position.x)
@@ -228,7 +231,7 @@ public class NoctideEliteMovement : EnemyMovementBase
         SetSfxPlayer(swing, slashHitbox.transform.position, true, false);
         StartCoroutine(MeleeAttack(slashHitbox, 20, facingRight ? Vector2.right : -Vector2.right, true, true));
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         animator.gameObject.SetActive(false);
         Instantiate(warpEffect, transform.position, Quaternion.identity);
@@ -266,7 +269,7 @@ public class NoctideEliteMovement : EnemyMovementBase
         yield return null;
         SpawnRedWarningEffect(spearHitbox.transform);
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         //face right
         if (facingRight)
@@ -278,7 +281,7 @@ public class NoctideEliteMovement : EnemyMovementBase
         yield return StartCoroutine(MeleeAttack(spearHitbox, 20, facingRight ? Vector2.right : -Vector2.right, true, false));
 
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         animator.gameObject.SetActive(false);
         Instantiate(warpEffect, transform.position, Quaternion.identity);
@@ -316,7 +319,7 @@ public class NoctideEliteMovement : EnemyMovementBase
         StartCoroutine(HideModelForAFrame(animator.gameObject));
         animator.SetTrigger("Throw");
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         SetSfxPlayer(swing, slashHitbox.transform.position, true, false);
         for (var i = 0; i < 3; i++)
@@ -332,7 +335,7 @@ public class NoctideEliteMovement : EnemyMovementBase
         // A second small hop after the throw prolongs the time in the air.
         moveVelocity.y = 3f;
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
 
         animator.gameObject.SetActive(false);
@@ -372,14 +375,14 @@ public class NoctideEliteMovement : EnemyMovementBase
         yield return null;
         SpawnRedWarningEffect(spawnPosition);
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         SetSfxPlayer(swing, slashHitbox.transform.position, true, false);
         StartCoroutine(MoveDisc());
 
         moveVelocity.y = 3f;
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
 
         animator.gameObject.SetActive(false);
@@ -475,12 +478,12 @@ public class NoctideEliteMovement : EnemyMovementBase
         lineColor = new Color(1f, 1f, 1f, 0.35f);
         lineRenderer.startWidth = 0.04f;
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         lineRenderer.startWidth = 0.08f;
         lineColor = new Color(1f, 1f, 0f, 0.7f);
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         SetSfxPlayer(swingBig, slashHitbox.transform.position, true, false);
         GameObject obj = Instantiate(spear, spawnPosition.position, Quaternion.identity);
@@ -492,7 +495,7 @@ public class NoctideEliteMovement : EnemyMovementBase
         moveVelocity.y = 3f;
         lineVisible = false;
 
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
 
         animator.gameObject.SetActive(false);
@@ -529,7 +532,6 @@ public class NoctideEliteMovement : EnemyMovementBase
 
     IEnumerator ChangePhase()
     {
-        // StopCoroutine by name only stops coroutines that were started with that string.
         StopActions();
         active = false;
         changingPhase = true;
@@ -577,12 +579,8 @@ public class NoctideEliteMovement : EnemyMovementBase
     }
 
     void StopActions() {
-        StopCoroutine("WaitForTrigger");
-        StopCoroutine("DoubleSlash");
-        StopCoroutine("Spear");
-        StopCoroutine("ThrowKnife");
-        StopCoroutine("ThrowSpear");
-        StopCoroutine("ThrowDisc");
+        if (action != null) StopCoroutine(action);
+        if (actionTrigger != null) StopCoroutine(actionTrigger);
     }
 
 

@@ -131,9 +131,10 @@ public class BossTests
         TestGame.AssertNoExceptions();
     }
 
-    /// <summary>The elite's arena: 10 units either side of its spawn, a slash box that reaches the player.</summary>
+    /// <summary>The elite's arena: 10 units either side of its spawn, a slash box that reaches the player, knives and spears that fly.</summary>
     private static void NoctideArena(NoctideEliteMovement boss)
     {
+        foreach (string weapon in new[] { "knife", "spear" }) Field.Set(boss, weapon, Scenes.MakePrefab(weapon, go => go.AddComponent<ProjectileMovement>()));
         Field.Get<Transform>(boss, "positionLimitRightTransform").localPosition = new Vector3(10f, 0f, 0f);
         Field.Get<Transform>(boss, "positionLimitLeftTransform").localPosition = new Vector3(-10f, 0f, 0f);
         Field.Get<BoxCollider2D>(boss, "slashHitbox").size = new Vector2(3f, 2f);
@@ -164,6 +165,36 @@ public class BossTests
         Defeat(boss, 0f);
         Assert.True(TestGame.AnimatorOf(boss).GetBool("Knocked"));
         Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.NoctideElite]);
+        TestGame.AssertNoExceptions();
+    }
+
+    [Fact]
+    public void B3_Rule_TheAttackCutOffByThePhaseChangeIsDropped_AndPhaseTwoGoesOnAttacking()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        NoctideEliteMovement boss = TestGame.BossInRoom<NoctideEliteMovement>(EnemyRoomName.NoctideElite, BossPosition, NoctideArena);
+        Enter(boss);
+        // The first slash's clip is cut off by the phase change before its events.
+        Animator animator = Clip(boss, "DoubleSlash", 0, TestGame.AnimatorOf(boss));
+        int seen = animator.triggers.Count;
+        boss.GetHit(350, true, PlayerAttackType.NormalAttack);
+        StandInHost.Seconds(4.1f);
+        Assert.Equal(2, Field.Get<int>(boss, "phase"));
+
+        // Each attack of phase 2 gets its clip's events, and the next attack follows.
+        Dictionary<string, int> events = new Dictionary<string, int> { { "DoubleSlash", 3 }, { "Spear", 2 }, { "Throw", 2 }, { "ThrowSpear", 3 } };
+        for (int attack = 0; attack < 2; attack++)
+        {
+            Assert.True(TestGame.RunUntil(() => animator.triggers.Count > seen, 3f));
+            StandInHost.Frame();
+            for (int i = 0; i < events[animator.triggers[seen]]; i++)
+            {
+                boss.SetTrigger();
+                StandInHost.Frames(15);
+            }
+            seen++;
+        }
         TestGame.AssertNoExceptions();
     }
 
