@@ -25,6 +25,9 @@ public class Batholith : EnemyMovementBase {
 
     private int phase = 1;
     private bool changingPhase;
+    // The attack running and the WaitForTrigger it waits on, so that StopActions can stop them.
+    private Coroutine action;
+    private Coroutine actionTrigger;
 
     private float attackCooldown = 0.5f;
     private float attackDistance = 3f;
@@ -58,7 +61,6 @@ public class Batholith : EnemyMovementBase {
             // change instead of a defeat. The changingPhase check stops the coroutine from being
             // started again on later frames while health is still zero.
             if (health <= 0 && phase == 1 && !changingPhase) {
-                StopActions();
                 StartCoroutine(ChangePhase());
             }
 
@@ -81,19 +83,19 @@ public class Batholith : EnemyMovementBase {
                         StartCoroutine(Jump());
                         break;
                     case SubState.Attack:
-                        StartCoroutine(Attack());
+                        action = StartCoroutine(Attack());
                         break;
                     case SubState.DoubleAttack:
-                        StartCoroutine(DoubleAttack());
+                        action = StartCoroutine(DoubleAttack());
                         break;
                     case SubState.RedGroundFire:
-                        StartCoroutine(GroundFire());
+                        action = StartCoroutine(GroundFire());
                         break;
                     case SubState.HomingBullet:
-                        StartCoroutine(HomingBullets());
+                        action = StartCoroutine(HomingBullets());
                         break;
                     case SubState.RedGroundFireAll:
-                        StartCoroutine(GroundFireAll());
+                        action = StartCoroutine(GroundFireAll());
                         break;
                 }
             }
@@ -221,7 +223,7 @@ public class Batholith : EnemyMovementBase {
         inAction = true;
 
         animator.SetTrigger("Attack1");
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
         StartCoroutine(MoveForward(facingRight));
         SetSfxPlayer(swingSound, attackHitbox.transform.position);
         StartCoroutine(MeleeAttack(attackHitbox, 20, facingRight ? Vector2.right : -Vector2.right, true, true));
@@ -232,7 +234,7 @@ public class Batholith : EnemyMovementBase {
         inAction = true;
 
         animator.SetTrigger("Attack1");
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
         if (facingRight) {
             // Adds 10 to the horizontal velocity toward the player for the lunge. The arena-bound
             // clamp in Update still applies.
@@ -246,7 +248,7 @@ public class Batholith : EnemyMovementBase {
         // The second swing waits for the next animation trigger, so its timing comes from the
         // Attack2 clip.
         animator.SetTrigger("Attack2");
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
         StartCoroutine(MeleeAttack(attackHitbox, 20, facingRight ? Vector2.right : -Vector2.right, true, true));
 
         yield return new WaitForSeconds(attackCooldown);
@@ -281,7 +283,7 @@ public class Batholith : EnemyMovementBase {
         animator.SetTrigger("ChargeShort");
         SetSfxPlayer(whiteWarningSound, spawnPosition.position);
         Instantiate(whiteWarning, spawnPosition.position, Quaternion.identity);
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
         SetSfxPlayer(shootSound, transform.position);
         // Fires three shots at -25°, 0° and +25° from the boss's up vector. Their activation times
         // are 0.75 s, 1 s and 1.25 s, so they home in one after another.
@@ -304,7 +306,7 @@ public class Batholith : EnemyMovementBase {
 
         animator.SetTrigger("ChargeLong");
         SpawnRedWarningEffect(spawnPosition);
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
         // Phase 2 sends three fire trails 0.2 s apart, each aimed from the player's position at
         // its own start.
         if (phase == 1) {
@@ -372,7 +374,7 @@ public class Batholith : EnemyMovementBase {
 
         animator.SetTrigger("ChargeLong");
         SpawnRedWarningEffect(spawnPosition);
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
         SetSfxPlayer(shootSound, transform.position);
         Vector3 firePosition1 = spawnPosition.position;
         Vector3 firePosition2 = spawnPosition.position;
@@ -465,6 +467,7 @@ public class Batholith : EnemyMovementBase {
     /// boss returns at full health with a shorter cooldown and can now be defeated.
     /// </summary>
     private IEnumerator ChangePhase() {
+        StopActions();
         active = false;
         changingPhase = true;
         gravity = 18f;
@@ -483,7 +486,8 @@ public class Batholith : EnemyMovementBase {
         active = true;
     }
     private void StopActions() {
-        StopAllCoroutines();
+        if (action != null) StopCoroutine(action);
+        if (actionTrigger != null) StopCoroutine(actionTrigger);
     }
     public override void Defeated() {
         StopActions();

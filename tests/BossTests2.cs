@@ -357,6 +357,23 @@ public class BossTests2
     }
 
     [Fact]
+    public void B6_Rule_BeatenDuringAGroundFireTrail_TheTrailStillErupts()
+    {
+        Batholith boss = (Batholith)Place("Batholith");
+        Enter();
+        // In phase 1 only the ground fire charges long; on its event a fire marker runs at the player.
+        Assert.Contains("ChargeLong", Fight(boss, 30f, null, seen => seen.Contains("ChargeLong")));
+        Fight(boss, 1f, null, seen => TestGame.Named("fireMarker").Count > 0);
+        Assert.Single(TestGame.Named("fireMarker"));
+        Beat(boss);
+        Fight(boss, 2f);
+        Assert.Empty(TestGame.Named("fireMarker"));
+        Fight(boss, 2.5f);
+        Assert.Equal(2, Field.Get<int>(boss, "phase"));
+        TestGame.AssertNoExceptions();
+    }
+
+    [Fact]
     public void B8_Rule_BeatenWhileHidingToMove_TheStalkerStaysHidden()
     {
         BloomfolkStalker boss = (BloomfolkStalker)Place("BloomfolkStalker");
