@@ -62,7 +62,7 @@ public class MoneyMovement : MonoBehaviour
                 {
                     velocity.y *= -0.7f;
                 }
-                else
+                else if (velocity.y <= 0f)
                 {
                     velocity.y *= 0f;
                     friction = 10f;

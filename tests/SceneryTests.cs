@@ -65,7 +65,7 @@ public class SceneryTests
         MoneyMovement coin = UnityEngine.Object.Instantiate(prefab, new Vector3(20f, 3f, 0f), Quaternion.identity).GetComponent<MoneyMovement>();
         coin.SetValue(10);
 
-        StandInHost.Seconds(3f);
+        StandInHost.Seconds(8f);
         Vector3 rest = coin.transform.position;
         StandInHost.Seconds(0.5f);
         Assert.Equal(rest, coin.transform.position);
@@ -85,6 +85,31 @@ public class SceneryTests
         StandInHost.Seconds(1.1f);
         Assert.True(coin == null);
         TestGame.AssertNoExceptions();
+    }
+
+    [Fact]
+    public void L7_Rule_ACoinDroppedFromAHeightBouncesUpBeforeItRests()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        GameObject prefab = Addressables.LoadAssetAsync<GameObject>("Assets/Prefabs/Money.prefab").WaitForCompletion();
+        List<MoneyMovement> coins = new List<MoneyMovement>();
+        for (int i = 0; i < 4; i++) coins.Add(UnityEngine.Object.Instantiate(prefab, new Vector3(3f * i, 2f + 0.5f * i, 0f), Quaternion.identity).GetComponent<MoneyMovement>());
+        StandInHost.Frame();
+        foreach (MoneyMovement coin in coins) Field.Set(coin, "velocity", Vector2.zero);
+
+        // Once down at the ground, each rises half a unit or more again.
+        float[] peak = new float[4];
+        for (int frame = 0; frame < 120; frame++)
+        {
+            StandInHost.Frame();
+            for (int i = 0; i < 4; i++)
+            {
+                float y = coins[i].transform.position.y;
+                if (y < 0.2f || peak[i] > 0f) peak[i] = Mathf.Max(peak[i], y);
+            }
+        }
+        Assert.All(peak, p => Assert.True(p > 0.5f));
     }
 
     [Fact]
