@@ -302,8 +302,6 @@ namespace UnityEngine.InputSystem.Utilities
             this.array = array;
         }
 
-        public int Count => array?.Length ?? 0;
-
         public TValue this[int index] => array[index];
     }
 }

@@ -49,8 +49,6 @@ namespace Live2D.Cubism.Framework
 
     public enum CubismParameterBlendMode
     {
-        Override,
-        Additive,
         Multiply
     }
 
@@ -60,12 +58,6 @@ namespace Live2D.Cubism.Framework
         {
             switch (mode)
             {
-                case CubismParameterBlendMode.Override:
-                    parameter.Value = value;
-                    break;
-                case CubismParameterBlendMode.Additive:
-                    parameter.Value += value;
-                    break;
                 case CubismParameterBlendMode.Multiply:
                     parameter.Value *= value;
                     break;

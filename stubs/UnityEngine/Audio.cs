@@ -10,10 +10,6 @@ namespace UnityEngine
     {
         public float length { get; set; }
 
-        public AudioClip()
-        {
-        }
-
         public AudioClip(string name)
         {
             this.name = name;

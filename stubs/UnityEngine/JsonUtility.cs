@@ -12,25 +12,20 @@ namespace UnityEngine
     /// <summary>
     /// Writes and reads the fields Unity serializes: public instance fields and non-public ones
     /// marked [SerializeField], never properties, static, readonly or [NonSerialized] fields.
-    /// Enums are written as ints; nested [Serializable] classes and structs, arrays and List&lt;T&gt;
-    /// of those are written out. A null string is written as "", a null array or list as [], a null
-    /// nested class as its default instance, as Unity does. Invalid JSON throws ArgumentException.
+    /// Only the field types the saves hold: bool, int, float, enums (written as ints), nested structs
+    /// and classes (Vector2), and arrays and List&lt;T&gt; of those. A null array or list is written
+    /// as [], a null nested class as its default instance, as Unity does. Invalid JSON throws
+    /// ArgumentException.
     /// </summary>
     public static class JsonUtility
     {
         public static string ToJson(object obj)
         {
-            return ToJson(obj, false);
-        }
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
             if (obj == null)
             {
                 return "";
             }
-            JsonNode node = WriteObject(obj, obj.GetType());
-            return node.ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint, IndentSize = 4 });
+            return WriteObject(obj, obj.GetType()).ToJsonString();
         }
 
         public static T FromJson<T>(string json)
@@ -81,10 +76,6 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (!IsSupported(field.FieldType))
-                    {
-                        continue;
-                    }
                     yield return field;
                 }
             }
@@ -92,33 +83,12 @@ namespace UnityEngine
 
         private static bool IsPrimitive(Type type)
         {
-            return type.IsEnum || type == typeof(string) || type == typeof(bool) || type == typeof(char)
-                || type == typeof(byte) || type == typeof(sbyte) || type == typeof(short) || type == typeof(ushort)
-                || type == typeof(int) || type == typeof(uint) || type == typeof(long) || type == typeof(ulong)
-                || type == typeof(float) || type == typeof(double);
-        }
-
-        // Unity's own structs (Vector2, Color, ...) serialize like [Serializable] ones.
-        private static bool IsNested(Type type)
-        {
-            if (IsPrimitive(type) || type.IsPrimitive || type.IsArray || type.IsInterface || type.IsAbstract || type.IsPointer)
-            {
-                return false;
-            }
-            if (typeof(Object).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type))
-            {
-                return false;
-            }
-            if (type.IsGenericType)
-            {
-                return false;
-            }
-            return type.IsDefined(typeof(SerializableAttribute), false) || (type.IsValueType && type.Assembly == typeof(JsonUtility).Assembly);
+            return type.IsEnum || type == typeof(bool) || type == typeof(int) || type == typeof(float);
         }
 
         private static Type ElementType(Type type)
         {
-            if (type.IsArray && type.GetArrayRank() == 1)
+            if (type.IsArray)
             {
                 return type.GetElementType();
             }
@@ -129,22 +99,8 @@ namespace UnityEngine
             return null;
         }
 
-        private static bool IsSupported(Type type)
-        {
-            Type element = ElementType(type);
-            if (element != null)
-            {
-                return ElementType(element) == null && (IsPrimitive(element) || IsNested(element));
-            }
-            return IsPrimitive(type) || IsNested(type);
-        }
-
         private static object CreateInstance(Type type)
         {
-            if (type == typeof(string))
-            {
-                return "";
-            }
             return Activator.CreateInstance(type, true);
         }
 
@@ -173,33 +129,13 @@ namespace UnityEngine
                 }
                 return array;
             }
-            if (type.IsEnum)
-            {
-                return JsonValue.Create(Convert.ToInt64(value, CultureInfo.InvariantCulture));
-            }
-            if (type == typeof(string))
-            {
-                return JsonValue.Create((string)value ?? "");
-            }
             if (type == typeof(bool))
             {
                 return JsonValue.Create((bool)value);
             }
-            if (type == typeof(char))
-            {
-                return JsonValue.Create((int)(char)value);
-            }
             if (type == typeof(float))
             {
                 return JsonValue.Create((float)value);
-            }
-            if (type == typeof(double))
-            {
-                return JsonValue.Create((double)value);
-            }
-            if (type == typeof(ulong))
-            {
-                return JsonValue.Create((ulong)value);
             }
             if (IsPrimitive(type))
             {
@@ -264,7 +200,7 @@ namespace UnityEngine
                 }
                 return true;
             }
-            if (IsNested(type))
+            if (!IsPrimitive(type))
             {
                 if (node is not JsonObject nestedObject)
                 {
@@ -280,15 +216,6 @@ namespace UnityEngine
                 return false;
             }
             JsonElement jsonElement = jsonValue.GetValue<JsonElement>();
-            if (type == typeof(string))
-            {
-                if (jsonElement.ValueKind != JsonValueKind.String)
-                {
-                    return false;
-                }
-                value = jsonElement.GetString();
-                return true;
-            }
             if (type == typeof(bool))
             {
                 if (jsonElement.ValueKind != JsonValueKind.True && jsonElement.ValueKind != JsonValueKind.False)
@@ -302,25 +229,15 @@ namespace UnityEngine
             {
                 return false;
             }
-            if (type == typeof(float) || type == typeof(double))
+            if (type == typeof(float))
             {
-                value = Convert.ChangeType(jsonElement.GetDouble(), type, CultureInfo.InvariantCulture);
-                return true;
-            }
-            if (type == typeof(ulong) && jsonElement.TryGetUInt64(out ulong unsignedLong))
-            {
-                value = unsignedLong;
+                value = (float)jsonElement.GetDouble();
                 return true;
             }
             long number = jsonElement.TryGetInt64(out long whole) ? whole : (long)jsonElement.GetDouble();
             if (type.IsEnum)
             {
                 value = Enum.ToObject(type, number);
-                return true;
-            }
-            if (type == typeof(char))
-            {
-                value = (char)number;
                 return true;
             }
             value = Convert.ChangeType(number, type, CultureInfo.InvariantCulture);

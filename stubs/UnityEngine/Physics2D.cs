@@ -214,7 +214,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
+    public enum RigidbodyType2D { Dynamic, Static }
 
     public class Rigidbody2D : Component
     {

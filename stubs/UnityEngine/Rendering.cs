@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine (Unity engine): renderers, sprites, meshes, materials, particle systems, canvas and camera. Not Unity's code.
 // Nothing is drawn: each type keeps what it is given so that it can be read back.
 // Stand-in extras (not in Unity): public parameterless constructors for Material, Sprite and Texture;
-// MaterialPropertyBlock getters read back any value set; Sprite's texture, vertices, triangles and uv
-// can be set (a new Sprite is a 1x1 quad centred on its pivot).
+// MaterialPropertyBlock getters read back any value set; Sprite's texture can be set (a new Sprite is
+// a 1x1 quad centred on its pivot).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -61,7 +61,6 @@ namespace UnityEngine
     public enum SpriteDrawMode
     {
         Simple,
-        Sliced,
         Tiled
     }
 
@@ -171,12 +170,12 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; set; }
-        public Vector2[] vertices { get; set; } =
+        public Vector2[] vertices { get; } =
         {
             new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(-0.5f, 0.5f), new Vector2(0.5f, 0.5f)
         };
-        public ushort[] triangles { get; set; } = { 0, 2, 1, 2, 3, 1 };
-        public Vector2[] uv { get; set; } =
+        public ushort[] triangles { get; } = { 0, 2, 1, 2, 3, 1 };
+        public Vector2[] uv { get; } =
         {
             new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f)
         };
