@@ -20,9 +20,6 @@ public static class Scenes
     /// <summary>The canvases the builders made; the printout reads its texts from them.</summary>
     public static readonly List<Canvas> Canvases = new List<Canvas>();
 
-    /// <summary>The ground of the last level built.</summary>
-    public static GameObject Ground { get; private set; }
-
     /// <summary>The player of the current level (the active object tagged Player), or null.</summary>
     public static PlayerMovement Player
     {
@@ -313,7 +310,6 @@ public static class Scenes
             ground.layer = 3;
             ground.transform.position = new Vector3(0f, -1f, 0f);
             ground.AddComponent<BoxCollider2D>().size = new Vector2(200f, 2f);
-            Ground = ground;
 
             GameObject cameraObject = new GameObject("Main Camera");
             cameraObject.tag = "MainCamera";
