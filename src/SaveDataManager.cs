@@ -152,7 +152,7 @@ public static class SaveDataManager
     private static int GetEnumSize<T>() where T : struct, Enum
     {
         int size = 0;
-        foreach (T value in Enum.GetValues<T>())
+        foreach (T value in Enum.GetValues(typeof(T)))
         {
             size = Math.Max(size, Convert.ToInt32(value) + 1);
         }
