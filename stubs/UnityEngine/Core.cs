@@ -113,6 +113,7 @@ namespace UnityEngine
 
         /// <summary>Stops only coroutines started by that name, as Unity does; the game starts none by name.</summary>
         public void StopCoroutine(string methodName) { }
+        public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in Engine.coroutines.ToArray()) if (c.owner == this) c.Stop();
