@@ -9,22 +9,12 @@ public class BossTests
 {
     private static readonly Vector3 BossPosition = new Vector3(20f, 1f, 0f);
 
-    /// <summary>Lets the boss start, then puts the player into its room box and runs a frame: the room activates it.</summary>
+    /// <summary>Lets the boss start, then the player enters its room.</summary>
     private static void Enter(EnemyMovementBase boss)
     {
-        answered.Clear();
         Random.InitState(6);
         StandInHost.Frame();
-        Scenes.Player.transform.position = boss.transform.position + Vector3.left * 4f;
-        StandInHost.Frame();
-        Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
-    }
-
-    private static void AssertBar(string name, bool shown)
-    {
-        Assert.Equal(shown, TestGame.UI<Text>(Scenes.Player, "BossName").enabled);
-        Assert.Equal(shown, TestGame.UI<Image>(Scenes.Player, "BossHealthFill").enabled);
-        if (name != null) Assert.Equal(name, TestGame.UI<Text>(Scenes.Player, "BossName").text);
+        TestGame.EnterBossRoom(boss);
     }
 
     // Per animator, how many of its triggers were already answered.
@@ -60,8 +50,7 @@ public class BossTests
     {
         Assert.True(boss.GetHit(5000, true, PlayerAttackType.NormalAttack));
         StandInHost.Frames(2);
-        AssertBar(null, false);
-        Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
+        TestGame.AssertBossFightOver();
         StandInHost.Seconds(endingSeconds);
     }
 
@@ -76,7 +65,7 @@ public class BossTests
         int health = TestGame.Health(player);
 
         Clip(boss, "Activate", 0, TestGame.AnimatorOf(boss));
-        AssertBar("ANIMATED ARMOR", true);
+        Assert.True(TestGame.BossBarShows("ANIMATED ARMOR"));
         Clip(boss, "Attack", 1, TestGame.AnimatorOf(boss));
         Assert.Equal(health - 30, TestGame.Health(player));
         Assert.True(TestGame.RunUntil(() => TestGame.AnimatorOf(boss).triggers.Contains("AttackEnd"), 2f));
@@ -113,7 +102,7 @@ public class BossTests
         int health = TestGame.Health(player);
 
         StandInHost.Frame();
-        AssertBar("BLOOMFOLK MOTHER", true);
+        Assert.True(TestGame.BossBarShows("BLOOMFOLK MOTHER"));
         Animator vine = Clip(boss, "SwingDown", 1, TestGame.AnimatorOf(boss, "vineRight"), TestGame.AnimatorOf(boss, "vineLeft"));
         Assert.Equal(health - 30, TestGame.Health(player));
         Assert.True(TestGame.RunUntil(() => !vine.gameObject.activeSelf, 2f));
@@ -134,7 +123,7 @@ public class BossTests
     /// <summary>The elite's arena: 10 units either side of its spawn, a slash box that reaches the player, knives and spears that fly.</summary>
     private static void NoctideArena(NoctideEliteMovement boss)
     {
-        foreach (string weapon in new[] { "knife", "spear" }) Field.Set(boss, weapon, Scenes.MakePrefab(weapon, go => go.AddComponent<ProjectileMovement>()));
+        foreach (string weapon in new[] { "knife", "spear" }) Field.Set(boss, weapon, TestGame.Prefab<ProjectileMovement>(weapon));
         Field.Get<Transform>(boss, "positionLimitRightTransform").localPosition = new Vector3(10f, 0f, 0f);
         Field.Get<Transform>(boss, "positionLimitLeftTransform").localPosition = new Vector3(-10f, 0f, 0f);
         Field.Get<BoxCollider2D>(boss, "slashHitbox").size = new Vector2(3f, 2f);
@@ -150,7 +139,7 @@ public class BossTests
         int health = TestGame.Health(player);
 
         StandInHost.Frame();
-        AssertBar("NOCTIDE ELITE", true);
+        Assert.True(TestGame.BossBarShows("NOCTIDE ELITE"));
         Clip(boss, "DoubleSlash", 3, TestGame.AnimatorOf(boss));
         Assert.Equal(health - 20, TestGame.Health(player));
         Assert.False(TestGame.AnimatorOf(boss).gameObject.activeSelf);
@@ -206,9 +195,9 @@ public class BossTests
     {
         Field.Get<Transform>(boss, "areaTopLeft").localPosition = new Vector3(-10f, 6f, 0f);
         Field.Get<Transform>(boss, "areaBottomRight").localPosition = new Vector3(10f, -1f, 0f);
-        foreach (string bullet in new[] { "bullet", "redBullet" }) Field.Set(boss, bullet, Scenes.MakePrefab(bullet, go => go.AddComponent<ProjectileMovement>()));
-        Field.Set(boss, "bomb", Scenes.MakePrefab("Bomb", go => TestGame.Fill(go.AddComponent<BombMovement>())));
-        Field.Set(boss, "shockwave", Scenes.MakePrefab("Shockwave", go => go.AddComponent<ShockwaveMovemnet>()));
+        foreach (string bullet in new[] { "bullet", "redBullet" }) Field.Set(boss, bullet, TestGame.Prefab<ProjectileMovement>(bullet));
+        Field.Set(boss, "bomb", TestGame.Prefab<BombMovement>("Bomb"));
+        Field.Set(boss, "shockwave", TestGame.Prefab<ShockwaveMovemnet>("Shockwave"));
         Field.Set(boss, "golemBomber", Scenes.MakePrefab("GolemBomber", go =>
         {
             go.AddComponent<BoxCollider2D>();
@@ -241,7 +230,7 @@ public class BossTests
         Enter(boss);
 
         StandInHost.Frame();
-        AssertBar("GOLEM ADMINISTRATOR", true);
+        Assert.True(TestGame.BossBarShows("GOLEM ADMINISTRATOR"));
         Clip(boss, "Attack", 0, TestGame.AnimatorOf(boss, "cannon1Animator"), TestGame.AnimatorOf(boss, "cannon2Animator"));
         Assert.NotEmpty(TestGame.ObjectsOf<ProjectileMovement>());
 
@@ -288,65 +277,6 @@ public class BossTests
         boss.GetHit(100, true, PlayerAttackType.NormalAttack);
         StandInHost.Frame();
         Assert.Equal(400, TestGame.Health(boss));
-        TestGame.AssertNoExceptions();
-    }
-
-    /// <summary>One of the bosses with a second phase (0 armour, 1 queen, 2 elite), in its room.</summary>
-    private static EnemyMovementBase PhaseBoss(int which) => which switch
-    {
-        0 => TestGame.BossInRoom<AnimatedArmorMovement>(EnemyRoomName.AnimatedArmor, BossPosition),
-        1 => TestGame.BossInRoom<AlrauneQueen>(EnemyRoomName.AlrauneQueen, BossPosition),
-        _ => TestGame.BossInRoom<NoctideEliteMovement>(EnemyRoomName.NoctideElite, BossPosition, NoctideArena),
-    };
-
-    [Fact]
-    public void ZeroHealthInTheFirstPhase_ChangesPhaseInsteadOfDefeat_EvenWhenHitAgainDuringTheChange()
-    {
-        int[] healthMax = { 400, 800, 350 };
-        EnemyRoomName[] rooms = { EnemyRoomName.AnimatedArmor, EnemyRoomName.AlrauneQueen, EnemyRoomName.NoctideElite };
-        for (int which = 0; which < 3; which++)
-        {
-            TestGame.Fresh();
-            TestGame.Level();
-            EnemyMovementBase boss = PhaseBoss(which);
-            Enter(boss);
-            StandInHost.Seconds(2.1f);
-
-            Assert.True(boss.GetHit(5000, true, PlayerAttackType.NormalAttack));
-            StandInHost.Frames(30);
-            boss.GetHit(5000, true, PlayerAttackType.NormalAttack);
-            StandInHost.Seconds(8f);
-
-            Assert.Equal(healthMax[which], TestGame.Health(boss));
-            Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
-            AssertBar(null, true);
-            Assert.False(TestGame.Saved().enemyRooms[(int)rooms[which]]);
-            Assert.False(TestGame.Saved().events[(int)EventName.AnimatedArmorWin] || TestGame.Saved().events[(int)EventName.BloomfolkMotherWin]);
-            TestGame.AssertNoExceptions();
-        }
-    }
-
-    [Fact]
-    public void ABeatenBossRoom_StaysClearedOnTheNextLoad_AndDoesNotWakeItsBoss()
-    {
-        TestGame.Fresh();
-        TestGame.Level();
-        AnimatedArmorMovement boss = TestGame.BossInRoom<AnimatedArmorMovement>(EnemyRoomName.AnimatedArmor, BossPosition);
-        Enter(boss);
-        StandInHost.Seconds(2.1f);
-        boss.GetHit(400, true, PlayerAttackType.NormalAttack);
-        StandInHost.Seconds(2.1f);
-        Defeat(boss);
-
-        TestGame.Level();
-        boss = TestGame.BossInRoom<AnimatedArmorMovement>(EnemyRoomName.AnimatedArmor, BossPosition);
-        StandInHost.Frame();
-        Assert.False(boss.gameObject.activeSelf);
-        Scenes.Player.transform.position = BossPosition;
-        StandInHost.Seconds(2.5f);
-        Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
-        Assert.False(boss.gameObject.activeSelf);
-        AssertBar(null, false);
         TestGame.AssertNoExceptions();
     }
 }

@@ -42,7 +42,7 @@ public class BossTests2
         player = TestGame.Level(kind == "RockPiercer" ? "LevelMineBoss" : kind == "Deluge" ? "LevelAbove" : "LevelPit");
         Field.Set(player, "healthMax", 100000);
         Field.Set(player, "health", 100000);
-        GameObject shot = Scenes.MakePrefab("Shot", go => go.AddComponent<ProjectileMovement>());
+        GameObject shot = TestGame.Prefab<ProjectileMovement>("Shot");
         GameObject vine = Scenes.MakePrefab("Vine", go => new GameObject("VineActual").transform.SetParent(go.transform, false));
         GameObject needle = Scenes.MakePrefab("Needle", go => go.AddComponent<SpriteRenderer>());
         Vector3 position = new Vector3(20f, 1f, 0f);
@@ -90,32 +90,12 @@ public class BossTests2
         return boss;
     }
 
-    /// <summary>The player steps into the room's box; the room activates the boss and starts the boss fight.</summary>
-    private static void Enter()
-    {
-        Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
-        player.transform.position = new Vector3(14f, 1f, 0f);
-        StandInHost.Frame();
-        Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
-    }
-
     private static GameObject Child(Component owner, string name, Vector3 localPosition)
     {
         GameObject child = new GameObject(name);
         child.transform.SetParent(owner.transform, false);
         child.transform.localPosition = localPosition;
         return child;
-    }
-
-    private static bool BarShows(string name)
-    {
-        return TestGame.UI<Text>(player, "BossName").enabled && TestGame.UI<Text>(player, "BossName").text == name && TestGame.UI<Image>(player, "BossHealthFill").enabled;
-    }
-
-    private static void AssertFightOver()
-    {
-        Assert.False(TestGame.UI<Text>(player, "BossName").enabled || TestGame.UI<Image>(player, "BossHealthFill").enabled || TestGame.UI<Image>(player, "BossHealthFrame").enabled);
-        Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
     }
 
     /// <summary>
@@ -165,12 +145,12 @@ public class BossTests2
     public void B5_RockPiercer_ScrollsAttacksChangesPhaseAndEndsInThePit()
     {
         RockPiercer boss = (RockPiercer)Place("RockPiercer");
-        Enter();
+        TestGame.EnterBossRoom(boss);
         // The player keeps 4 left of the scrolling boss, out of its touch.
         Action keepAhead = () => player.transform.position = new Vector3(boss.transform.position.x - 4f, 1f, 0f);
         Fight(boss, 12f, keepAhead);
         List<string> reports = StandInHost.TakeReports();
-        Assert.True(BarShows("ROCK PIERCER"));
+        Assert.True(TestGame.BossBarShows("ROCK PIERCER"));
         Assert.True(boss.transform.position.x < 10f);
         // The first attack is the aimed dynamite; three more follow (arm swings, dynamite or laser).
         Assert.Contains("sound: dynamiteShootSound", reports);
@@ -181,7 +161,7 @@ public class BossTests2
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
         Beat(boss);
         StandInHost.Frame();
-        AssertFightOver();
+        TestGame.AssertBossFightOver();
         Assert.True(TestGame.RunUntil(() => StandInHost.CurrentScene == "LevelPit", 10f));
         Assert.Equal(AreaName.Pit, TestGame.Saved().areaName);
         Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.RockPiercer]);
@@ -194,9 +174,9 @@ public class BossTests2
     public void B6_Batholith_JumpsStrikesAndShootsChangesPhaseAndLeapsAway()
     {
         Batholith boss = (Batholith)Place("Batholith");
-        Enter();
+        TestGame.EnterBossRoom(boss);
         List<string> triggers = Fight(boss, 8f);
-        Assert.True(BarShows("BATHOLITH"));
+        Assert.True(TestGame.BossBarShows("BATHOLITH"));
         // Four attacks or more (jumps, swings, shots, fire), each on its clip's event.
         Assert.True(triggers.FindAll(t => Events.ContainsKey(t)).Count >= 4);
 
@@ -206,7 +186,7 @@ public class BossTests2
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
         Beat(boss);
         Fight(boss, 1f);
-        AssertFightOver();
+        TestGame.AssertBossFightOver();
         Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.Batholith]);
         Fight(boss, 7f);
         Assert.True(boss.transform.position.y > 400f);
@@ -217,9 +197,9 @@ public class BossTests2
     public void B7_Bandersnatch_DarkensClawsAndSweepsChangesPhaseAndIsKnocked()
     {
         Bandersnatch boss = (Bandersnatch)Place("Bandersnatch");
-        Enter();
+        TestGame.EnterBossRoom(boss);
         List<string> triggers = Fight(boss, 8f);
-        Assert.True(BarShows("BANDERSNATCH"));
+        Assert.True(TestGame.BossBarShows("BANDERSNATCH"));
         SpriteRenderer[] shadows = { Field.Get<SpriteRenderer>(boss, "shadowOverlay"), Field.Get<SpriteRenderer>(boss, "shadowBack") };
         Assert.All(shadows, shadow => Assert.Equal(1f, shadow.color.a));
         // The first attack is a claw, which always lands (25); tail sweeps follow in the 8 s.
@@ -231,7 +211,7 @@ public class BossTests2
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
         Beat(boss);
         Fight(boss, 1.5f);
-        AssertFightOver();
+        TestGame.AssertBossFightOver();
         // Knocked, and its darkness lifts.
         Assert.True(TestGame.AnimatorOf(boss).GetBool("Knocked"));
         Assert.All(shadows, shadow => Assert.Equal(0f, shadow.color.a));
@@ -243,10 +223,10 @@ public class BossTests2
     public void B8_BloomfolkStalker_StrikesVinesChangesPhaseAndHides()
     {
         BloomfolkStalker boss = (BloomfolkStalker)Place("BloomfolkStalker");
-        Enter();
+        TestGame.EnterBossRoom(boss);
         Fight(boss, 8f);
         List<string> reports = StandInHost.TakeReports();
-        Assert.True(BarShows("BLOOMFOLK STALKER"));
+        Assert.True(TestGame.BossBarShows("BLOOMFOLK STALKER"));
         // The first attack is five vines at random spots, each striking 1 s after its rustle.
         Assert.True(Count(reports, "sound: strikeSound") >= 5);
 
@@ -256,7 +236,7 @@ public class BossTests2
         Beat(boss);
         float y = boss.transform.position.y;
         Fight(boss, 1.5f);
-        AssertFightOver();
+        TestGame.AssertBossFightOver();
         Assert.True(boss.transform.position.y > y + 20f);
         Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.BloomfolkStalker]);
         TestGame.AssertNoExceptions();
@@ -266,10 +246,10 @@ public class BossTests2
     public void B9_Deluge_WarpsAndShootsChangesPhaseAndStartsTheEnding()
     {
         Deluge boss = (Deluge)Place("Deluge");
-        Enter();
+        TestGame.EnterBossRoom(boss);
         Fight(boss, 10f);
         List<string> reports = StandInHost.TakeReports();
-        Assert.True(BarShows("THE DELUGE"));
+        Assert.True(TestGame.BossBarShows("THE DELUGE"));
         // The first attack is the needles, the last five aimed at the player (30); warps come before each attack.
         Assert.True(TestGame.Health(player) <= 100000 - 30);
         Assert.True(Count(reports, "sound: warpSound") >= 2);
@@ -279,7 +259,7 @@ public class BossTests2
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
         Beat(boss);
         StandInHost.Frame();
-        AssertFightOver();
+        TestGame.AssertBossFightOver();
         Assert.True(TestGame.Saved().events[(int)EventName.Ending]);
         StandInHost.Frame();
         Assert.True(TestGame.Saved().enemyRooms[(int)EnemyRoomName.Deluge]);
@@ -319,20 +299,20 @@ public class BossTests2
     public void Rule_ZeroHealthInPhaseOne_ChangesPhaseInsteadOfDefeat(string kind)
     {
         EnemyMovementBase boss = Place(kind);
-        Enter();
+        TestGame.EnterBossRoom(boss);
         Fight(boss, 3f);
         Beat(boss);
         Fight(boss, 1f);
         // Hits while it changes neither defeat it nor start the change again.
         boss.GetHit(5000, true, PlayerAttackType.NormalAttack);
         Fight(boss, 1f);
-        Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight && BarShows(BossNames[kind]));
+        Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight && TestGame.BossBarShows(BossNames[kind]));
         Assert.Equal(1, Field.Get<int>(boss, "phase"));
         Assert.False(Field.Get<bool>(boss, "clothed"));
         Fight(boss, 2.5f);
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
         Assert.Equal(Field.Get<int>(boss, "healthMax"), TestGame.Health(boss));
-        Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight && BarShows(BossNames[kind]));
+        Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight && TestGame.BossBarShows(BossNames[kind]));
         Assert.True(Field.Get<bool>(boss, "defeatable"));
         TestGame.AssertNoExceptions();
     }
@@ -341,7 +321,7 @@ public class BossTests2
     public void B6_Rule_BeatenWhileAClipIsPending_TheAttackIsDroppedAndTheBossStillLeapsAway()
     {
         Batholith boss = (Batholith)Place("Batholith");
-        Enter();
+        TestGame.EnterBossRoom(boss);
         // Beaten right after an attack's trigger, in each phase: the Knocked clip cuts that clip off before its event.
         Func<List<string>, bool> pending = seen => seen.Count > 0 && Events.ContainsKey(seen[seen.Count - 1]);
         Assert.True(pending(Fight(boss, 3f, null, pending)));
@@ -360,7 +340,7 @@ public class BossTests2
     public void B6_Rule_BeatenDuringAGroundFireTrail_TheTrailStillErupts()
     {
         Batholith boss = (Batholith)Place("Batholith");
-        Enter();
+        TestGame.EnterBossRoom(boss);
         // In phase 1 only the ground fire charges long; on its event a fire marker runs at the player.
         Assert.Contains("ChargeLong", Fight(boss, 30f, null, seen => seen.Contains("ChargeLong")));
         Fight(boss, 1f, null, seen => TestGame.Named("fireMarker").Count > 0);
@@ -377,7 +357,7 @@ public class BossTests2
     public void B8_Rule_BeatenWhileHidingToMove_TheStalkerStaysHidden()
     {
         BloomfolkStalker boss = (BloomfolkStalker)Place("BloomfolkStalker");
-        Enter();
+        TestGame.EnterBossRoom(boss);
         Fight(boss, 2.5f);
         Beat(boss);
         Fight(boss, 4.5f);
@@ -387,7 +367,7 @@ public class BossTests2
         StandInHost.Seconds(0.3f);
         Beat(boss);
         Fight(boss, 3f);
-        AssertFightOver();
+        TestGame.AssertBossFightOver();
         Assert.True(boss.transform.position.y > 30f);
         TestGame.AssertNoExceptions();
     }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using Xunit;
 
 /// <summary>The plainest enemy: the base's own Start, Update (with SeePlayer) and LateUpdate.</summary>
@@ -36,28 +35,7 @@ public class EnemyTests
         return TestGame.Level();
     }
 
-    /// <summary>A prefab carrying T, its serialized fields filled with blank placeholders.</summary>
-    private static GameObject Prefab<T>(string name, System.Action<T> configure = null) where T : Component
-    {
-        return Scenes.MakePrefab(name, go =>
-        {
-            T component = go.AddComponent<T>();
-            TestGame.Fill(component);
-            configure?.Invoke(component);
-        });
-    }
-
-    private static GameObject Shot(string name, float gravity = 0f) => Prefab<ProjectileMovement>(name, p => Field.Set(p, "gravity", gravity));
-
-    private static GameObject KnockedBody() => Scenes.MakePrefab("Knocked", go =>
-    {
-        go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
-        go.AddComponent<EnemyKnockedMovement>();
-    });
-
-    private static GameObject Explosion() => Prefab<ExplosionMovement>("Explosion", e => Field.Set(e, "sfxPlayer", SfxPrefab()));
-
-    private static GameObject SfxPrefab() => Addressables.LoadAssetAsync<GameObject>("Assets/Prefabs/SfxPlayer.prefab").WaitForCompletion();
+    private static GameObject Shot(string name, float gravity = 0f) => TestGame.Prefab<ProjectileMovement>(name, p => Field.Set(p, "gravity", gravity));
 
     private static GameObject Box(Vector3 position, Vector2 size) => StandInHost.Build(() =>
     {
@@ -67,27 +45,6 @@ public class EnemyTests
         go.AddComponent<BoxCollider2D>().size = size;
         return go;
     });
-
-    /// <summary>Waits for the animator to get the trigger, then sends the animation event as the clip would.</summary>
-    private static void AnimationEvent(EnemyMovementBase enemy, Animator animator, string trigger)
-    {
-        Assert.True(TestGame.RunUntil(() => animator.triggers.Contains(trigger), 5f), "no trigger " + trigger);
-        enemy.SetTrigger();
-        StandInHost.Frames(2);
-    }
-
-    /// <summary>Beats the enemy by GetHit: its knocked body (when it has one), the beaten effect and its money in coins.</summary>
-    private static void Beat(EnemyMovementBase enemy, bool knockedBody = true)
-    {
-        Field.Set(enemy, "knockedObject", KnockedBody());
-        int money = Field.Get<int>(enemy, "money");
-        Assert.True(enemy.GetHit(99999, true, PlayerAttackType.NormalAttack));
-        StandInHost.Frames(2);
-        Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
-        Assert.Equal(knockedBody, TestGame.ObjectsOf<EnemyKnockedMovement>().Count == 1);
-        Assert.InRange(TestGame.CoinValue(), money, money + 2);
-        TestGame.AssertNoExceptions();
-    }
 
     //====================================================================================
     // The jobs
@@ -110,8 +67,7 @@ public class EnemyTests
         Assert.True(enemy.transform.position.x > 3.05f);
         Assert.StartsWith("Skin", mesh.material.name);
 
-        Beat(enemy);
-        Assert.False(enemy);
+        TestGame.Beat(enemy);
     }
 
     [Fact]
@@ -122,7 +78,7 @@ public class EnemyTests
         SlimeMovement slime = TestGame.Enemy<SlimeMovement>(new Vector3(3f, 1.5f, 0f), e => e.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.4f));
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 90, 3f));
         Assert.InRange(slime.transform.position.x, 0.5f, 1f);
-        Beat(slime);
+        TestGame.Beat(slime);
     }
 
     [Fact]
@@ -130,10 +86,10 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         GoblinMaleMovement goblin = TestGame.Enemy<GoblinMaleMovement>(new Vector3(4f, 1f, 0f), e => Field.Set(e, "stone", Shot("Stone", 18f)));
-        AnimationEvent(goblin, TestGame.AnimatorOf(goblin), "Attack");
+        TestGame.ClipEvent(goblin, "Attack");
         Assert.Single(TestGame.Named("Stone(Clone)"));
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 85, 1.5f));
-        Beat(goblin);
+        TestGame.Beat(goblin);
     }
 
     [Fact]
@@ -141,10 +97,10 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         GoblinFemaleMovement goblin = TestGame.Enemy<GoblinFemaleMovement>(new Vector3(3f, 1f, 0f));
-        AnimationEvent(goblin, TestGame.AnimatorOf(goblin), "Attack");
+        TestGame.ClipEvent(goblin, "Attack");
         Assert.InRange(goblin.transform.position.x, 0.5f, 1f);
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 0.3f));
-        Beat(goblin);
+        TestGame.Beat(goblin);
     }
 
     [Fact]
@@ -152,10 +108,10 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         BiteTrapMovement trap = TestGame.Enemy<BiteTrapMovement>(new Vector3(0.5f, 1.5f, 0f));
-        AnimationEvent(trap, TestGame.AnimatorOf(trap), "Attack");
+        TestGame.ClipEvent(trap, "Attack");
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 0.3f));
         Assert.Equal(new Vector3(0.5f, 1.5f, 0f), trap.transform.position);
-        Beat(trap);
+        TestGame.Beat(trap);
     }
 
     [Fact]
@@ -167,7 +123,7 @@ public class EnemyTests
         Assert.True(Vector2.Distance(fairy.transform.position, player.transform.position) < 4.5f);
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 80, 1f));
 
-        Beat(fairy, knockedBody: false);
+        TestGame.Beat(fairy, knockedBody: false);
         Assert.True(fairy.GetComponentInChildren<Animator>().GetBool("Knocked"));
         StandInHost.Seconds(5f);
         Assert.False(fairy);
@@ -183,7 +139,7 @@ public class EnemyTests
         StandInHost.Frame();
         Assert.Equal(3, TestGame.Named("Bullet(Clone)").Count);
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 90, 2f));
-        Beat(imp, knockedBody: false);
+        TestGame.Beat(imp, knockedBody: false);
     }
 
     [Fact]
@@ -200,13 +156,13 @@ public class EnemyTests
         StandInHost.Frame();
         CubismModelHidden(bloomfolk, true);
         player.transform.position = new Vector3(2f, 1f, 0f);
-        AnimationEvent(bloomfolk, TestGame.AnimatorOf(bloomfolk, "vine"), "Swing");
+        TestGame.ClipEvent(bloomfolk, TestGame.AnimatorOf(bloomfolk, "vine"), "Swing");
         Assert.Contains("Emerge", TestGame.AnimatorOf(bloomfolk).triggers);
         CubismModelHidden(bloomfolk, false);
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 75, 0.3f));
         Assert.True(player.IsKnocked());
 
-        Beat(bloomfolk, knockedBody: false);
+        TestGame.Beat(bloomfolk, knockedBody: false);
         Assert.True(TestGame.RunUntil(() => !bloomfolk, 5f));
     }
 
@@ -220,16 +176,16 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         IlluvianMale illuvian = TestGame.Enemy<IlluvianMale>(new Vector3(-4f, 1f, 0f), e => Field.Set(e, "dynamite", Shot("Dynamite", 18f)));
-        AnimationEvent(illuvian, TestGame.AnimatorOf(illuvian), "Attack");
+        TestGame.ClipEvent(illuvian, "Attack");
         Assert.True(TestGame.RunUntil(() => TestGame.Health(player) == 70, 1.5f));
-        Beat(illuvian);
+        TestGame.Beat(illuvian);
     }
 
     [Fact]
     public void L8_Bomb_ExplodesAfterLandingOrAtOnceOnThePlayer()
     {
         PlayerMovement player = Start();
-        GameObject prefab = Prefab<BombMovement>("Bomb", b => Field.Set(b, "explosion", Explosion()));
+        GameObject prefab = TestGame.Bomb();
         GameObject away = Object.Instantiate(prefab, new Vector3(4f, 2f, 0f), Quaternion.identity);
         Object.Instantiate(prefab, new Vector3(0f, 1.5f, 0f), Quaternion.identity);
         StandInHost.Frame();
@@ -247,7 +203,7 @@ public class EnemyTests
     public void L9_Explosion_HitsThePlayerOnceASecondWithItsSoundThenShrinksAway()
     {
         PlayerMovement player = Start();
-        GameObject explosion = Object.Instantiate(Explosion(), new Vector3(0.5f, 1f, 0f), Quaternion.identity);
+        GameObject explosion = Object.Instantiate(TestGame.Explosion(), new Vector3(0.5f, 1f, 0f), Quaternion.identity);
         StandInHost.Seconds(0.3f);
         Assert.Equal(70, TestGame.Health(player));
         Assert.True(player.IsKnocked());
@@ -281,7 +237,7 @@ public class EnemyTests
     public void L11_Shockwave_RunsAlongTheGroundIntoThePlayer()
     {
         PlayerMovement player = Start();
-        ShockwaveMovemnet wave = Object.Instantiate(Prefab<ShockwaveMovemnet>("Shockwave"), new Vector3(4f, 0f, 0f), Quaternion.identity).GetComponent<ShockwaveMovemnet>();
+        ShockwaveMovemnet wave = Object.Instantiate(TestGame.Prefab<ShockwaveMovemnet>("Shockwave"), new Vector3(4f, 0f, 0f), Quaternion.identity).GetComponent<ShockwaveMovemnet>();
         wave.SetToRight(false);
         wave.SetDamage(25);
         wave.SetHeight(1.5f);
@@ -296,7 +252,7 @@ public class EnemyTests
     public void L13_SfxAudioPlayer_PlaysItsClipAtARandomPitchAndGoesWhenDone()
     {
         Start();
-        SfxAudioPlayer sfx = Object.Instantiate(SfxPrefab(), Vector3.zero, Quaternion.identity).GetComponent<SfxAudioPlayer>();
+        SfxAudioPlayer sfx = Object.Instantiate(TestGame.SfxPrefab(), Vector3.zero, Quaternion.identity).GetComponent<SfxAudioPlayer>();
         sfx.SetAudioClip(new AudioClip("Hit") { length = 0.5f }, true);
         float pitch = sfx.GetComponent<AudioSource>().pitch;
         Assert.InRange(pitch, 0.9f, 1.1f);
@@ -414,7 +370,7 @@ public class EnemyTests
     {
         PlayerMovement player = Start();
         player.GetHit(10, true, Vector2.zero);
-        Object.Instantiate(Prefab<BombMovement>("Bomb", b => Field.Set(b, "explosion", Explosion())), new Vector3(0f, 1.5f, 0f), Quaternion.identity);
+        Object.Instantiate(TestGame.Bomb(), new Vector3(0f, 1.5f, 0f), Quaternion.identity);
         StandInHost.Seconds(0.9f);
         Assert.Empty(TestGame.Named("Explosion(Clone)"));
         Assert.Single(TestGame.Named("Bomb(Clone)"));
@@ -430,7 +386,7 @@ public class EnemyTests
         PlayerMovement player = Start();
         PlainEnemy enemy = TestGame.Enemy<PlainEnemy>(new Vector3(1.5f, 1f, 0f));
         StandInHost.Frame();
-        Object.Instantiate(Explosion(), new Vector3(0.5f, 1f, 0f), Quaternion.identity).GetComponent<ExplosionMovement>().SetPlayerAttack();
+        Object.Instantiate(TestGame.Explosion(), new Vector3(0.5f, 1f, 0f), Quaternion.identity).GetComponent<ExplosionMovement>().SetPlayerAttack();
         StandInHost.Seconds(0.3f);
         Assert.Equal(85, TestGame.Health(enemy));
         Assert.Equal(100, TestGame.Health(player));

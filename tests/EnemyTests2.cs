@@ -9,29 +9,6 @@ using Xunit;
 /// </summary>
 public class EnemyTests2
 {
-    private int triggersSeen;
-
-    /// <summary>A prefab placeholder carrying the component T the enemy fetches from it.</summary>
-    private static GameObject Prefab<T>(string name) where T : Component => Scenes.MakePrefab(name, go => go.AddComponent<T>());
-
-    /// <summary>A knocked-body prefab (box and EnemyKnockedMovement) as the enemy's knockedObject.</summary>
-    private static void SetKnocked(EnemyMovementBase enemy) => Field.Set(enemy, "knockedObject", Scenes.MakePrefab("Knocked", go =>
-    {
-        go.AddComponent<BoxCollider2D>();
-        go.AddComponent<EnemyKnockedMovement>();
-    }));
-
-    /// <summary>Runs frames until the animator got one of the triggers (after those already answered), then sends the clip's event.</summary>
-    private string Event(EnemyMovementBase enemy, params string[] names)
-    {
-        List<string> triggers = TestGame.AnimatorOf(enemy).triggers;
-        int Found() => triggers.FindIndex(triggersSeen, t => System.Array.IndexOf(names, t) >= 0);
-        Assert.True(TestGame.RunUntil(() => Found() >= 0, 5f), "no trigger " + string.Join("/", names));
-        triggersSeen = Found() + 1;
-        enemy.SetTrigger();
-        return triggers[triggersSeen - 1];
-    }
-
     /// <summary>Runs frames until an object carrying T is in the scene.</summary>
     private static bool Appears<T>() where T : Component => TestGame.RunUntil(() => TestGame.ObjectsOf<T>().Count > 0, 0.5f);
 
@@ -42,19 +19,6 @@ public class EnemyTests2
         return health - TestGame.Health(player);
     }
 
-    /// <summary>Hits the enemy for all its health; checks it is gone into its knocked body, the beaten effect and coins.</summary>
-    private static void Beat(EnemyMovementBase enemy)
-    {
-        int money = Field.Get<int>(enemy, "money");
-        Assert.True(enemy.GetHit(1000, true, PlayerAttackType.NormalAttack));
-        StandInHost.Frames(2);
-        Assert.True(enemy == null);
-        Assert.Single(TestGame.ObjectsOf<EnemyKnockedMovement>());
-        Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
-        Assert.InRange(TestGame.CoinValue(), money, money + 2);
-        TestGame.AssertNoExceptions();
-    }
-
     private static State StateOf(EnemyMovementBase enemy) => Field.Get<State>(enemy, "state");
 
     [Fact]
@@ -62,16 +26,16 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
-        IlluvianFemale enemy = TestGame.Enemy<IlluvianFemale>(new Vector3(3.5f, 1f, 0f), SetKnocked);
+        IlluvianFemale enemy = TestGame.Enemy<IlluvianFemale>(new Vector3(3.5f, 1f, 0f));
         int health = TestGame.Health(player);
 
         StandInHost.Frames(10);
         Assert.Equal(State.Fighting, StateOf(enemy));
         Assert.True(enemy.transform.position.x < 3.4f);
-        Event(enemy, "AttackReady");
-        Event(enemy, "Attack", "RapidAttack");
+        TestGame.ClipEvent(enemy, "AttackReady");
+        TestGame.ClipEvent(enemy, "Attack", "RapidAttack");
         Assert.Equal(20, Damage(player, health));
-        Beat(enemy);
+        TestGame.Beat(enemy);
     }
 
     [Fact]
@@ -79,19 +43,15 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
-        IlluvianHammer enemy = TestGame.Enemy<IlluvianHammer>(new Vector3(3.5f, 1f, 0f), e =>
-        {
-            SetKnocked(e);
-            Field.Set(e, "shockwave", Prefab<ShockwaveMovemnet>("Shockwave"));
-        });
+        IlluvianHammer enemy = TestGame.Enemy<IlluvianHammer>(new Vector3(3.5f, 1f, 0f), e => Field.Set(e, "shockwave", TestGame.Prefab<ShockwaveMovemnet>("Shockwave")));
         int health = TestGame.Health(player);
 
         StandInHost.Frames(10);
         Assert.True(enemy.transform.position.x < 3.4f);
-        Event(enemy, "Attack");
+        TestGame.ClipEvent(enemy, "Attack");
         Assert.True(Appears<ShockwaveMovemnet>());
         Assert.Equal(25, Damage(player, health));
-        Beat(enemy);
+        TestGame.Beat(enemy);
     }
 
     [Fact]
@@ -99,20 +59,16 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
-        NoctideMale enemy = TestGame.Enemy<NoctideMale>(new Vector3(-4f, 1f, 0f), e =>
-        {
-            SetKnocked(e);
-            Field.Set(e, "spear", Prefab<ProjectileMovement>("Spear"));
-        });
+        NoctideMale enemy = TestGame.Enemy<NoctideMale>(new Vector3(-4f, 1f, 0f), e => Field.Set(e, "spear", TestGame.Prefab<ProjectileMovement>("Spear")));
         int health = TestGame.Health(player);
 
         StandInHost.Frames(3);
         Assert.True(Field.Get<bool>(enemy, "facingRight"));
         Assert.True(Field.Get<LineRenderer>(enemy, "lineRenderer").gameObject.activeSelf);
-        Event(enemy, "Attack");
+        TestGame.ClipEvent(enemy, "Attack");
         Assert.True(Appears<ProjectileMovement>());
         Assert.Equal(15, Damage(player, health));
-        Beat(enemy);
+        TestGame.Beat(enemy);
     }
 
     [Fact]
@@ -122,7 +78,6 @@ public class EnemyTests2
         PlayerMovement player = TestGame.Level();
         NoctideFemale enemy = TestGame.Enemy<NoctideFemale>(new Vector3(3.5f, 1f, 0f), e =>
         {
-            SetKnocked(e);
             BoxCollider2D hitbox = Field.Get<BoxCollider2D>(e, "attackHitbox");
             hitbox.offset = new Vector2(-1f, 0f);
             hitbox.size = new Vector2(2f, 2f);
@@ -131,9 +86,9 @@ public class EnemyTests2
 
         StandInHost.Frames(10);
         Assert.True(enemy.transform.position.x < 3.4f);
-        Event(enemy, "Attack", "SlideAttack");
+        TestGame.ClipEvent(enemy, "Attack", "SlideAttack");
         Assert.Equal(20, Damage(player, health));
-        Beat(enemy);
+        TestGame.Beat(enemy);
     }
 
     [Fact]
@@ -141,30 +96,13 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
-        GolemBlade enemy = TestGame.Enemy<GolemBlade>(new Vector3(4f, 1f, 0f), SetKnocked);
+        GolemBlade enemy = TestGame.Enemy<GolemBlade>(new Vector3(4f, 1f, 0f));
         int health = TestGame.Health(player);
 
-        Event(enemy, "Attack");
+        TestGame.ClipEvent(enemy, "Attack");
         Assert.True(Mathf.Abs(enemy.transform.position.x) < 0.5f);
         Assert.Equal(25, Damage(player, health));
-        Beat(enemy);
-    }
-
-    /// <summary>A bomb prefab whose explosion prefab carries a filled ExplosionMovement and a sound player.</summary>
-    private static GameObject Bomb()
-    {
-        GameObject sfxPlayer = Scenes.MakePrefab("SfxPlayer", go =>
-        {
-            go.AddComponent<AudioSource>();
-            go.AddComponent<SfxAudioPlayer>();
-        });
-        GameObject explosion = Scenes.MakePrefab("Explosion", go =>
-        {
-            ExplosionMovement movement = go.AddComponent<ExplosionMovement>();
-            Field.Set(movement, "sfxPlayer", sfxPlayer);
-            TestGame.Fill(movement);
-        });
-        return Scenes.MakePrefab("Bomb", go => Field.Set(go.AddComponent<BombMovement>(), "explosion", explosion));
+        TestGame.Beat(enemy);
     }
 
     [Fact]
@@ -172,23 +110,18 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
-        GolemBomber enemy = TestGame.Enemy<GolemBomber>(new Vector3(-1f, 6f, 0f), e => Field.Set(e, "bomb", Bomb()));
+        GolemBomber enemy = TestGame.Enemy<GolemBomber>(new Vector3(-1f, 6f, 0f), e => Field.Set(e, "bomb", TestGame.Bomb()));
         int health = TestGame.Health(player);
 
-        Event(enemy, "Attack");
+        TestGame.ClipEvent(enemy, "Attack");
         Assert.True(Appears<BombMovement>());
         Assert.Equal(5, Damage(player, health, 2f));
         Assert.True(enemy.transform.position.y > 5f);
         Assert.NotEmpty(TestGame.ObjectsOf<ExplosionMovement>());
 
-        int money = Field.Get<int>(enemy, "money");
-        Assert.True(enemy.GetHit(1000, true, PlayerAttackType.NormalAttack));
-        StandInHost.Frames(2);
+        TestGame.Beat(enemy, knockedBody: false);
         Assert.True(TestGame.AnimatorOf(enemy).GetBool("Knocked"));
-        Assert.Single(TestGame.Named("BeatenEffect(Clone)"));
-        Assert.InRange(TestGame.CoinValue(), money, money + 2);
         Assert.True(TestGame.RunUntil(() => enemy == null, 5.1f));
-        TestGame.AssertNoExceptions();
     }
 
     [Fact]
@@ -198,17 +131,16 @@ public class EnemyTests2
         PlayerMovement player = TestGame.Level();
         GolemTank enemy = TestGame.Enemy<GolemTank>(new Vector3(-4f, 1f, 0f), e =>
         {
-            SetKnocked(e);
-            Field.Set(e, "bullet", Prefab<ProjectileMovement>("Bullet"));
-            Field.Set(e, "redBullet", Prefab<ProjectileMovement>("RedBullet"));
+            Field.Set(e, "bullet", TestGame.Prefab<ProjectileMovement>("Bullet"));
+            Field.Set(e, "redBullet", TestGame.Prefab<ProjectileMovement>("RedBullet"));
         });
         int health = TestGame.Health(player);
 
-        Event(enemy, "AttackReady");
+        TestGame.ClipEvent(enemy, "AttackReady");
         Assert.True(Field.Get<bool>(enemy, "facingRight"));
         Assert.True(Appears<ProjectileMovement>());
         Assert.Contains(Damage(player, health), new[] { 10, 30 });
-        Beat(enemy);
+        TestGame.Beat(enemy);
     }
 
     [Fact]
@@ -216,21 +148,17 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
-        Pyroclast enemy = TestGame.Enemy<Pyroclast>(new Vector3(3f, 3f, 0f), e =>
-        {
-            SetKnocked(e);
-            Field.Set(e, "bullet", Prefab<ProjectileMovement>("Bullet"));
-        });
+        Pyroclast enemy = TestGame.Enemy<Pyroclast>(new Vector3(3f, 3f, 0f), e => Field.Set(e, "bullet", TestGame.Prefab<ProjectileMovement>("Bullet")));
         int health = TestGame.Health(player);
 
         StandInHost.Frames(10);
         Assert.True(enemy.transform.position.y > 3f);
-        if (Event(enemy, "Attack1Ready", "Attack2") == "Attack1Ready")
+        if (TestGame.ClipEvent(enemy, "Attack1Ready", "Attack2") == "Attack1Ready")
         {
             Assert.True(Appears<ProjectileMovement>());
         }
         Assert.Equal(20, Damage(player, health));
-        Beat(enemy);
+        TestGame.Beat(enemy);
     }
 
     [Fact]
@@ -238,11 +166,7 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         TestGame.Level();
-        TargetMovement target = TestGame.Enemy<TargetMovement>(new Vector3(2f, 3f, 0f), e =>
-        {
-            SetKnocked(e);
-            e.SetHealth(30);
-        });
+        TargetMovement target = TestGame.Enemy<TargetMovement>(new Vector3(2f, 3f, 0f), e => e.SetHealth(30));
 
         StandInHost.Seconds(1f);
         Assert.InRange(target.transform.position.y, 1f, 1.05f);
@@ -250,7 +174,7 @@ public class EnemyTests2
         StandInHost.Frames(10);
         Assert.Equal(20, TestGame.Health(target));
         Assert.True(target.transform.position.x > 2f);
-        Beat(target);
+        TestGame.Beat(target);
     }
 
     //====================================================================================
@@ -261,7 +185,7 @@ public class EnemyTests2
     {
         TestGame.Fresh();
         TestGame.Level();
-        NoctideMale enemy = TestGame.Enemy<NoctideMale>(new Vector3(-4f, 1f, 0f), e => Field.Set(e, "spear", Prefab<ProjectileMovement>("Spear")));
+        NoctideMale enemy = TestGame.Enemy<NoctideMale>(new Vector3(-4f, 1f, 0f), e => Field.Set(e, "spear", TestGame.Prefab<ProjectileMovement>("Spear")));
         StandInHost.Frames(3);
         GameObject block = StandInHost.Build(() =>
         {
@@ -294,10 +218,10 @@ public class EnemyTests2
         Pyroclast enemy = TestGame.Enemy<Pyroclast>(new Vector3(3f, 3f, 0f), e =>
         {
             Field.Set(e, "male", true);
-            Field.Set(e, "bullet", Prefab<ProjectileMovement>("Bullet"));
+            Field.Set(e, "bullet", TestGame.Prefab<ProjectileMovement>("Bullet"));
         });
 
-        while (Event(enemy, "Attack1Ready", "Attack2") == "Attack2") { }
+        while (TestGame.ClipEvent(enemy, "Attack1Ready", "Attack2") == "Attack2") { }
         Assert.True(Appears<ProjectileMovement>());
         List<ProjectileMovement> bullets = TestGame.ObjectsOf<ProjectileMovement>();
         Assert.Equal(2, bullets.Count);

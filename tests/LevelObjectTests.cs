@@ -276,13 +276,13 @@ public class LevelObjectTests
         TestGame.AssertNoExceptions();
     }
 
-    [Fact]
-    public void L14_LoseAnimation_DefeatPlaysTheAreaAnimationProceedsAndHoldingConfirmReturnsToTheSlotLevel()
+    /// <summary>The slot, saved in the area at the position, is continued and the player beaten there; answers the lose animation's animator.</summary>
+    private static Animator DefeatIn(AreaName area, Vector2 position)
     {
         TestGame.Fresh();
         SaveData save = SaveDataManager.GetInitializedSaveData();
-        save.areaName = AreaName.Mine;
-        save.position = new Vector2(5f, 2f);
+        save.areaName = area;
+        save.position = position;
         SaveDataManager.Save(save, 0);
         SaveDataManager.LoadScene(save);
         StandInHost.Frame();
@@ -290,10 +290,17 @@ public class LevelObjectTests
         Scenes.Player.GetHit(500, false, Vector2.right);
         StandInHost.Frames(2);
         Assert.Equal(Scenes.LoseAnimation, StandInHost.CurrentScene);
-        Assert.Equal(EventAnimationName.Mine, LoseAnimationScreen.animationName);
-        Assert.True(SaveDataManager.LoadCommon().eventScenesUnlocked[(int)EventAnimationName.Mine]);
         Animator animation = TestGame.ObjectsOf<CubismModel>()[0].GetComponent<Animator>();
         Assert.Equal("Loop", animation.currentState);
+        return animation;
+    }
+
+    [Fact]
+    public void L14_LoseAnimation_DefeatPlaysTheAreaAnimationProceedsAndHoldingConfirmReturnsToTheSlotLevel()
+    {
+        Animator animation = DefeatIn(AreaName.Mine, new Vector2(5f, 2f));
+        Assert.Equal(EventAnimationName.Mine, LoseAnimationScreen.animationName);
+        Assert.True(SaveDataManager.LoadCommon().eventScenesUnlocked[(int)EventAnimationName.Mine]);
 
         TestGame.Press("<Keyboard>/z");
         Assert.Equal("Finish", animation.currentState);
@@ -314,18 +321,8 @@ public class LevelObjectTests
     [Fact]
     public void L14_Rule_ADefeatInDepthPlaysItsAnimationAndHoldingConfirmInLoopLeaves()
     {
-        TestGame.Fresh();
-        SaveData save = SaveDataManager.GetInitializedSaveData();
-        save.areaName = AreaName.Depth;
-        SaveDataManager.Save(save, 0);
-        SaveDataManager.LoadScene(save);
-        StandInHost.Frame();
-
-        Scenes.Player.GetHit(500, false, Vector2.right);
-        StandInHost.Frames(2);
+        DefeatIn(AreaName.Depth, Vector2.zero);
         Assert.Equal(EventAnimationName.Depth, LoseAnimationScreen.animationName);
-        Animator animation = TestGame.ObjectsOf<CubismModel>()[0].GetComponent<Animator>();
-        Assert.Equal("Loop", animation.currentState);
         StandInHost.Seconds(2.1f);
         StandInHost.SetControl("<Keyboard>/z", 1f);
         Assert.True(TestGame.RunUntil(() => StandInHost.CurrentScene == "LevelDepth", 1.6f));

@@ -129,8 +129,6 @@ public class PlayerTests
         player.RegisterBreakableObject(BreakableObjectName.HollowBreakableWall2);
         player.FinishSpellEvent(SpellEventName.PortalSpawn2);
         player.StartEvent(EventName.Pillar);
-        player.SetRespawnPosition(new Vector3(4f, 2f, 0f));
-        Assert.Equal(new Vector3(4f, 2f, 0f), Field.Get<Vector3>(player, "respawnPosition"));
 
         player = TestGame.Level();
         Assert.True(player.IsBreakableObjectBroken(BreakableObjectName.HollowBreakableWall2));

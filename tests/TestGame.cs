@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using Live2D.Cubism.Core;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -27,6 +29,7 @@ public static class TestGame
         PlayerMovement.startPosition = Vector3.zero;
         PlayerMovement.areaLastBeen = AreaName.Forest;
         EnemyRoomSystem.currentlyPlayerIsInABossFight = false;
+        answered.Clear();
         Scenes.RegisterAll();
         return dir;
     }
@@ -71,6 +74,89 @@ public static class TestGame
 
     /// <summary>Asserts none of the reports is an exception.</summary>
     public static void AssertNoExceptions(List<string> reports) => Assert.DoesNotContain(reports, r => r.StartsWith("exception"));
+
+    /// <summary>A prefab carrying T, its serialized fields filled with blank placeholders (see Fill), then set by configure.</summary>
+    public static GameObject Prefab<T>(string name, Action<T> configure = null) where T : Component
+    {
+        return Scenes.MakePrefab(name, go =>
+        {
+            T component = go.AddComponent<T>();
+            Fill(component);
+            configure?.Invoke(component);
+        });
+    }
+
+    /// <summary>The host's sound player asset (SfxAudioPlayer with an AudioSource).</summary>
+    public static GameObject SfxPrefab() => Addressables.LoadAssetAsync<GameObject>("Assets/Prefabs/SfxPlayer.prefab").WaitForCompletion();
+
+    /// <summary>An explosion prefab that plays its sound through the host's sound player.</summary>
+    public static GameObject Explosion() => Prefab<ExplosionMovement>("Explosion", e => Field.Set(e, "sfxPlayer", SfxPrefab()));
+
+    /// <summary>A bomb prefab that explodes into Explosion().</summary>
+    public static GameObject Bomb() => Prefab<BombMovement>("Bomb", b => Field.Set(b, "explosion", Explosion()));
+
+    // Per animator, how many of its triggers were already answered with a clip event.
+    private static readonly Dictionary<Animator, int> answered = new Dictionary<Animator, int>();
+
+    /// <summary>ClipEvent on the enemy's own animator.</summary>
+    public static string ClipEvent(EnemyMovementBase enemy, params string[] triggers) => ClipEvent(enemy, AnimatorOf(enemy), triggers);
+
+    /// <summary>
+    /// Runs frames until the animator got one of the triggers (after those already answered), then sends the clip's
+    /// animation event as the clip would and runs two frames; answers that trigger.
+    /// </summary>
+    public static string ClipEvent(EnemyMovementBase enemy, Animator animator, params string[] triggers)
+    {
+        int Found() => animator.triggers.FindIndex(answered.GetValueOrDefault(animator), t => Array.IndexOf(triggers, t) >= 0);
+        Assert.True(RunUntil(() => Found() >= 0, 5f), "no trigger " + string.Join("/", triggers));
+        answered[animator] = Found() + 1;
+        enemy.SetTrigger();
+        StandInHost.Frames(2);
+        return animator.triggers[answered[animator] - 1];
+    }
+
+    /// <summary>
+    /// Beats the enemy by GetHit: the beaten effect, its money in coins, and its knocked body in its place (when it has
+    /// one: the body is given here as its knockedObject).
+    /// </summary>
+    public static void Beat(EnemyMovementBase enemy, bool knockedBody = true)
+    {
+        Field.Set(enemy, "knockedObject", Scenes.MakePrefab("Knocked", go =>
+        {
+            go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+            go.AddComponent<EnemyKnockedMovement>();
+        }));
+        int money = Field.Get<int>(enemy, "money");
+        Assert.True(enemy.GetHit(99999, true, PlayerAttackType.NormalAttack));
+        StandInHost.Frames(2);
+        Assert.Single(Named("BeatenEffect(Clone)"));
+        Assert.Equal(knockedBody, ObjectsOf<EnemyKnockedMovement>().Count == 1);
+        if (knockedBody) Assert.True(enemy == null);
+        Assert.InRange(CoinValue(), money, money + 2);
+        AssertNoExceptions();
+    }
+
+    /// <summary>The player steps into the boss's room box (see BossInRoom), 4 left of it; the room activates it and the boss fight starts.</summary>
+    public static void EnterBossRoom(EnemyMovementBase boss)
+    {
+        Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
+        Scenes.Player.transform.position = boss.transform.position + Vector3.left * 4f;
+        StandInHost.Frame();
+        Assert.True(EnemyRoomSystem.currentlyPlayerIsInABossFight);
+    }
+
+    /// <summary>Whether the boss bar shows the name and the health fill.</summary>
+    public static bool BossBarShows(string name)
+    {
+        return UI<Text>(Scenes.Player, "BossName").enabled && UI<Text>(Scenes.Player, "BossName").text == name && UI<Image>(Scenes.Player, "BossHealthFill").enabled;
+    }
+
+    /// <summary>Asserts the boss bar is hidden and the boss fight over.</summary>
+    public static void AssertBossFightOver()
+    {
+        Assert.False(UI<Text>(Scenes.Player, "BossName").enabled || UI<Image>(Scenes.Player, "BossHealthFill").enabled || UI<Image>(Scenes.Player, "BossHealthFrame").enabled);
+        Assert.False(EnemyRoomSystem.currentlyPlayerIsInABossFight);
+    }
 
     /// <summary>
     /// Puts an enemy of type T at the position, on layer 6 with a 1x2 box and a Live2D model child, its empty serialized fields
