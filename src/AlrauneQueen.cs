@@ -248,7 +248,7 @@ public class AlrauneQueen : EnemyMovementBase
             Instantiate(landEffect, vineLeft.transform.position + new Vector3(-2.9f, -2f, 0f), Quaternion.identity);
             yield return StartCoroutine(WaitForTrigger(FollowVineLeft));
             SetVineLeftPosition();
-            // Unlike the right branch, the left rising swing plays no swing sound.
+            SetSfxPlayer(swingSound, vineLeft.transform.position);
             yield return StartCoroutine(MeleeAttack(vineLeftHitbox, 20, Vector2.right));
             yield return StartCoroutine(WaitForTrigger(FollowVineLeft));
             SetVineLeftPosition();

@@ -80,7 +80,7 @@ public class Batholith : EnemyMovementBase {
                 ChangeAttacks();
                 switch (subState) {
                     case SubState.Jump:
-                        StartCoroutine(Jump());
+                        action = StartCoroutine(Jump());
                         break;
                     case SubState.Attack:
                         action = StartCoroutine(Attack());
@@ -175,7 +175,7 @@ public class Batholith : EnemyMovementBase {
         inAction = true;
 
         animator.SetTrigger("JumpStart");
-        yield return StartCoroutine(WaitForTrigger());
+        yield return actionTrigger = StartCoroutine(WaitForTrigger());
 
         float duration = 0.45f;
         float height = 7f;

@@ -30,6 +30,8 @@ public class BloomfolkStalker : EnemyMovementBase
     private float attackCooldown = 1.5f;
     private bool changingPhase;
     private float moveClock;
+    // The Hide or MoveTo that ChangePosition is waiting on, so that Defeated can stop it.
+    private Coroutine move;
 
     private void Start()
     {
@@ -376,9 +378,9 @@ public class BloomfolkStalker : EnemyMovementBase
 
     private IEnumerator ChangePosition(Vector3 targetPosition)
     {
-        yield return StartCoroutine(Hide());
+        yield return move = StartCoroutine(Hide());
         // Beaten while hiding, it stays hidden rather than dropping back into the arena.
-        if (active) yield return StartCoroutine(MoveTo(targetPosition));
+        if (active) yield return move = StartCoroutine(MoveTo(targetPosition));
     }
 
     private IEnumerator MoveTo(Vector3 targetPosition)
@@ -450,6 +452,8 @@ public class BloomfolkStalker : EnemyMovementBase
         areaBottomRight.transform.SetParent(null);
         areaTopLeft.transform.SetParent(null);
         StartCoroutine(MoveTo(new Vector3((areaTopLeft.position.x + areaBottomRight.position.x) * 0.5f, (areaBottomRight.position.y + areaTopLeft.position.y) * 0.5f)));
+        // The first move waits like the later ones, so it does not cut off this drop to the centre.
+        moveClock = Random.Range(3f, 10f);
     }
 
     private IEnumerator ActivationAnimation()
@@ -468,10 +472,8 @@ public class BloomfolkStalker : EnemyMovementBase
         player.HideBossHealth();
         player.UnsetFixedCameraDistance();
         EnemyRoomSystem.currentlyPlayerIsInABossFight = false;
-        // StopCoroutine by name affects only coroutines started by name. These were started from
-        // IEnumerator values.
-        StopCoroutine("MoveTo");
-        StopCoroutine("Hide");
+        // The move under way stops, so it does not pull against the Hide below.
+        if (move != null) StopCoroutine(move);
         StartCoroutine(Hide());
     }
 

@@ -336,6 +336,7 @@ public class Deluge : EnemyMovementBase
             // Scale approaches 0.15 with Lerp rate 0.2 per second.
             size = Mathf.Lerp(size, 0.15f, Time.deltaTime * 0.2f);
             obj.transform.localScale = Vector3.one * size;
+            yield return null;
         }
 
         yield return new WaitForSeconds(length);
@@ -346,6 +347,7 @@ public class Deluge : EnemyMovementBase
             clock += Time.deltaTime;
             size = Mathf.Lerp(size, 0.0f, Time.deltaTime * 0.2f);
             obj.transform.localScale = Vector3.one * size;
+            yield return null;
         }
 
         Destroy(obj);
@@ -380,9 +382,12 @@ public class Deluge : EnemyMovementBase
             SetSfxPlayer(warningSound, obj.transform.position, true);
             yield return new WaitForSeconds(1.266f);
             SetSfxPlayer(laserSound, obj.transform.position, true);
-            // The player takes damage 1.266 seconds after the warning wherever they stand, pushed
-            // in the sweep's direction.
-            player.GetHit(30, true, Vector2.right, null, true);
+            // 1.266 seconds after the warning the sweep hits a player in its path (a 0.5 radius
+            // cast across the arena at its height, layer 7), pushed in the sweep's direction.
+            if (Physics2D.CircleCast(obj.transform.position, 0.5f, Vector2.right, 100, 128))
+            {
+                player.GetHit(30, true, Vector2.right, null, true);
+            }
             yield return new WaitForSeconds(1.583f);
             Destroy(obj);
         } else
@@ -392,7 +397,10 @@ public class Deluge : EnemyMovementBase
             SetSfxPlayer(warningSound, obj.transform.position, true);
             yield return new WaitForSeconds(1.266f);
             SetSfxPlayer(laserSound, obj.transform.position, true);
-            player.GetHit(30, true, Vector2.left, null, true);
+            if (Physics2D.CircleCast(obj.transform.position, 0.5f, Vector2.left, 100, 128))
+            {
+                player.GetHit(30, true, Vector2.left, null, true);
+            }
             yield return new WaitForSeconds(1.583f);
             Destroy(obj);
         }

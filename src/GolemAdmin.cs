@@ -440,6 +440,9 @@ public class GolemAdmin : EnemyMovementBase
         }
         // The long wait gives the summoned bombers time to act before the next attack.
         yield return new WaitForSeconds(attackCooldown + 5);
+        // Summoned in phase 1, the wait outlasts a phase change, whose end has already released
+        // inAction to the attack running now.
+        if (num < phase) yield break;
         inAction = false;
     }
 

@@ -247,6 +247,33 @@ public class BossTests
     }
 
     [Fact]
+    public void GolemAdmin_ASummonOutlastingThePhaseChange_LeavesTheNextAttackAlone()
+    {
+        TestGame.Fresh();
+        TestGame.Level();
+        GolemAdmin boss = TestGame.BossInRoom<GolemAdmin>(EnemyRoomName.GolemAdmin, BossPosition);
+        List<GolemAdminCoolant> coolants = GolemArena(boss);
+        System.Type attack = typeof(GolemAdmin).GetNestedType("SubState", System.Reflection.BindingFlags.NonPublic);
+        Field.Set(boss, "subState", System.Enum.Parse(attack, "Summon"));
+        Enter(boss);
+        StandInHost.Frame();
+
+        // The coolants fall during the summon's 7 s wait; the phase change (4 s) starts another summon (7.15 s),
+        // with bombs to follow it.
+        foreach (GolemAdminCoolant coolant in coolants) coolant.GetHit(400, true, PlayerAttackType.NormalAttack);
+        Field.Set(boss, "subState", System.Enum.Parse(attack, "Summon"));
+        StandInHost.Seconds(4.2f);
+        Assert.Equal(2, Field.Get<int>(boss, "phase"));
+        Field.Set(boss, "subState", System.Enum.Parse(attack, "Bombs"));
+        // The first summon's wait ends at 7.2 s: the bombs still wait for the second.
+        StandInHost.Seconds(4f);
+        Assert.Empty(TestGame.Named("Bomb(Clone)"));
+        StandInHost.Seconds(3.5f);
+        Assert.NotEmpty(TestGame.Named("Bomb(Clone)"));
+        TestGame.AssertNoExceptions();
+    }
+
+    [Fact]
     public void GolemAdmin_IsImmuneUntilEachOfItsCoolantsIsBeatenOnce()
     {
         TestGame.Fresh();

@@ -266,6 +266,29 @@ public class BossTests2
         TestGame.AssertNoExceptions();
     }
 
+    [Fact]
+    public void B9_Rule_LaserSweepsHitOnlyAtTheirHeight_TheCircleGrowsFrameByFrame()
+    {
+        Deluge boss = (Deluge)Place("Deluge");
+        Type attack = typeof(Deluge).GetNestedType("SubState", System.Reflection.BindingFlags.NonPublic);
+        Field.Set(boss, "subState", Enum.Parse(attack, "LaserSwipe"));
+        TestGame.EnterBossRoom(boss);
+        int health = TestGame.Health(player);
+        // The sweeps cross at heights -2.2, -1.2 and -0.2; only the last reaches the player standing at (16, 1).
+        Assert.True(TestGame.RunUntil(() => TestGame.Named("laserSwipe").Count > 0, 1f));
+        Field.Set(boss, "subState", Enum.Parse(attack, "CircularBullet"));
+
+        // The next attack shows a circle at the hand that grows over its first half second.
+        TestGame.ClipEvent(boss, "RightAttack");
+        float Size() => TestGame.Named("circle")[0].transform.localScale.x;
+        Assert.InRange(Size(), 0f, 0.005f);
+        StandInHost.Seconds(0.4f);
+        Assert.InRange(Size(), 0.01f, 0.15f);
+        StandInHost.Seconds(0.5f);
+        Assert.Equal(health - 30, TestGame.Health(player));
+        TestGame.AssertNoExceptions();
+    }
+
     private static readonly Dictionary<string, string> BossNames = new Dictionary<string, string>
     {
         { "RockPiercer", "ROCK PIERCER" }, { "Batholith", "BATHOLITH" }, { "Bandersnatch", "BANDERSNATCH" },
@@ -337,6 +360,24 @@ public class BossTests2
     }
 
     [Fact]
+    public void B6_Rule_BeatenMidJump_TheJumpStopsAndTheBossStillLeapsAway()
+    {
+        Batholith boss = (Batholith)Place("Batholith");
+        TestGame.EnterBossRoom(boss);
+        Fight(boss, 3f);
+        Beat(boss);
+        Fight(boss, 4.5f);
+        Assert.Equal(2, Field.Get<int>(boss, "phase"));
+        Assert.Contains("JumpStart", Fight(boss, 30f, null, seen => seen.Contains("JumpStart") && boss.transform.position.y > 2f));
+        Beat(boss);
+        // The jump does not land on the player after the defeat; the ending's own jump follows.
+        Assert.DoesNotContain("JumpEnd", Fight(boss, 2f));
+        Fight(boss, 7f);
+        Assert.True(boss.transform.position.y > 400f);
+        TestGame.AssertNoExceptions();
+    }
+
+    [Fact]
     public void B6_Rule_BeatenDuringAGroundFireTrail_TheTrailStillErupts()
     {
         Batholith boss = (Batholith)Place("Batholith");
@@ -353,8 +394,10 @@ public class BossTests2
         TestGame.AssertNoExceptions();
     }
 
-    [Fact]
-    public void B8_Rule_BeatenWhileHidingToMove_TheStalkerStaysHidden()
+    [Theory]
+    [InlineData(0.3f)]
+    [InlineData(1.3f)]
+    public void B8_Rule_BeatenWhileHidingOrDroppingInToMove_TheStalkerRisesOutOfSight(float intoTheMove)
     {
         BloomfolkStalker boss = (BloomfolkStalker)Place("BloomfolkStalker");
         TestGame.EnterBossRoom(boss);
@@ -364,11 +407,13 @@ public class BossTests2
         // A move starts (its clock is drawn anew): the stalker rises out of sight for 1 s, then drops in elsewhere.
         float last = Field.Get<float>(boss, "moveClock");
         Assert.True(TestGame.RunUntil(() => last < (last = Field.Get<float>(boss, "moveClock")), 11f));
-        StandInHost.Seconds(0.3f);
+        StandInHost.Seconds(intoTheMove);
+        float y = boss.transform.position.y;
         Beat(boss);
         Fight(boss, 3f);
         TestGame.AssertBossFightOver();
-        Assert.True(boss.transform.position.y > 30f);
+        // Its hide runs alone: neither the old rise nor the drop pulls against it.
+        Assert.True(boss.transform.position.y > 30f && boss.transform.position.y > y + 25f);
         TestGame.AssertNoExceptions();
     }
 }
