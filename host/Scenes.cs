@@ -57,8 +57,8 @@ public static class Scenes
     /// <summary>
     /// Default bindings: Move is a 2D composite with the arrow keys at bindings 1-4, then the left
     /// stick and the d-pad; every button action has its keyboard key at index 0 and its gamepad
-    /// control at index 1, as TitleScreenSystem assumes. A/D (LB/RB, the names Util gives the
-    /// triggers) change tabs, as LoseAnimationScreen's hint says.
+    /// control at index 1, as TitleScreenSystem assumes. A/D (LB/RB, the shoulders) change tabs,
+    /// as LoseAnimationScreen's hint says.
     /// </summary>
     public static InputActionAsset BuildInputAsset()
     {
@@ -76,14 +76,14 @@ public static class Scenes
 
         AddButton(asset, "Jump", "<Keyboard>/z", "<Gamepad>/buttonSouth");
         AddButton(asset, "Attack", "<Keyboard>/x", "<Gamepad>/buttonWest");
-        AddButton(asset, "Dash", "<Keyboard>/c", "<Gamepad>/rightShoulder");
-        AddButton(asset, "Parry", "<Keyboard>/v", "<Gamepad>/leftShoulder");
+        AddButton(asset, "Dash", "<Keyboard>/c", "<Gamepad>/rightTrigger");
+        AddButton(asset, "Parry", "<Keyboard>/v", "<Gamepad>/leftTrigger");
         AddButton(asset, "Special", "<Keyboard>/s", "<Gamepad>/buttonNorth");
         AddButton(asset, "Special2", "<Keyboard>/q", "<Gamepad>/buttonEast");
         AddButton(asset, "Pause", "<Keyboard>/escape", "<Gamepad>/start");
         AddButton(asset, "Menu", "<Keyboard>/tab", "<Gamepad>/select");
-        AddButton(asset, "ChangeTabLeft", "<Keyboard>/a", "<Gamepad>/leftTrigger");
-        AddButton(asset, "ChangeTabRight", "<Keyboard>/d", "<Gamepad>/rightTrigger");
+        AddButton(asset, "ChangeTabLeft", "<Keyboard>/a", "<Gamepad>/leftShoulder");
+        AddButton(asset, "ChangeTabRight", "<Keyboard>/d", "<Gamepad>/rightShoulder");
         return asset;
     }
 

@@ -68,12 +68,12 @@ public enum ItemType
 
 /// <summary>
 /// Values are set by hand. A new member without a number takes the previous member's value plus
-/// one, so one appended after HoodedGoblinHealthShard would get 17.
+/// one, so one appended after HoodedGoblinHealthShard would get 17, ForestHealthShard2's value.
 /// </summary>
 public enum ItemName
 {
     ForestHealthShard1 = 1,
-    ForestHealthShard2 = 16,
+    ForestHealthShard2 = 17,
     DeepForestHealthShard1 = 14,
     PitHealthShard1 = 0,
     ShopHealthShard1 = 8,

@@ -369,6 +369,14 @@ public class TitleScreenSystem : MonoBehaviour
 
         while (loop)
         {
+            // While input is off (Continue's fade to the next scene), presses are not read, so the
+            // slot cannot be changed, deleted or continued again.
+            if (!acceptingInput)
+            {
+                yield return null;
+                continue;
+            }
+
             //========================================================
             // Vertical Logic
             //========================================================

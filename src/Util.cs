@@ -34,7 +34,8 @@ public static class Util
             offset.y = hitbox.offset.y;
         }
 
-        Vector2 coordinates = (Vector2)hitbox.transform.position + offset;
+        // The offset is scaled and turned with the object, as the collider's own box is.
+        Vector2 coordinates = (Vector2)hitbox.transform.position + (Vector2)(hitbox.transform.rotation * (offset * new Vector2(Mathf.Abs(hitbox.gameObject.transform.lossyScale.x), Mathf.Abs(hitbox.gameObject.transform.lossyScale.y))));
         // Size uses absolute scale because OverlapBoxAll needs a positive size.
         Vector2 size = hitbox.size * new Vector2(Mathf.Abs(hitbox.gameObject.transform.lossyScale.x), Mathf.Abs(hitbox.gameObject.transform.lossyScale.y));
         float angle = hitbox.transform.eulerAngles.z;
@@ -90,10 +91,10 @@ public static class Util
         // Runs for every device, including keyboard.
         for (int i = 0; i < texts.Length; i++)
         {
-            texts[i] = texts[i].Replace("Right Trigger", "RB");
-            texts[i] = texts[i].Replace("Right Shoulder", "RT");
-            texts[i] = texts[i].Replace("Left Trigger", "LB");
-            texts[i] = texts[i].Replace("Left Shoulder", "LT");
+            texts[i] = texts[i].Replace("Right Trigger", "RT");
+            texts[i] = texts[i].Replace("Right Shoulder", "RB");
+            texts[i] = texts[i].Replace("Left Trigger", "LT");
+            texts[i] = texts[i].Replace("Left Shoulder", "LB");
             // Must come before the plain "[Keyboard]" replacement, or the arrow label would become
             // "Arrow Key" by another path and this line would never match.
             texts[i] = texts[i].Replace("Arrow [Keyboard]", "Arrow Key");

@@ -20,6 +20,7 @@ public class SaveDataTests
         saveData.position = new Vector2(0f, 30.78f);
         saveData.abilities[0] = true;
         saveData.items.Add(ItemType.TheNails);
+        saveData.itemsObtained[(int)ItemName.ForestHealthShard2] = true;
         SaveDataManager.Save(saveData, 2);
 
         Assert.True(SaveDataManager.CheckExist(2));
@@ -29,6 +30,9 @@ public class SaveDataTests
         Assert.Equal(30.78f, loaded.position.y);
         Assert.True(loaded.abilities[0]);
         Assert.Equal(new List<ItemType> { ItemType.TheNails }, loaded.items);
+        // Each item has its own place: the second forest shard is not the goblin's.
+        Assert.True(loaded.itemsObtained[(int)ItemName.ForestHealthShard2]);
+        Assert.False(loaded.itemsObtained[(int)ItemName.HoodedGoblinHealthShard]);
 
         SaveDataManager.Delete(2);
         Assert.False(SaveDataManager.CheckExist(2));
@@ -58,7 +62,7 @@ public class SaveDataTests
         Assert.Equal(7, saveData.abilities.Length);
         Assert.True(saveData.abilities[0]);
         Assert.Equal(10, saveData.events.Length);
-        Assert.Equal(17, saveData.itemsObtained.Length);
+        Assert.Equal(18, saveData.itemsObtained.Length);
         Assert.NotNull(saveData.items);
 
         SaveDataCommon common = SaveDataManager.Sanitize(new SaveDataCommon { hasSave = true, eventScenesUnlocked = new bool[] { true } });
