@@ -44,6 +44,9 @@ public class BombMovement : MonoBehaviour
                 }
 
                 Destroy(gameObject);
+                // Destroy takes effect at the end of the frame, so the touch check below must not
+                // explode the bomb a second time.
+                return;
             }
         }
 

@@ -71,7 +71,8 @@ public class EnemyKnockedMovement : MonoBehaviour
         }
 
         Collider2D wall;
-        if (velocity.x > 0)
+        // A falloff body passes through walls as well.
+        if (velocity.x > 0 && !falloff)
         {
             // The probe sits one frame's travel ahead of the leading edge, so the wall is hit
             // before the body enters it.
@@ -81,7 +82,7 @@ public class EnemyKnockedMovement : MonoBehaviour
             {
                 velocity.x = 0;
             }
-        } else if (velocity.x < 0)
+        } else if (velocity.x < 0 && !falloff)
         {
             wall = Physics2D.OverlapBox(transform.position - transform.right * (colliderWidth * 0.5f - velocity.x * Time.deltaTime - colliderOffset.x), new Vector2(0, colliderHeight * colliderCornerRounding), 0, 8);
             if (wall && !wall.transform.CompareTag("Platform"))

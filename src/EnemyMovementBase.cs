@@ -197,7 +197,7 @@ public class EnemyMovementBase : MonoBehaviour
             }
 
             // Check if ceiling is hit
-            Collider2D ceilingHit = Physics2D.OverlapBox((Vector2)transform.position + (Vector2)transform.up * colliderHeight * 0.5f,
+            Collider2D ceilingHit = Physics2D.OverlapBox((Vector2)transform.position + (Vector2)transform.up * colliderHeight * 0.5f + (Vector2)colliderOffset,
                     new Vector2(colliderWidth * colliderCornerRounding, 0f), 0f, 1 << 3);
             // Upward motion stops at a ceiling, except under one-way platforms, which are passed
             // from below.
@@ -237,7 +237,7 @@ public class EnemyMovementBase : MonoBehaviour
 
             // Prevent falling from ledge
             if (preventFallFromLedge && moveVelocity.x != 0f && !Physics2D.Raycast((Vector2)(transform.position + Vector3.right * colliderWidth * 0.5f * Mathf.Sign(moveVelocity.x)),
-                Vector2.down, colliderHeight * 0.6f + colliderOffset.y, 1 << 3))
+                Vector2.down, colliderHeight * 0.6f - colliderOffset.y, 1 << 3))
             {
                 canMove = false;
                 moveVelocity.x = 0f;
@@ -618,9 +618,9 @@ public class EnemyMovementBase : MonoBehaviour
     // Release assets from addressable
     private void OnDestroy()
     {
-        // Each loaded handle is released once here; the red warning sound handle is not among
-        // them.
+        // Each loaded handle is released once here.
         if (handleWhiteMaterial.IsValid()) Addressables.Release(handleWhiteMaterial);
+        if (handleRedWarningSound.IsValid()) Addressables.Release(handleRedWarningSound);
         if (handlesObject != null)
         {
             for (int i = 0; i < handlesObject.Length; i++)

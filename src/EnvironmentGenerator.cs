@@ -254,10 +254,10 @@ public class EnvironmentGenerator : MonoBehaviour
                 //Raycast upwards if no collider's already found at specific x coordinate
                 if (multiColliders == Vector2.zero)
                 {
-                    // The upward ray starts at bounds.min.y. It covers the full height, so it can
-                    // end at most at max.y.
-                    didRayHit = Physics2D.RaycastAll(new Vector2(i, bounds.min.y), Vector2.up, 
-                        (bounds.max.y - bounds.min.y), gridLayerMask);
+                    // As on the floor, the upward ray starts 5 outside the bounds, below min.y, so
+                    // a solid bottom row is not hit at the ray's origin. It ends at max.y.
+                    didRayHit = Physics2D.RaycastAll(new Vector2(i, bounds.min.y - 5f), Vector2.up, 
+                        (bounds.max.y - bounds.min.y) + 5f, gridLayerMask);
                 }
                 else
                 {
@@ -282,6 +282,10 @@ public class EnvironmentGenerator : MonoBehaviour
                 {
                     if (didRayHit[j].collider != null && didRayHit[j].collider == tilemapCollider)
                     {
+                        // As on the floor, recorded before the placement checks, so the search
+                        // continues upward even when nothing is placed on this surface.
+                        multiColliders = didRayHit[j].point;
+
                         if (Physics2D.OverlapPoint(didRayHit[j].point + new Vector2(-spaceNeeded, 0.1f), gridLayerMask) && 
                             Physics2D.OverlapPoint(didRayHit[j].point + new Vector2(spaceNeeded, 0.1f), gridLayerMask))
                         {
@@ -289,11 +293,6 @@ public class EnvironmentGenerator : MonoBehaviour
                             if (!Physics2D.BoxCast(didRayHit[j].point + new Vector2(0f, -0.5f), new Vector2(1.5f, 0.2f), 
                                 0f, Vector3.down, heightLimit, exclusionLayerMask))
                             {
-                                // Unlike the floor version, this is set only when an item is
-                                // actually placed. The search for a higher ceiling stops at the
-                                // first surface that is rejected.
-                                multiColliders = didRayHit[j].point;
-                                
                                 float grassZ = Random.Range(zMin, zMax);
                                 Vector3 grassPosition = new Vector3(didRayHit[j].point.x, didRayHit[j].point.y + 
                                                                     Random.Range(-0.001f, 0.001f), grassZ + Random.Range(-0.1f, 0.1f));

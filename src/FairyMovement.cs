@@ -240,6 +240,9 @@ public class FairyMovement : EnemyMovementBase
         inAction = true;
         yield return StartCoroutine(PrepareAttack());
 
+        // After being defeated during the charge, no thrust follows.
+        if (!active) yield break;
+
         SetSfxPlayer(swingSound, transform.position);
 
         animator.SetTrigger("Spear");

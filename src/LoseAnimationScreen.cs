@@ -366,7 +366,7 @@ public class LoseAnimationScreen : MonoBehaviour
         model = generatedObject.GetComponent<Live2D.Cubism.Core.CubismModel>();
         loseAnimationAnimator = model.transform.GetComponent<Animator>();
         float opacity = 1f;
-        gameoverText.enabled = true;
+        gameoverText.enabled = lost;
         // Parameter 0 drives the wet sound volume and impact sounds; movePrev holds last frame's
         // value.
         float movePrev = model.Parameters[0].Value;

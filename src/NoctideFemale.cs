@@ -189,7 +189,7 @@ public class NoctideFemale : EnemyMovementBase
             moveVelocity.x += 50f;
         else
             moveVelocity.x -= 50f;
-        yield return StartCoroutine(MeleeAttack(attackHitbox, 20, facingRight ? Vector2.right : -Vector2.right, false, true));
+        yield return StartCoroutine(MeleeAttack(slideAttackHitbox, 20, facingRight ? Vector2.right : -Vector2.right, false, true));
 
 
         if (player.transform.position.x - transform.position.x > 0)

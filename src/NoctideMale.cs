@@ -61,6 +61,8 @@ public class NoctideMale : EnemyMovementBase {
 				lineRenderer.gameObject.SetActive(true);
 				lineRenderer.SetPosition(0, player.transform.position);
 				lineRenderer.SetPosition(1, spearSpawnPosition.position);
+			} else {
+				lineRenderer.gameObject.SetActive(false);
 			}
 		} else {
 			lineRenderer.gameObject.SetActive(false);

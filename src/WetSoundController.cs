@@ -22,7 +22,7 @@ public class WetSoundController : MonoBehaviour
 
     float movePrev;
 
-    void Start() => _ = model.Parameters[0].Value;
+    void Start() => movePrev = model.Parameters[0].Value;
 
 	void Update()
 	{

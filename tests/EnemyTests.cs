@@ -345,6 +345,11 @@ public class EnemyTests
         StandInHost.Seconds(2f);
         Assert.InRange(goblin.transform.position.x, 5.3f, 5.6f);
         Assert.InRange(goblin.transform.position.y, 4f, 4.05f);
+        // On flat ground a body whose box sits below its centre finds the floor ahead and goes on.
+        GoblinMaleMovement low = TestGame.Enemy<GoblinMaleMovement>(new Vector3(-9f, 2f, 0f), e => e.GetComponent<BoxCollider2D>().offset = new Vector2(0f, -0.5f));
+        low.DetectPlayer(player);
+        StandInHost.Seconds(1f);
+        Assert.True(low.transform.position.x > -8f);
         TestGame.AssertNoExceptions();
     }
 
@@ -362,6 +367,18 @@ public class EnemyTests
         StandInHost.Frames(2);
         Assert.Same(player, Field.Get<PlayerMovement>(behindWall, "player"));
         Assert.Equal(State.Fighting, Field.Get<State>(behindWall, "state"));
+        TestGame.AssertNoExceptions();
+    }
+
+    [Fact]
+    public void Bomb_WhoseFuseEndsAsItTouchesThePlayer_ExplodesOnce()
+    {
+        PlayerMovement player = Start();
+        BombMovement bomb = Object.Instantiate(TestGame.Bomb(), new Vector3(0f, 1.5f, 0f), Quaternion.identity).GetComponent<BombMovement>();
+        Field.Set(bomb, "landed", true);
+        Field.Set(bomb, "clock", 0.001f);
+        StandInHost.Frame();
+        Assert.Single(TestGame.Named("Explosion(Clone)"));
         TestGame.AssertNoExceptions();
     }
 

@@ -92,6 +92,26 @@ public class EnemyTests2
     }
 
     [Fact]
+    public void E12_Rule_TheSlideHitsWithItsOwnHitbox()
+    {
+        TestGame.Fresh();
+        PlayerMovement player = TestGame.Level();
+        // The standing slash's box is out of reach above; the slide's box reaches ahead of it.
+        NoctideFemale enemy = TestGame.Enemy<NoctideFemale>(new Vector3(2f, 1f, 0f), e =>
+        {
+            Field.Get<BoxCollider2D>(e, "attackHitbox").offset = new Vector2(0f, 5f);
+            BoxCollider2D hitbox = Field.Get<BoxCollider2D>(e, "slideAttackHitbox");
+            hitbox.offset = new Vector2(-1f, 0f);
+            hitbox.size = new Vector2(2f, 2f);
+            Field.Set(e, "subState", System.Enum.Parse(typeof(NoctideFemale).GetNestedType("SubState", System.Reflection.BindingFlags.NonPublic), "SlideAttack"));
+        });
+        int health = TestGame.Health(player);
+
+        TestGame.ClipEvent(enemy, "SlideAttack");
+        Assert.Equal(20, Damage(player, health));
+    }
+
+    [Fact]
     public void E13_GolemBlade_GlidesInAndHops()
     {
         TestGame.Fresh();

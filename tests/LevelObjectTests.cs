@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Live2D.Cubism.Core;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -339,6 +340,7 @@ public class LevelObjectTests
         StandInHost.LoadScene(Scenes.LoseAnimation);
         StandInHost.Frame();
         Animator animation = TestGame.ObjectsOf<CubismModel>()[0].GetComponent<Animator>();
+        Assert.False(Field.Get<Text>(TestGame.ObjectsOf<LoseAnimationScreen>()[0], "gameoverText").enabled);
 
         TestGame.Press("<Keyboard>/x");
         Assert.Equal("Finish", animation.currentState);
