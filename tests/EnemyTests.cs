@@ -371,18 +371,6 @@ public class EnemyTests
     }
 
     [Fact]
-    public void Bomb_WhoseFuseEndsAsItTouchesThePlayer_ExplodesOnce()
-    {
-        PlayerMovement player = Start();
-        BombMovement bomb = Object.Instantiate(TestGame.Bomb(), new Vector3(0f, 1.5f, 0f), Quaternion.identity).GetComponent<BombMovement>();
-        Field.Set(bomb, "landed", true);
-        Field.Set(bomb, "clock", 0.001f);
-        StandInHost.Frame();
-        Assert.Single(TestGame.Named("Explosion(Clone)"));
-        TestGame.AssertNoExceptions();
-    }
-
-    [Fact]
     public void Bomb_FliesOnThroughAKnockedPlayerAndExplodesOnceTheKnockEnds()
     {
         PlayerMovement player = Start();

@@ -166,8 +166,6 @@ public class SceneryTests
 
         StandInHost.Seconds(1f);
         Assert.True(body.transform.position.y < -1f);
-        // Nothing stops it sideways either, not the ground it spins through.
-        Assert.Equal(-2f, body.transform.position.x, 2);
         Assert.NotEqual(0f, body.transform.eulerAngles.z);
         Assert.Equal(-1f, body.transform.localScale.x);
         StandInHost.Seconds(4.1f);

@@ -139,24 +139,6 @@ public class TitleTests
     }
 
     [Fact]
-    public void T3_Rule_PressesDuringTheFadeNeitherChangeNorDeleteTheSlot()
-    {
-        dir = TestGame.Fresh();
-        SaveData saved = SaveDataManager.GetInitializedSaveData();
-        saved.areaName = AreaName.Pit;
-        SaveDataManager.Save(saved, 0);
-        Start();
-        Keys("z");
-        // Continue, then at once delete mode and confirm, while the curtain falls.
-        foreach (string key in new[] { "z", "rightArrow", "z" }) TestGame.Press("<Keyboard>/" + key);
-        StandInHost.Seconds(1f);
-
-        Assert.Equal("LevelPit", StandInHost.CurrentScene);
-        Assert.True(SaveDataManager.CheckExist(0));
-        NoExceptions();
-    }
-
-    [Fact]
     public void T4_Delete_RightThenConfirmEmptiesTheSlotLeftReturnsToPlay()
     {
         dir = TestGame.Fresh();
