@@ -253,18 +253,17 @@ public class BossTests
         TestGame.Level();
         GolemAdmin boss = TestGame.BossInRoom<GolemAdmin>(EnemyRoomName.GolemAdmin, BossPosition);
         List<GolemAdminCoolant> coolants = GolemArena(boss);
-        System.Type attack = typeof(GolemAdmin).GetNestedType("SubState", System.Reflection.BindingFlags.NonPublic);
-        Field.Set(boss, "subState", System.Enum.Parse(attack, "Summon"));
+        Field.Set(boss, "subState", TestGame.SubState<GolemAdmin>("Summon"));
         Enter(boss);
         StandInHost.Frame();
 
         // The coolants fall during the summon's 7 s wait; the phase change (4 s) starts another summon (7.15 s),
         // with bombs to follow it.
         foreach (GolemAdminCoolant coolant in coolants) coolant.GetHit(400, true, PlayerAttackType.NormalAttack);
-        Field.Set(boss, "subState", System.Enum.Parse(attack, "Summon"));
+        Field.Set(boss, "subState", TestGame.SubState<GolemAdmin>("Summon"));
         StandInHost.Seconds(4.2f);
         Assert.Equal(2, Field.Get<int>(boss, "phase"));
-        Field.Set(boss, "subState", System.Enum.Parse(attack, "Bombs"));
+        Field.Set(boss, "subState", TestGame.SubState<GolemAdmin>("Bombs"));
         // The first summon's wait ends at 7.2 s: the bombs still wait for the second.
         StandInHost.Seconds(4f);
         Assert.Empty(TestGame.Named("Bomb(Clone)"));

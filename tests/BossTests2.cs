@@ -270,13 +270,12 @@ public class BossTests2
     public void B9_Rule_LaserSweepsHitOnlyAtTheirHeight_TheCircleGrowsFrameByFrame()
     {
         Deluge boss = (Deluge)Place("Deluge");
-        Type attack = typeof(Deluge).GetNestedType("SubState", System.Reflection.BindingFlags.NonPublic);
-        Field.Set(boss, "subState", Enum.Parse(attack, "LaserSwipe"));
+        Field.Set(boss, "subState", TestGame.SubState<Deluge>("LaserSwipe"));
         TestGame.EnterBossRoom(boss);
         int health = TestGame.Health(player);
         // The sweeps cross at heights -2.2, -1.2 and -0.2; only the last reaches the player standing at (16, 1).
         Assert.True(TestGame.RunUntil(() => TestGame.Named("laserSwipe").Count > 0, 1f));
-        Field.Set(boss, "subState", Enum.Parse(attack, "CircularBullet"));
+        Field.Set(boss, "subState", TestGame.SubState<Deluge>("CircularBullet"));
 
         // The next attack shows a circle at the hand that grows over its first half second.
         TestGame.ClipEvent(boss, "RightAttack");

@@ -103,7 +103,7 @@ public class EnemyTests2
             BoxCollider2D hitbox = Field.Get<BoxCollider2D>(e, "slideAttackHitbox");
             hitbox.offset = new Vector2(-1f, 0f);
             hitbox.size = new Vector2(2f, 2f);
-            Field.Set(e, "subState", System.Enum.Parse(typeof(NoctideFemale).GetNestedType("SubState", System.Reflection.BindingFlags.NonPublic), "SlideAttack"));
+            Field.Set(e, "subState", TestGame.SubState<NoctideFemale>("SlideAttack"));
         });
         int health = TestGame.Health(player);
 

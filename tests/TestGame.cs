@@ -63,6 +63,9 @@ public static class TestGame
         return null;
     }
 
+    /// <summary>The member of T's private SubState enum (the attack it runs next) with that name.</summary>
+    public static object SubState<T>(string name) => Enum.Parse(typeof(T).GetNestedType("SubState", BindingFlags.NonPublic), name);
+
     /// <summary>The save data in slot 0.</summary>
     public static SaveData Saved() => SaveDataManager.Load(0);
 
