@@ -95,7 +95,7 @@ public class GolemAdmin : EnemyMovementBase
         moveSimulated = false;
         // Objects listed here keep their own materials during the hit-flash effect, so their
         // renderers are dropped before the original materials are cached.
-        meshes = meshes.Where((Renderer x) => !whiteEffectExcludedObjects.Contains(x.gameObject)).ToArray();
+        meshes = meshes.Where(mesh => !whiteEffectExcludedObjects.Contains(mesh.gameObject)).ToArray();
         originalMaterials = new Material[meshes.Length];
         for (int i = 0; i < meshes.Length; i++)
         {
@@ -138,7 +138,7 @@ public class GolemAdmin : EnemyMovementBase
             if (phase == 1 && health < healthMax && health > 0)
             {
                 health = healthMax;
-                SetSfxPlayer(metalHitSound, base.transform.position);
+                SetSfxPlayer(metalHitSound, transform.position);
             }
             if (animator.gameObject.activeInHierarchy)
             {
@@ -223,12 +223,12 @@ public class GolemAdmin : EnemyMovementBase
             subState = SubState.Bullets;
             return;
         }
-        float num = Random.Range(0f, 1f);
-        if (num < 0.2f)
+        float random = Random.Range(0f, 1f);
+        if (random < 0.2f)
         {
             subState = SubState.Hammer;
         }
-        else if (num < 0.4f)
+        else if (random < 0.4f)
         {
             subState = SubState.Summon;
             if (bombers.Count > 0)
@@ -236,11 +236,11 @@ public class GolemAdmin : EnemyMovementBase
                 subState = SubState.Bullets;
             }
         }
-        else if (num < 0.6f)
+        else if (random < 0.6f)
         {
             subState = SubState.Bombs;
         }
-        else if (num < 0.8f)
+        else if (random < 0.8f)
         {
             subState = SubState.Needles;
         }
@@ -298,9 +298,9 @@ public class GolemAdmin : EnemyMovementBase
         {
             SetSfxPlayer(shootSound, spawnPosition.position);
             cannonAnimator.SetTrigger("Attack");
-            ProjectileMovement component = Instantiate(bullet, spawnPosition.position, Quaternion.identity).GetComponent<ProjectileMovement>();
-            component.SetVelocity((player.transform.position - spawnPosition.position).normalized * bulletSpeed);
-            component.SetDamage(10);
+            ProjectileMovement projectile = Instantiate(bullet, spawnPosition.position, Quaternion.identity).GetComponent<ProjectileMovement>();
+            projectile.SetVelocity((player.transform.position - spawnPosition.position).normalized * bulletSpeed);
+            projectile.SetDamage(10);
             yield return new WaitForSeconds(0.3f);
         }
         if (phase == 1)
@@ -332,9 +332,9 @@ public class GolemAdmin : EnemyMovementBase
         yield return new WaitForSeconds(0.6f);
         SetSfxPlayer(redShootSound, spawnPosition.position);
         cannonAnimator.SetTrigger("Attack");
-        ProjectileMovement component = Instantiate(redBullet, spawnPosition.position, Quaternion.identity).GetComponent<ProjectileMovement>();
-        component.SetVelocity((player.transform.position - spawnPosition.position).normalized * bulletSpeed);
-        component.SetDamage(30);
+        ProjectileMovement projectile = Instantiate(redBullet, spawnPosition.position, Quaternion.identity).GetComponent<ProjectileMovement>();
+        projectile.SetVelocity((player.transform.position - spawnPosition.position).normalized * bulletSpeed);
+        projectile.SetDamage(30);
         if (phase == 1)
         {
             yield return new WaitForSeconds(1.1f);
@@ -382,11 +382,11 @@ public class GolemAdmin : EnemyMovementBase
             // Layer mask 128 is the single layer at bit 7. The cast goes 50 units upward from the
             // hammer, so anything on that layer above it in a 2-wide column counts. hitAlready
             // limits the fall to one hit of 40 damage.
-            RaycastHit2D raycastHit2D = Physics2D.BoxCast(hammer.transform.position, new Vector2(2f, 0.1f), 0f, Vector2.up, 50f, 128);
-            if (raycastHit2D && !hitAlready)
+            RaycastHit2D hit = Physics2D.BoxCast(hammer.transform.position, new Vector2(2f, 0.1f), 0f, Vector2.up, 50f, 128);
+            if (hit && !hitAlready)
             {
                 // Assumes every collider on that layer carries PlayerMovement.
-                raycastHit2D.collider.gameObject.GetComponent<PlayerMovement>().GetHit(40, noFlinch: true, Vector2.zero);
+                hit.collider.gameObject.GetComponent<PlayerMovement>().GetHit(40, true, Vector2.zero);
                 hitAlready = true;
             }
             yield return null;
@@ -394,13 +394,13 @@ public class GolemAdmin : EnemyMovementBase
         SetSfxPlayer(hammerHitSound, hammer.transform.position);
         // Two shockwaves are spawned at the impact point. Only the first is set to travel right;
         // the other keeps the component's default direction.
-        ShockwaveMovemnet component = Instantiate(shockwave, hammer.transform.position, Quaternion.identity).GetComponent<ShockwaveMovemnet>();
-        component.SetToRight(toRight: true);
-        component.SetDamage(25);
-        component.SetHeight(1f);
-        ShockwaveMovemnet component2 = Instantiate(shockwave, hammer.transform.position, Quaternion.identity).GetComponent<ShockwaveMovemnet>();
-        component2.SetDamage(25);
-        component2.SetHeight(1f);
+        ShockwaveMovemnet shockwaveRight = Instantiate(shockwave, hammer.transform.position, Quaternion.identity).GetComponent<ShockwaveMovemnet>();
+        shockwaveRight.SetToRight(true);
+        shockwaveRight.SetDamage(25);
+        shockwaveRight.SetHeight(1f);
+        ShockwaveMovemnet shockwaveLeft = Instantiate(shockwave, hammer.transform.position, Quaternion.identity).GetComponent<ShockwaveMovemnet>();
+        shockwaveLeft.SetDamage(25);
+        shockwaveLeft.SetHeight(1f);
         clock = 0f;
         dest = hammer.transform.position + Vector3.up * 1;
         while (clock < 0.25f)
@@ -426,12 +426,12 @@ public class GolemAdmin : EnemyMovementBase
     private IEnumerator Summon()
     {
         inAction = true;
-        int num = 1;
+        int bomberCount = 1;
         if (phase == 2)
         {
-            num = 2;
+            bomberCount = 2;
         }
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < bomberCount; i++)
         {
             // The -3 sits outside Random.Range, so x falls between left+0 and right-3. y stays at
             // least 3 units below the arena top.
@@ -442,7 +442,7 @@ public class GolemAdmin : EnemyMovementBase
         yield return new WaitForSeconds(attackCooldown + 5);
         // Summoned in phase 1, the wait outlasts a phase change, whose end has already released
         // inAction to the attack running now.
-        if (num < phase) yield break;
+        if (bomberCount < phase) yield break;
         inAction = false;
     }
 
@@ -455,12 +455,12 @@ public class GolemAdmin : EnemyMovementBase
         Instantiate(summonWarning, pos, Quaternion.identity);
         yield return new WaitForSeconds(1.5f);
         Instantiate(warpEffect, pos, Quaternion.identity);
-        GameObject gameObject = Instantiate(golemBomber, pos, Quaternion.identity);
-        GolemBomber component = gameObject.GetComponent<GolemBomber>();
-        component.DetectPlayer(player);
-        component.SetAllowOverlap();
-        gameObject.GetComponentInChildren<SortingOrderChanger>().SetMainOrder(3);
-        bombers.Add(gameObject);
+        GameObject bomberObject = Instantiate(golemBomber, pos, Quaternion.identity);
+        GolemBomber bomber = bomberObject.GetComponent<GolemBomber>();
+        bomber.DetectPlayer(player);
+        bomber.SetAllowOverlap();
+        bomberObject.GetComponentInChildren<SortingOrderChanger>().SetMainOrder(3);
+        bombers.Add(bomberObject);
     }
 
     private IEnumerator Bombs()
@@ -469,9 +469,9 @@ public class GolemAdmin : EnemyMovementBase
         // 3 or 4 bombs, since the upper bound is exclusive.
         for (int i = Random.Range(3, 5); i > 0; i--)
         {
-            Vector3 vector = new Vector3(Random.Range(areaTopLeft.position.x, areaBottomRight.position.x), areaTopLeft.position.y - 0.5f, 0);
-            Instantiate(bomb, vector, Quaternion.identity).GetComponent<BombMovement>().SetVelocity(new Vector2(Random.Range(-5f, 5f), 0));
-            SetSfxPlayer(swingSound, vector);
+            Vector3 bombPosition = new Vector3(Random.Range(areaTopLeft.position.x, areaBottomRight.position.x), areaTopLeft.position.y - 0.5f, 0);
+            Instantiate(bomb, bombPosition, Quaternion.identity).GetComponent<BombMovement>().SetVelocity(new Vector2(Random.Range(-5f, 5f), 0));
+            SetSfxPlayer(swingSound, bombPosition);
             yield return new WaitForSeconds(0.2f);
         }
         yield return new WaitForSeconds(attackCooldown + 0.5f);
@@ -599,7 +599,7 @@ public class GolemAdmin : EnemyMovementBase
                 // same layer 128 used by the hammer.
                 if (Physics2D.BoxCast(pos + Vector3.up * 50, new Vector2(0.5f, 0.5f), 0f, Vector2.down, 100f, 128) && !hitAlready)
                 {
-                    player.GetHit(20, noFlinch: true, Vector2.zero);
+                    player.GetHit(20, true, Vector2.zero);
                     hitAlready = true;
                 }
                 clock2 += Time.deltaTime;
@@ -650,12 +650,12 @@ public class GolemAdmin : EnemyMovementBase
         active = false;
         changingPhase = true;
         clothesControlOverridden = true;
-        Object.Instantiate(stripEffect, base.transform.position, Quaternion.identity).transform.localScale = Vector3.one * 2;
+        Instantiate(stripEffect, transform.position, Quaternion.identity).transform.localScale = Vector3.one * 2;
         animator.gameObject.SetActive(true);
         // Hides the model for one frame so it does not show the old pose before the Strip trigger
         // takes effect.
         StartCoroutine(HideModelForAFrame(animator.gameObject));
-        Instantiate(warpEffect, base.transform.position, Quaternion.identity);
+        Instantiate(warpEffect, transform.position, Quaternion.identity);
         clothed = false;
         animator.SetTrigger("Strip");
         // The stripped form is taller, so the hitbox grows by 4 units. This runs only once,
@@ -677,7 +677,7 @@ public class GolemAdmin : EnemyMovementBase
     public override void Defeated()
     {
         active = false;
-        animator.SetBool("Knocked", value: true);
+        animator.SetBool("Knocked", true);
         eyeClosed = true;
         player.HideBossHealth();
         player.UnsetFixedCameraDistance();
