@@ -97,7 +97,7 @@ public class Bandersnatch : EnemyMovementBase
   private void ChangeAttack()
   {
     // Keeps the current attack 35% of the time; otherwise a roll is made below.
-    if (!(Random.Range(0f, 1f) < 0.35f))
+    if (Random.Range(0f, 1f) >= 0.35f)
     {
         int choice;
         if (phase == 1)

@@ -206,11 +206,11 @@ public class BloomfolkMovement : EnemyMovementBase
             var bullet = Instantiate(this.bullet, bulletSpawnPosition.position, Quaternion.identity).GetComponent<ProjectileMovement>();
             if (right)
             {
-                bullet.SetVelocity((Vector2)(Quaternion.AngleAxis(15f * -i, Vector3.forward) * (Vector3)(Vector2.left * 20f)));
+                bullet.SetVelocity(Quaternion.AngleAxis(15f * -i, Vector3.forward) * (Vector2.left * 20f));
             }
             else
             {
-                bullet.SetVelocity((Vector2)(Quaternion.AngleAxis(15f * i, Vector3.forward) * (Vector3)(Vector2.right * 20f)));
+                bullet.SetVelocity(Quaternion.AngleAxis(15f * i, Vector3.forward) * (Vector2.right * 20f));
             }
             bullet.SetDamage(15);
         }

@@ -83,10 +83,7 @@ public class FairyMovement : EnemyMovementBase
                         if (Vector2.Distance(player.transform.position, transform.position) > maxRange)
                             wishSpeed = (player.transform.position - transform.position).normalized * moveSpeed;
 
-                        float distance = Vector2.Distance(player.transform.position, transform.position);
-                        float direction = player.transform.position.x;
-
-                        if (direction > transform.position.x) facingRight = true;
+                        if (player.transform.position.x > transform.position.x) facingRight = true;
                         else facingRight = false;
                     }
 

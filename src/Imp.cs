@@ -227,7 +227,7 @@ public class Imp : EnemyMovementBase
     public override void Defeated()
     {
         // Cleared first so the base no longer drives this enemy during the remaining teardown.
-        base.active = false;
+        active = false;
 
         SetSfxPlayer(warpSound, transform.position, true, false);
         Instantiate(warpEffect, transform.position, Quaternion.identity);

@@ -56,7 +56,7 @@ public class MoneyMovement : MonoBehaviour
         {
             // Probes 0.1 units below, right and left in layer mask 8; a fast fall bounces back up
             // at 70%, a slow one stops and raises ground friction to 10.
-            if ((bool)Physics2D.OverlapPoint(transform.position + (Vector3.down * 0.1f), 8))
+            if (Physics2D.OverlapPoint(transform.position + (Vector3.down * 0.1f), 8))
             {
                 if (velocity.y < -0.1f)
                 {
@@ -64,7 +64,7 @@ public class MoneyMovement : MonoBehaviour
                 }
                 else if (velocity.y <= 0f)
                 {
-                    velocity.y *= 0f;
+                    velocity.y = 0f;
                     friction = 10f;
                 }
             }
@@ -72,14 +72,14 @@ public class MoneyMovement : MonoBehaviour
             {
                 velocity.y -= gravity * Time.deltaTime;
             }
-            if ((bool)Physics2D.OverlapPoint(transform.position + (Vector3.right * 0.1f), 8))
+            if (Physics2D.OverlapPoint(transform.position + (Vector3.right * 0.1f), 8))
             {
                 if (velocity.x > 0f)
                 {
                     velocity.x *= -1f;
                 }
             }
-            if ((bool)Physics2D.OverlapPoint(transform.position + (Vector3.left * 0.1f), 8))
+            if (Physics2D.OverlapPoint(transform.position + (Vector3.left * 0.1f), 8))
             {
                 if (velocity.x < 0f)
                 {

@@ -145,14 +145,14 @@ public class RockPiercer : EnemyMovementBase
           bodyPivot.transform.position -= Vector3.right*Time.deltaTime*3;
         }
         if (boxCollider2D.offset.x > 0) {
-          boxCollider2D.offset -= (Vector2)Vector3.right*Time.deltaTime*3;
+          boxCollider2D.offset -= Vector2.right*Time.deltaTime*3;
         }
       } else {
         if (bodyPivot.transform.localPosition.x < 0) {
           bodyPivot.transform.position += Vector3.right*Time.deltaTime*3;
         }
         if (boxCollider2D.offset.x < 2.88f) {
-          boxCollider2D.offset += (Vector2)Vector3.right*Time.deltaTime*3;
+          boxCollider2D.offset += Vector2.right*Time.deltaTime*3;
         }
       }
 

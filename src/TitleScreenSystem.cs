@@ -1241,7 +1241,7 @@ public class TitleScreenSystem : MonoBehaviour
         // The cursor sits 64 units left of the option's anchor, shifted further left by the part
         // of the text that extends left of that anchor. For example, a centred option 200 wide at
         // x = 300 puts the cursor at 300 - 64 - 100 = 136.
-        cursor.rectTransform.anchoredPosition = new Vector2(currentOptions[cursorPos].rectTransform.anchoredPosition.x - 64f + xOffset, currentOptions[cursorPos].rectTransform.anchoredPosition.y);;
+        cursor.rectTransform.anchoredPosition = new Vector2(currentOptions[cursorPos].rectTransform.anchoredPosition.x - 64f + xOffset, currentOptions[cursorPos].rectTransform.anchoredPosition.y);
     }
 
     //========================================================
