@@ -133,9 +133,9 @@ public class Batholith : EnemyMovementBase {
             } else {
                 if (random < 0.5f) {
                     subState = SubState.Jump;
-                } else if (random < 0.6666667f) {
+                } else if (random < 2/3f) {
                     subState = SubState.RedGroundFire;
-                } else if (random < 0.8333333f) {
+                } else if (random < 5/6f) {
                     subState = SubState.HomingBullet;
                 } else {
                     subState = SubState.RedGroundFireAll;
@@ -143,27 +143,27 @@ public class Batholith : EnemyMovementBase {
             }
         } else {
             if (phase == 1) {
-                if (random < 0.16666667f) {
+                if (random < 1/6f) {
                     subState = SubState.Jump;
-                } else if (random < 0.33333334f) {
+                } else if (random < 1/3f) {
                     subState = SubState.Attack;
-                } else if (random < 0.6666667f) {
+                } else if (random < 2/3f) {
                     subState = SubState.DoubleAttack;
-                } else if (random < 0.8333333f) {
+                } else if (random < 5/6f) {
                     subState = SubState.RedGroundFire;
                 } else {
                     subState = SubState.HomingBullet;
                 }
             } else {
-                if (random < 0.14285715f) {
+                if (random < 1/7f) {
                     subState = SubState.Jump;
-                } else if (random < 0.2857143f) {
+                } else if (random < 2/7f) {
                     subState = SubState.Attack;
-                } else if (random < 0.5714286f) {
+                } else if (random < 4/7f) {
                     subState = SubState.DoubleAttack;
-                } else if (random < 0.71428573f) {
+                } else if (random < 5/7f) {
                     subState = SubState.RedGroundFire;
-                } else if (random < 0.85714287f) {
+                } else if (random < 6/7f) {
                     subState = SubState.HomingBullet;
                 } else {
                     subState = SubState.RedGroundFireAll;
