@@ -153,16 +153,16 @@ public class EnvironmentGenerator : MonoBehaviour
 
             // Vector2.zero means no surface found yet at this x. Any other value is the last
             // surface hit, and the inner loop repeats to look for another floor lower down.
-            Vector2 multiColliders = Vector2.zero;
+            Vector2 surfacePoint = Vector2.zero;
             
             while (checkForVariation)
             {
-                RaycastHit2D[] didRayHit;
+                RaycastHit2D[] rayHits;
                 
                 //Raycast downwards if no collider's already found at specific x coordinate
-                if (multiColliders == Vector2.zero)
+                if (surfacePoint == Vector2.zero)
                 {
-                    didRayHit = Physics2D.RaycastAll(new Vector2(i, bounds.max.y + 5f), Vector2.down, 
+                    rayHits = Physics2D.RaycastAll(new Vector2(i, bounds.max.y + 5f), Vector2.down, 
                         (bounds.max.y - bounds.min.y) + 5f, gridLayerMask);
                 }
                 else
@@ -173,45 +173,45 @@ public class EnvironmentGenerator : MonoBehaviour
                         // Steps down in 3 unit jumps until the point is outside the grid, so the
                         // next ray starts in the open space below the surface just found. A gap
                         // thinner than the step can be jumped over.
-                        multiColliders += Vector2.down * 3f;
+                        surfacePoint += Vector2.down * 3f;
                         
-                    } while (Physics2D.OverlapPoint(multiColliders, gridLayerMask));
+                    } while (Physics2D.OverlapPoint(surfacePoint, gridLayerMask));
 
                     // This is the float overload, so the shift is anywhere from -1 to 1. Lower
                     // floors in the same column do not line up exactly.
-                    multiColliders += Vector2.right * Random.Range(-1, 1f); 
+                    surfacePoint += Vector2.right * Random.Range(-1, 1f); 
 
                     
                     // The length is kept to at least 1 so a start point at or below bounds.min.y
                     // still casts a short ray.
-                    didRayHit = Physics2D.RaycastAll(multiColliders, Vector2.down,
-                        Mathf.Max(multiColliders.y - bounds.min.y, 1f), gridLayerMask);
+                    rayHits = Physics2D.RaycastAll(surfacePoint, Vector2.down,
+                        Mathf.Max(surfacePoint.y - bounds.min.y, 1f), gridLayerMask);
                 }
 
-                multiColliders = Vector2.zero;
+                surfacePoint = Vector2.zero;
 
-                for (int j = 0; j < didRayHit.Length; j++)
+                for (int j = 0; j < rayHits.Length; j++)
                 {
-                    if (didRayHit[j].collider != null && didRayHit[j].collider == tilemapCollider)
+                    if (rayHits[j].collider != null && rayHits[j].collider == tilemapCollider)
                     {
                         // Recorded before the placement checks, so the search continues downward
                         // even when nothing is placed on this surface.
-                        multiColliders = didRayHit[j].point;
+                        surfacePoint = rayHits[j].point;
                         
                         // Ground must sit 0.1 below the hit on both sides, spaceNeeded away, so
                         // items are only placed on ledges at least twice that wide.
-                        if (Physics2D.OverlapPoint(didRayHit[j].point + new Vector2(-spaceNeeded, -0.1f), gridLayerMask) 
-                            && Physics2D.OverlapPoint(didRayHit[j].point + new Vector2(spaceNeeded, -0.1f), gridLayerMask))
+                        if (Physics2D.OverlapPoint(rayHits[j].point + new Vector2(-spaceNeeded, -0.1f), gridLayerMask) 
+                            && Physics2D.OverlapPoint(rayHits[j].point + new Vector2(spaceNeeded, -0.1f), gridLayerMask))
                         {
                             //Raycasted colliders not overlapping anything above
-                            if (!Physics2D.BoxCast(didRayHit[j].point + new Vector2(0f, 0.5f), new Vector2(1.5f, 0.2f), 
+                            if (!Physics2D.BoxCast(rayHits[j].point + new Vector2(0f, 0.5f), new Vector2(1.5f, 0.2f), 
                                 0f, Vector3.up, heightLimit, exclusionLayerMask))
                             {
                                 // Random z puts the item in depth. The ±0.1 and ±0.001 jitters
                                 // below keep items at one spot from sitting at exactly the same
                                 // depth and height.
                                 float grassZ = Random.Range(zMin, zMax);
-                                Vector3 grassPosition = new Vector3(didRayHit[j].point.x, didRayHit[j].point.y + 
+                                Vector3 grassPosition = new Vector3(rayHits[j].point.x, rayHits[j].point.y + 
                                                                     Random.Range(-0.001f, 0.001f), grassZ + Random.Range(-0.1f, 0.1f));
 
                                 GameObject grass = Instantiate(prefabs[Random.Range(0, prefabs.Length)], grassPosition, Quaternion.identity);
@@ -225,7 +225,7 @@ public class EnvironmentGenerator : MonoBehaviour
                     }
                 }
                 
-                if (multiColliders == Vector2.zero)
+                if (surfacePoint == Vector2.zero)
                 {
                     checkForVariation = false;
                 }
@@ -245,18 +245,18 @@ public class EnvironmentGenerator : MonoBehaviour
             //Multiple collider points per x coordinates
             bool checkForVariation = true;
 
-            Vector2 multiColliders = Vector2.zero;
+            Vector2 surfacePoint = Vector2.zero;
             
             while (checkForVariation)
             {
-                RaycastHit2D[] didRayHit;
+                RaycastHit2D[] rayHits;
                 
                 //Raycast upwards if no collider's already found at specific x coordinate
-                if (multiColliders == Vector2.zero)
+                if (surfacePoint == Vector2.zero)
                 {
                     // As on the floor, the upward ray starts 5 outside the bounds, below min.y, so
                     // a solid bottom row is not hit at the ray's origin. It ends at max.y.
-                    didRayHit = Physics2D.RaycastAll(new Vector2(i, bounds.min.y - 5f), Vector2.up, 
+                    rayHits = Physics2D.RaycastAll(new Vector2(i, bounds.min.y - 5f), Vector2.up, 
                         (bounds.max.y - bounds.min.y) + 5f, gridLayerMask);
                 }
                 else
@@ -264,37 +264,37 @@ public class EnvironmentGenerator : MonoBehaviour
                     //Raycast upwards to find ceiling if collider is found at specific x coordinate, then generate thing
                     do
                     {
-                        multiColliders += Vector2.up * 3f;
+                        surfacePoint += Vector2.up * 3f;
                         
-                    } while (Physics2D.OverlapPoint(multiColliders, gridLayerMask));
+                    } while (Physics2D.OverlapPoint(surfacePoint, gridLayerMask));
 
                     // Same random shift as on the floor, from -1 to 1.
-                    multiColliders += Vector2.right * Random.Range(-1, 1f); 
+                    surfacePoint += Vector2.right * Random.Range(-1, 1f); 
 
                     
-                    didRayHit = Physics2D.RaycastAll(multiColliders, Vector2.up,
-                        Mathf.Max(bounds.max.y - multiColliders.y, 0f), gridLayerMask);
+                    rayHits = Physics2D.RaycastAll(surfacePoint, Vector2.up,
+                        Mathf.Max(bounds.max.y - surfacePoint.y, 0f), gridLayerMask);
                 }
 
-                multiColliders = Vector2.zero;
+                surfacePoint = Vector2.zero;
 
-                for (int j = 0; j < didRayHit.Length; j++)
+                for (int j = 0; j < rayHits.Length; j++)
                 {
-                    if (didRayHit[j].collider != null && didRayHit[j].collider == tilemapCollider)
+                    if (rayHits[j].collider != null && rayHits[j].collider == tilemapCollider)
                     {
                         // As on the floor, recorded before the placement checks, so the search
                         // continues upward even when nothing is placed on this surface.
-                        multiColliders = didRayHit[j].point;
+                        surfacePoint = rayHits[j].point;
 
-                        if (Physics2D.OverlapPoint(didRayHit[j].point + new Vector2(-spaceNeeded, 0.1f), gridLayerMask) && 
-                            Physics2D.OverlapPoint(didRayHit[j].point + new Vector2(spaceNeeded, 0.1f), gridLayerMask))
+                        if (Physics2D.OverlapPoint(rayHits[j].point + new Vector2(-spaceNeeded, 0.1f), gridLayerMask) && 
+                            Physics2D.OverlapPoint(rayHits[j].point + new Vector2(spaceNeeded, 0.1f), gridLayerMask))
                         {
                             //Raycasted colliders not overlapping anything below
-                            if (!Physics2D.BoxCast(didRayHit[j].point + new Vector2(0f, -0.5f), new Vector2(1.5f, 0.2f), 
+                            if (!Physics2D.BoxCast(rayHits[j].point + new Vector2(0f, -0.5f), new Vector2(1.5f, 0.2f), 
                                 0f, Vector3.down, heightLimit, exclusionLayerMask))
                             {
                                 float grassZ = Random.Range(zMin, zMax);
-                                Vector3 grassPosition = new Vector3(didRayHit[j].point.x, didRayHit[j].point.y + 
+                                Vector3 grassPosition = new Vector3(rayHits[j].point.x, rayHits[j].point.y + 
                                                                     Random.Range(-0.001f, 0.001f), grassZ + Random.Range(-0.1f, 0.1f));
 
                                 GameObject grass = Instantiate(prefabs[Random.Range(0, prefabs.Length)], grassPosition, Quaternion.identity);
@@ -308,7 +308,7 @@ public class EnvironmentGenerator : MonoBehaviour
                     }
                 }
                 
-                if (multiColliders == Vector2.zero)
+                if (surfacePoint == Vector2.zero)
                 {
                     checkForVariation = false;
                 }
@@ -376,17 +376,17 @@ public class EnvironmentGenerator : MonoBehaviour
 
         for (int i = 0; i < pathCount; i++)
         {
-            int pathIndex = composite.GetPathPointCount(i);
-            Vector2[] path = new Vector2[pathIndex];
+            int pointCount = composite.GetPathPointCount(i);
+            Vector2[] path = new Vector2[pointCount];
             composite.GetPath(i, path);
             
-            for (int j = 0; j < pathIndex; j++)
+            for (int j = 0; j < pointCount; j++)
             {
                 Vector2 current = path[j];
                 // The modulo wraps the indices, so the last point links back to the first and the
                 // path is treated as closed.
-                Vector2 nextPoint = path[(j + 1) % pathIndex];
-                Vector2 previous = path[(j - 1 + pathIndex) % pathIndex];
+                Vector2 nextPoint = path[(j + 1) % pointCount];
+                Vector2 previous = path[(j - 1 + pointCount) % pointCount];
                 
                 //Treat corners
                 Vector2 directionPrev = (current - previous).normalized;
@@ -411,10 +411,10 @@ public class EnvironmentGenerator : MonoBehaviour
                 }
             }
             
-            for (int j = 0; j < pathIndex; j++)
+            for (int j = 0; j < pointCount; j++)
             {
                 Vector2 start = path[j];
-                Vector2 end = path[(j + 1) % pathIndex];
+                Vector2 end = path[(j + 1) % pointCount];
                 
                 Vector2 direction = end - start;
                 float length = direction.magnitude;

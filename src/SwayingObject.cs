@@ -3,7 +3,7 @@ using UnityEngine;
 public class SwayingObject : MonoBehaviour
 {
     float damping = 2;
-    float stiffnestt = 35;
+    float stiffness = 35;
 
     [SerializeField]
     bool touchable;
@@ -30,7 +30,7 @@ public class SwayingObject : MonoBehaviour
         angleVelocity += (Mathf.PerlinNoise(Time.time * windFrequency + transform.position.x * 0.08f, transform.position.y * 0.08f) - 0.5f)  * windStrength * Time.deltaTime;
         // A damped spring pulls the angle back to zero; higher stiffness sways faster, damping
         // settles it.
-        angleVelocity -= (angle * stiffnestt + angleVelocity * damping) * Time.deltaTime;
+        angleVelocity -= (angle * stiffness + angleVelocity * damping) * Time.deltaTime;
         angle += angleVelocity * Time.deltaTime;
         transform.eulerAngles = new Vector3(0, 0, angle);
 
