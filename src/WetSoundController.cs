@@ -22,7 +22,10 @@ public class WetSoundController : MonoBehaviour
 
     float movePrev;
 
-    void Start() => movePrev = model.Parameters[0].Value;
+    void Start()
+    {
+        movePrev = model.Parameters[0].Value;
+    }
 
 	void Update()
 	{
