@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>B1-B4 of jobs.md: each boss in its room in a host level, from the player entering to its ending; then the rules they rest on.</summary>
-public class BossTests
+/// <summary>Each boss in its room in a host level, from the player entering to its ending; then the rules they rest on.</summary>
+public partial class BossTests
 {
     private static readonly Vector3 BossPosition = new Vector3(20f, 1f, 0f);
 
@@ -55,7 +55,7 @@ public class BossTests
     }
 
     [Fact]
-    public void B1_AnimatedArmor_WakesInItsRoomAttacksChangesPhaseAndIsBeaten()
+    public void AnimatedArmor_WakesInItsRoomAttacksChangesPhaseAndIsBeaten()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -85,7 +85,7 @@ public class BossTests
     }
 
     [Fact]
-    public void B2_AlrauneQueen_RisesInItsRoomSwingsAVineChangesPhaseAndIsBeaten()
+    public void AlrauneQueen_RisesInItsRoomSwingsAVineChangesPhaseAndIsBeaten()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -130,7 +130,7 @@ public class BossTests
     }
 
     [Fact]
-    public void B3_NoctideElite_WarpsInFromItsRoomSlashesChangesPhaseAndIsBeaten()
+    public void NoctideElite_WarpsInFromItsRoomSlashesChangesPhaseAndIsBeaten()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -158,7 +158,7 @@ public class BossTests
     }
 
     [Fact]
-    public void B3_Rule_TheAttackCutOffByThePhaseChangeIsDropped_AndPhaseTwoGoesOnAttacking()
+    public void NoctideElite_TheAttackCutOffByThePhaseChangeIsDropped_AndPhaseTwoGoesOnAttacking()
     {
         TestGame.Fresh();
         TestGame.Level();
@@ -221,7 +221,7 @@ public class BossTests
     }
 
     [Fact]
-    public void B4_GolemAdmin_WakesWithItsCoolantsShootsLosesThemChangesPhaseAndIsBeaten()
+    public void GolemAdmin_WakesWithItsCoolantsShootsLosesThemChangesPhaseAndIsBeaten()
     {
         TestGame.Fresh();
         TestGame.Level();

@@ -26,8 +26,8 @@ public class PlainEnemy : EnemyMovementBase
     }
 }
 
-/// <summary>E0-E8, L8-L11, L13 and V13 of jobs.md: each enemy beside the player on a plain level, then the rules they rest on.</summary>
-public class EnemyTests
+/// <summary>Each enemy beside the player on a plain level, the shots, explosions and sounds they make, then the rules they rest on.</summary>
+public partial class EnemyTests
 {
     private static PlayerMovement Start()
     {
@@ -47,10 +47,10 @@ public class EnemyTests
     });
 
     //====================================================================================
-    // The jobs
+    // Each enemy, and the shots, explosions and sounds they make
     //====================================================================================
     [Fact]
-    public void E0_EnemyBase_FallsToTheFloorSeesThePlayerFlashesWhenHitAndIsBeaten()
+    public void EnemyBase_FallsToTheFloorSeesThePlayerFlashesWhenHitAndIsBeaten()
     {
         PlayerMovement player = Start();
         PlainEnemy enemy = TestGame.Enemy<PlainEnemy>(new Vector3(3f, 4f, 0f),
@@ -71,7 +71,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E1_Slime_CrawlsIntoThePlayerAndHurtsIt()
+    public void Slime_CrawlsIntoThePlayerAndHurtsIt()
     {
         PlayerMovement player = Start();
         // A slime is a low body: its box is 0.4 high, so its own floor cast (0.1 deep) reaches the ground.
@@ -82,7 +82,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E2_GoblinMale_ThrowsAStoneOntoThePlayer()
+    public void GoblinMale_ThrowsAStoneOntoThePlayer()
     {
         PlayerMovement player = Start();
         GoblinMaleMovement goblin = TestGame.Enemy<GoblinMaleMovement>(new Vector3(4f, 1f, 0f), e => Field.Set(e, "stone", Shot("Stone", 18f)));
@@ -93,7 +93,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E3_GoblinFemale_RunsUpAndSwings()
+    public void GoblinFemale_RunsUpAndSwings()
     {
         PlayerMovement player = Start();
         GoblinFemaleMovement goblin = TestGame.Enemy<GoblinFemaleMovement>(new Vector3(3f, 1f, 0f));
@@ -104,7 +104,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E4_BiteTrap_BitesThePlayerBelow()
+    public void BiteTrap_BitesThePlayerBelow()
     {
         PlayerMovement player = Start();
         BiteTrapMovement trap = TestGame.Enemy<BiteTrapMovement>(new Vector3(0.5f, 1.5f, 0f));
@@ -115,7 +115,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E5_Fairy_ClosesInAndShootsABullet()
+    public void Fairy_ClosesInAndShootsABullet()
     {
         PlayerMovement player = Start();
         FairyMovement fairy = TestGame.Enemy<FairyMovement>(new Vector3(4.5f, 3f, 0f), e => Field.Set(e, "bullet", Shot("Bullet")));
@@ -130,7 +130,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E6_Imp_FiresASpreadThatHomesOnThePlayer()
+    public void Imp_FiresASpreadThatHomesOnThePlayer()
     {
         PlayerMovement player = Start();
         Imp imp = TestGame.Enemy<Imp>(new Vector3(3f, 1f, 0f), e => Field.Set(e, "bullet", Shot("Bullet")));
@@ -143,7 +143,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E7_Bloomfolk_EmergesAndSwingsItsVineDown()
+    public void Bloomfolk_EmergesAndSwingsItsVineDown()
     {
         PlayerMovement player = Start();
         BloomfolkMovement bloomfolk = TestGame.Enemy<BloomfolkMovement>(new Vector3(3.5f, 1f, 0f), e =>
@@ -172,7 +172,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E8_IlluvianMale_ThrowsDynamiteOntoThePlayer()
+    public void IlluvianMale_ThrowsDynamiteOntoThePlayer()
     {
         PlayerMovement player = Start();
         IlluvianMale illuvian = TestGame.Enemy<IlluvianMale>(new Vector3(-4f, 1f, 0f), e => Field.Set(e, "dynamite", Shot("Dynamite", 18f)));
@@ -182,7 +182,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void L8_Bomb_ExplodesAfterLandingOrAtOnceOnThePlayer()
+    public void Bomb_ExplodesAfterLandingOrAtOnceOnThePlayer()
     {
         PlayerMovement player = Start();
         GameObject prefab = TestGame.Bomb();
@@ -200,7 +200,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void L9_Explosion_HitsThePlayerOnceASecondWithItsSoundThenShrinksAway()
+    public void Explosion_HitsThePlayerOnceASecondWithItsSoundThenShrinksAway()
     {
         PlayerMovement player = Start();
         GameObject explosion = Object.Instantiate(TestGame.Explosion(), new Vector3(0.5f, 1f, 0f), Quaternion.identity);
@@ -217,7 +217,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void L10_Projectile_FliesHurtsThePlayerAndEndsOnGround()
+    public void Projectile_FliesHurtsThePlayerAndEndsOnGround()
     {
         PlayerMovement player = Start();
         GameObject prefab = Shot("Shot");
@@ -234,7 +234,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void L11_Shockwave_RunsAlongTheGroundIntoThePlayer()
+    public void Shockwave_RunsAlongTheGroundIntoThePlayer()
     {
         PlayerMovement player = Start();
         ShockwaveMovemnet wave = Object.Instantiate(TestGame.Prefab<ShockwaveMovemnet>("Shockwave"), new Vector3(4f, 0f, 0f), Quaternion.identity).GetComponent<ShockwaveMovemnet>();
@@ -249,7 +249,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void L13_SfxAudioPlayer_PlaysItsClipAtARandomPitchAndGoesWhenDone()
+    public void SfxAudioPlayer_PlaysItsClipAtARandomPitchAndGoesWhenDone()
     {
         Start();
         SfxAudioPlayer sfx = Object.Instantiate(TestGame.SfxPrefab(), Vector3.zero, Quaternion.identity).GetComponent<SfxAudioPlayer>();
@@ -264,7 +264,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void V13_AnimationEventInterface_PassesTheClipsEventToItsEnemy()
+    public void AnimationEventInterface_PassesTheClipsEventToItsEnemy()
     {
         PlayerMovement player = Start();
         GoblinMaleMovement goblin = TestGame.Enemy<GoblinMaleMovement>(new Vector3(4f, 1f, 0f), e => Field.Set(e, "stone", Shot("Stone", 18f)));

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// L1-L4, L6 and L14 of jobs.md: level objects put into a level scene built by the host, their serialized fields
+/// Level objects put into a level scene built by the host, their serialized fields
 /// filled as a scene file would, and the lose-animation scene reached from a defeat or a gallery.
 /// </summary>
 public class LevelObjectTests
@@ -57,7 +57,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L1_AreaTransition_HoldsTheCameraReleasesItAndChangesScene()
+    public void AreaTransition_HoldsTheCameraReleasesItAndChangesScene()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -78,7 +78,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L1_Rule_MineToPitGoesToTheBossUntilItsRoomIsClearedThenToThePit()
+    public void AreaTransition_MineToPitGoesToTheBossUntilItsRoomIsClearedThenToThePit()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level("LevelMine");
@@ -99,7 +99,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L2_CameraTakeOverer_HoldsTheCameraInItsBoxAndReleasesIt()
+    public void CameraTakeOverer_HoldsTheCameraInItsBoxAndReleasesIt()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -133,7 +133,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L3_EnemyRoomSystem_ActivatesItsEnemiesAndIsSavedClearedWhenAllAreBeaten()
+    public void EnemyRoomSystem_ActivatesItsEnemiesAndIsSavedClearedWhenAllAreBeaten()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level("LevelHollow");
@@ -177,7 +177,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L4_BreakableWall_BrokenSpawnsItsEffectIsRegisteredAndIsGoneOnLoad()
+    public void BreakableWall_BrokenSpawnsItsEffectIsRegisteredAndIsGoneOnLoad()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -198,7 +198,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L4_Rule_ImmuneWallUndoesOtherDamageWithTheImmuneSound()
+    public void BreakableWall_ImmuneWallUndoesOtherDamageWithTheImmuneSound()
     {
         TestGame.Fresh();
         TestGame.Level();
@@ -245,7 +245,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L6_SpellEvent_PortalStartsOffAndActivateRecordsTheEventAndOpensItWithItsEffect()
+    public void SpellEvent_PortalStartsOffAndActivateRecordsTheEventAndOpensItWithItsEffect()
     {
         TestGame.Fresh();
         TestGame.Level("LevelHollow");
@@ -261,7 +261,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L6_Rule_FinishedSpellEventReopensThePortalOnLoadWithoutItsEffect()
+    public void SpellEvent_FinishedSpellEventReopensThePortalOnLoadWithoutItsEffect()
     {
         TestGame.Fresh();
         SaveData save = SaveDataManager.GetInitializedSaveData();
@@ -297,7 +297,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L14_LoseAnimation_DefeatPlaysTheAreaAnimationProceedsAndHoldingConfirmReturnsToTheSlotLevel()
+    public void LoseAnimation_DefeatPlaysTheAreaAnimationProceedsAndHoldingConfirmReturnsToTheSlotLevel()
     {
         Animator animation = DefeatIn(AreaName.Mine, new Vector2(5f, 2f));
         Assert.Equal(EventAnimationName.Mine, LoseAnimationScreen.animationName);
@@ -320,7 +320,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L14_Rule_ADefeatInDepthPlaysItsAnimationAndHoldingConfirmInLoopLeaves()
+    public void LoseAnimation_ADefeatInDepthPlaysItsAnimationAndHoldingConfirmInLoopLeaves()
     {
         DefeatIn(AreaName.Depth, Vector2.zero);
         Assert.Equal(EventAnimationName.Depth, LoseAnimationScreen.animationName);
@@ -331,7 +331,7 @@ public class LevelObjectTests
     }
 
     [Fact]
-    public void L14_Rule_GalleryLeavesOnOnePressInTheAfterState()
+    public void LoseAnimation_GalleryLeavesOnOnePressInTheAfterState()
     {
         TestGame.Fresh();
         SaveDataManager.Save(SaveDataManager.GetInitializedSaveData(), 0);

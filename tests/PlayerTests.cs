@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>P1-P6 of jobs.md: what enemies, bosses and level objects ask of the player, in a level scene built by the host.</summary>
+/// <summary>What enemies, bosses and level objects ask of the player, in a level scene built by the host.</summary>
 public class PlayerTests
 {
     private static float Fill(PlayerMovement player, string name) => TestGame.UI<Image>(player, name).rectTransform.localScale.x;
@@ -13,7 +13,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void P1_GetHit_LowersHealthAndBarAndAtZeroOpensTheLoseAnimationOfTheArea()
+    public void GetHit_LowersHealthAndBarAndAtZeroOpensTheLoseAnimationOfTheArea()
     {
         TestGame.Fresh();
         SaveData save = SaveDataManager.GetInitializedSaveData();
@@ -38,7 +38,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void P1_Rule_NoDamageWhileKnocked()
+    public void GetHit_NoDamageWhileKnocked()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -55,7 +55,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void P2_BossBar_ShowsNameAndFillAndHides()
+    public void BossBar_ShowsNameAndFillAndHides()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -75,7 +75,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void P3_Camera_FollowsIsTakenOverAndReleasedAndChangesDistance()
+    public void Camera_FollowsIsTakenOverAndReleasedAndChangesDistance()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -102,7 +102,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void P4_ChangeScene_SavesDestinationAndStartsThePlayerThere()
+    public void ChangeScene_SavesDestinationAndStartsThePlayerThere()
     {
         TestGame.Fresh();
         PlayerMovement.saveSlot = 2;
@@ -120,7 +120,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void P5_WorldState_IsKeptInTheSlotAndReadAfterLoad()
+    public void WorldState_IsKeptInTheSlotAndReadAfterLoad()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -140,7 +140,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void P6_GetVelocity_ReportsMotionAndKicksATouchableSwayingObject()
+    public void GetVelocity_ReportsMotionAndKicksATouchableSwayingObject()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();

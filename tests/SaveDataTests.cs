@@ -3,11 +3,11 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job S1 of jobs.md and the save rules it rests on, through SaveDataManager.</summary>
+/// <summary>Slots and the common save saved, loaded, checked and deleted, and the save rules they rest on, through SaveDataManager.</summary>
 public class SaveDataTests
 {
     [Fact]
-    public void S1_SlotsAndCommonSave_SavedLoadedCheckedDeleted()
+    public void SlotsAndCommonSave_SavedLoadedCheckedDeleted()
     {
         TestGame.Fresh();
         SaveData saveData = SaveDataManager.GetInitializedSaveData();

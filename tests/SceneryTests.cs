@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Xunit;
 
-/// <summary>Scenery, effects and level objects that need nothing from the player's controls: L5, L7, L12, V1-V12.</summary>
+/// <summary>Scenery, effects and level objects that need nothing from the player's controls.</summary>
 public class SceneryTests
 {
     /// <summary>Builds an object (as a scene file would) with a component of type T that fill sets up.</summary>
@@ -30,7 +30,7 @@ public class SceneryTests
     private static GameObject SpritePrefab(string name) => Scenes.MakePrefab(name, go => go.AddComponent<SpriteRenderer>());
 
     [Fact]
-    public void L5_BreakableBackgroundObject_GetBroken_DropsCollider_ShowsBrokenSprite_SpawnsEffect()
+    public void BreakableBackgroundObject_GetBroken_DropsCollider_ShowsBrokenSprite_SpawnsEffect()
     {
         TestGame.Fresh();
         Sprite broken = new Sprite { name = "Broken" };
@@ -57,7 +57,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void L7_Money_FallsAndStopsOnGround_FollowsPlayer_ThenIsObtainedOnce()
+    public void Money_FallsAndStopsOnGround_FollowsPlayer_ThenIsObtainedOnce()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -88,7 +88,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void L7_Rule_ACoinDroppedFromAHeightBouncesUpBeforeItRests()
+    public void Money_ACoinDroppedFromAHeightBouncesUpBeforeItRests()
     {
         TestGame.Fresh();
         TestGame.Level();
@@ -113,7 +113,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void L7_Money_FollowedAtOnce_IsNotObtainableBeforeHalfASecond()
+    public void Money_FollowedAtOnce_IsNotObtainableBeforeHalfASecond()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -138,7 +138,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void L12_EnemyKnocked_FallsSlidesAndStopsAtWall()
+    public void EnemyKnocked_FallsSlidesAndStopsAtWall()
     {
         TestGame.Fresh();
         TestGame.Level();
@@ -158,7 +158,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void L12_EnemyKnocked_WithFalloff_SpinsThroughGround_AndIsRemovedAfterFiveSeconds()
+    public void EnemyKnocked_WithFalloff_SpinsThroughGround_AndIsRemovedAfterFiveSeconds()
     {
         TestGame.Fresh();
         TestGame.Level();
@@ -173,7 +173,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V1_EnvironmentGenerator_SameDecorationEveryLoad_OnFloorsAndCeilings_WithOutlineWalls()
+    public void EnvironmentGenerator_SameDecorationEveryLoad_OnFloorsAndCeilings_WithOutlineWalls()
     {
         TestGame.Fresh();
         GameObject floor3D = SpritePrefab("Floor3D");
@@ -233,7 +233,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V2_MiscBackgroundGenerator_Pillars_ScatteredAround_SortedByDepth()
+    public void MiscBackgroundGenerator_Pillars_ScatteredAround_SortedByDepth()
     {
         TestGame.Fresh();
         GameObject pillar = SpritePrefab("Pillar");
@@ -253,7 +253,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V3_BackgroundSpriteDuplicator_TenCopiesBehind_WithSameSpriteSizeAndMaterial()
+    public void BackgroundSpriteDuplicator_TenCopiesBehind_WithSameSpriteSizeAndMaterial()
     {
         TestGame.Fresh();
         Sprite sprite = new Sprite { name = "Wall" };
@@ -283,7 +283,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V4_ObjectDistributer_SpreadsCopiesWithinSizeAndAngle_ThenRemovesItself()
+    public void ObjectDistributer_SpreadsCopiesWithinSizeAndAngle_ThenRemovesItself()
     {
         TestGame.Fresh();
         GameObject rock = Scenes.MakePrefab("Rock");
@@ -309,7 +309,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V5_SpriteToMeshConverter_ReplacesSpriteWithMeshOfSameShapeTextureAndTint()
+    public void SpriteToMeshConverter_ReplacesSpriteWithMeshOfSameShapeTextureAndTint()
     {
         TestGame.Fresh();
         Texture2D texture = new Texture2D(64, 32) { name = "Leaf" };
@@ -342,7 +342,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V6_TextureTiler_TilesOwnMaterialByWorldScaleOverPatternSize()
+    public void TextureTiler_TilesOwnMaterialByWorldScaleOverPatternSize()
     {
         TestGame.Fresh();
         Material shared = new Material { name = "Floor" };
@@ -362,7 +362,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V7_SwayingObject_WindMovesAngle_TouchableOneKickedByMovingPlayer()
+    public void SwayingObject_WindMovesAngle_TouchableOneKickedByMovingPlayer()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -385,7 +385,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V8_SortingOrderChanger_OrdersEveryModelRenderer_AndSetMainOrderReorders()
+    public void SortingOrderChanger_OrdersEveryModelRenderer_AndSetMainOrderReorders()
     {
         TestGame.Fresh();
         SortingOrderChanger changer = Put<SortingOrderChanger>(Vector3.zero, s =>
@@ -410,7 +410,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V9_SlashEffect_ScalesByType_AndRemovesItself()
+    public void SlashEffect_ScalesByType_AndRemovesItself()
     {
         TestGame.Fresh();
         SlashEffect slash = Put<SlashEffect>(Vector3.zero);
@@ -431,7 +431,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V10_DistortionEffect_FadesOpacityWithDecay_TiltsAndRemovesItself()
+    public void DistortionEffect_FadesOpacityWithDecay_TiltsAndRemovesItself()
     {
         TestGame.Fresh();
         DistortionEffect effect = Put<DistortionEffect>(Vector3.zero, d =>
@@ -459,7 +459,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V11_WetSoundController_VolumeFollowsMotion_OneSlapPerSwing()
+    public void WetSoundController_VolumeFollowsMotion_OneSlapPerSwing()
     {
         TestGame.Fresh();
         AudioSource pitched = null, wet = null;
@@ -498,7 +498,7 @@ public class SceneryTests
     }
 
     [Fact]
-    public void V12_PitchRandomizer_SetsPitchBetween09And11()
+    public void PitchRandomizer_SetsPitchBetween09And11()
     {
         TestGame.Fresh();
         AudioSource source = Put<AudioSource>(Vector3.zero, a => a.gameObject.AddComponent<PitchRandomizer>());

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The title screen jobs T1-T8, keys pressed into the title scene the host builds (default keys: arrows
+/// The title screen, keys pressed into the title scene the host builds (default keys: arrows
 /// move, Z Jump and X Attack confirm, Escape Pause cancels), then the rules they rest on.
 /// </summary>
 public class TitleTests
@@ -68,10 +68,10 @@ public class TitleTests
     }
 
     //====================================================================================
-    // Jobs
+    // What each screen does
     //====================================================================================
     [Fact]
-    public void T1_MainMenu_CursorMovesConfirmSlidesInOptionsCancelGoesBack()
+    public void MainMenu_CursorMovesConfirmSlidesInOptionsCancelGoesBack()
     {
         dir = TestGame.Fresh();
         Start();
@@ -97,7 +97,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void T2_NewGame_Slot2Casual_WritesSlotAndCommonThenLevelForest()
+    public void NewGame_Slot2Casual_WritesSlotAndCommonThenLevelForest()
     {
         dir = TestGame.Fresh();
         Start();
@@ -117,7 +117,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void T3_Continue_SavedSlotOpensItsAreaWithThePlayerAtTheSavedPosition()
+    public void Continue_SavedSlotOpensItsAreaWithThePlayerAtTheSavedPosition()
     {
         dir = TestGame.Fresh();
         SaveData saved = SaveDataManager.GetInitializedSaveData();
@@ -139,7 +139,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void T4_Delete_RightThenConfirmEmptiesTheSlotLeftReturnsToPlay()
+    public void Delete_RightThenConfirmEmptiesTheSlotLeftReturnsToPlay()
     {
         dir = TestGame.Fresh();
         SaveDataManager.Save(SaveDataManager.GetInitializedSaveData(), 1);
@@ -157,7 +157,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void T5_Options_ChangedAndLeft_KeptInPlayerPrefsAndShownAfterRestart()
+    public void Options_ChangedAndLeft_KeptInPlayerPrefsAndShownAfterRestart()
     {
         dir = TestGame.Fresh();
         Start();
@@ -182,7 +182,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void T6_Controls_JumpReboundToJ_WrittenLoadedAtNextStartAndJConfirms()
+    public void Controls_JumpReboundToJ_WrittenLoadedAtNextStartAndJConfirms()
     {
         dir = TestGame.Fresh();
         Start();
@@ -205,7 +205,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void T7_Credits_WritesSlot0AtThePitWithTheFirstAbilityAndLoadsLevelPit()
+    public void Credits_WritesSlot0AtThePitWithTheFirstAbilityAndLoadsLevelPit()
     {
         dir = TestGame.Fresh();
         Start();
@@ -226,7 +226,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void T8_Quit_CurtainFadesThenTheApplicationQuits()
+    public void Quit_CurtainFadesThenTheApplicationQuits()
     {
         dir = TestGame.Fresh();
         Start();

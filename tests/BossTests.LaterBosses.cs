@@ -5,11 +5,11 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// B5-B9: each boss fought from its room in a host level: the room activates it, the boss bar shows it,
+/// The later bosses, each fought from its room in a host level: the room activates it, the boss bar shows it,
 /// it attacks (its clips' animation events sent as the clips would), changes phase at zero health, and on
 /// defeat hides the bar, ends the boss fight and runs its ending. Then the rules those fights rest on.
 /// </summary>
-public class BossTests2
+public partial class BossTests
 {
     private static PlayerMovement player;
     // The clip events still to send, and the triggers already counted, across Fight calls.
@@ -142,7 +142,7 @@ public class BossTests2
     private static int Count(List<string> reports, string line) => reports.FindAll(r => r == line).Count;
 
     [Fact]
-    public void B5_RockPiercer_ScrollsAttacksChangesPhaseAndEndsInThePit()
+    public void RockPiercer_ScrollsAttacksChangesPhaseAndEndsInThePit()
     {
         RockPiercer boss = (RockPiercer)Place("RockPiercer");
         TestGame.EnterBossRoom(boss);
@@ -171,7 +171,7 @@ public class BossTests2
     }
 
     [Fact]
-    public void B6_Batholith_JumpsStrikesAndShootsChangesPhaseAndLeapsAway()
+    public void Batholith_JumpsStrikesAndShootsChangesPhaseAndLeapsAway()
     {
         Batholith boss = (Batholith)Place("Batholith");
         TestGame.EnterBossRoom(boss);
@@ -194,7 +194,7 @@ public class BossTests2
     }
 
     [Fact]
-    public void B7_Bandersnatch_DarkensClawsAndSweepsChangesPhaseAndIsKnocked()
+    public void Bandersnatch_DarkensClawsAndSweepsChangesPhaseAndIsKnocked()
     {
         Bandersnatch boss = (Bandersnatch)Place("Bandersnatch");
         TestGame.EnterBossRoom(boss);
@@ -220,7 +220,7 @@ public class BossTests2
     }
 
     [Fact]
-    public void B8_BloomfolkStalker_StrikesVinesChangesPhaseAndHides()
+    public void BloomfolkStalker_StrikesVinesChangesPhaseAndHides()
     {
         BloomfolkStalker boss = (BloomfolkStalker)Place("BloomfolkStalker");
         TestGame.EnterBossRoom(boss);
@@ -243,7 +243,7 @@ public class BossTests2
     }
 
     [Fact]
-    public void B9_Deluge_WarpsAndShootsChangesPhaseAndStartsTheEnding()
+    public void Deluge_WarpsAndShootsChangesPhaseAndStartsTheEnding()
     {
         Deluge boss = (Deluge)Place("Deluge");
         TestGame.EnterBossRoom(boss);
@@ -267,7 +267,7 @@ public class BossTests2
     }
 
     [Fact]
-    public void B9_Rule_LaserSweepsHitOnlyAtTheirHeight_TheCircleGrowsFrameByFrame()
+    public void Deluge_LaserSweepsHitOnlyAtTheirHeight_TheCircleGrowsFrameByFrame()
     {
         Deluge boss = (Deluge)Place("Deluge");
         Field.Set(boss, "subState", TestGame.SubState<Deluge>("LaserSwipe"));
@@ -340,7 +340,7 @@ public class BossTests2
     }
 
     [Fact]
-    public void B6_Rule_BeatenWhileAClipIsPending_TheAttackIsDroppedAndTheBossStillLeapsAway()
+    public void Batholith_BeatenWhileAClipIsPending_TheAttackIsDroppedAndTheBossStillLeapsAway()
     {
         Batholith boss = (Batholith)Place("Batholith");
         TestGame.EnterBossRoom(boss);
@@ -359,7 +359,7 @@ public class BossTests2
     }
 
     [Fact]
-    public void B6_Rule_BeatenMidJump_TheJumpStopsAndTheBossStillLeapsAway()
+    public void Batholith_BeatenMidJump_TheJumpStopsAndTheBossStillLeapsAway()
     {
         Batholith boss = (Batholith)Place("Batholith");
         TestGame.EnterBossRoom(boss);
@@ -377,7 +377,7 @@ public class BossTests2
     }
 
     [Fact]
-    public void B6_Rule_BeatenDuringAGroundFireTrail_TheTrailStillErupts()
+    public void Batholith_BeatenDuringAGroundFireTrail_TheTrailStillErupts()
     {
         Batholith boss = (Batholith)Place("Batholith");
         TestGame.EnterBossRoom(boss);
@@ -396,7 +396,7 @@ public class BossTests2
     [Theory]
     [InlineData(0.3f)]
     [InlineData(1.3f)]
-    public void B8_Rule_BeatenWhileHidingOrDroppingInToMove_TheStalkerRisesOutOfSight(float intoTheMove)
+    public void BloomfolkStalker_BeatenWhileHidingOrDroppingInToMove_TheStalkerRisesOutOfSight(float intoTheMove)
     {
         BloomfolkStalker boss = (BloomfolkStalker)Place("BloomfolkStalker");
         TestGame.EnterBossRoom(boss);

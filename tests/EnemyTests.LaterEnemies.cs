@@ -4,10 +4,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// E9-E17 of jobs.md: each enemy beside the player on a plain level sees the player, moves, attacks
+/// The later enemies: each one beside the player on a plain level sees the player, moves, attacks
 /// on its animation event and is beaten into its knocked body and coins.
 /// </summary>
-public class EnemyTests2
+public partial class EnemyTests
 {
     /// <summary>Runs frames until an object carrying T is in the scene.</summary>
     private static bool Appears<T>() where T : Component => TestGame.RunUntil(() => TestGame.ObjectsOf<T>().Count > 0, 0.5f);
@@ -22,7 +22,7 @@ public class EnemyTests2
     private static State StateOf(EnemyMovementBase enemy) => Field.Get<State>(enemy, "state");
 
     [Fact]
-    public void E9_IlluvianFemale_ApproachesWindsUpStrikesAndIsBeaten()
+    public void IlluvianFemale_ApproachesWindsUpStrikesAndIsBeaten()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -39,7 +39,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E10_IlluvianHammer_SendsAShockwaveThatHurtsThePlayer()
+    public void IlluvianHammer_SendsAShockwaveThatHurtsThePlayer()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -55,7 +55,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E11_NoctideMale_AimsThenThrowsASpear()
+    public void NoctideMale_AimsThenThrowsASpear()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -72,7 +72,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E12_NoctideFemale_ApproachesAndSlashes()
+    public void NoctideFemale_ApproachesAndSlashes()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -92,7 +92,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E12_Rule_TheSlideHitsWithItsOwnHitbox()
+    public void NoctideFemale_TheSlideHitsWithItsOwnHitbox()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -112,7 +112,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E13_GolemBlade_GlidesInAndHops()
+    public void GolemBlade_GlidesInAndHops()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -126,7 +126,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E14_GolemBomber_HoversAboveAndDropsABomb()
+    public void GolemBomber_HoversAboveAndDropsABomb()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -145,7 +145,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E15_GolemTank_FiresAtThePlayer()
+    public void GolemTank_FiresAtThePlayer()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -164,7 +164,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E16_Pyroclast_FliesUpAndShootsOrDives()
+    public void Pyroclast_FliesUpAndShootsOrDives()
     {
         TestGame.Fresh();
         PlayerMovement player = TestGame.Level();
@@ -182,7 +182,7 @@ public class EnemyTests2
     }
 
     [Fact]
-    public void E17_TargetMovement_FallsTakesHitsAndBreaks()
+    public void TargetMovement_FallsTakesHitsAndBreaks()
     {
         TestGame.Fresh();
         TestGame.Level();
