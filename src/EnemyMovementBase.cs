@@ -469,10 +469,10 @@ public class EnemyMovementBase : MonoBehaviour
         {
             if (visiblePlayers[i].transform.CompareTag("Player"))
             {
-                RaycastHit2D hitInfo1 = Physics2D.Linecast(transform.position, visiblePlayers[i].transform.position, 1 << 3);
+                RaycastHit2D hitInfo = Physics2D.Linecast(transform.position, visiblePlayers[i].transform.position, 1 << 3);
                 // Line of sight is blocked only by layer 3; the first player seen is kept by
                 // DetectPlayer.
-                if (!hitInfo1) DetectPlayer(visiblePlayers[i].transform.GetComponent<PlayerMovement>());
+                if (!hitInfo) DetectPlayer(visiblePlayers[i].transform.GetComponent<PlayerMovement>());
             }
         }
     }

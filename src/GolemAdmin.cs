@@ -578,21 +578,21 @@ public class GolemAdmin : EnemyMovementBase
             GameObject laserP = Instantiate(laserPre, pos, Quaternion.identity);
             laserP.transform.localScale = new Vector3(0, laserP.transform.localScale.y, 1);
             SetSfxPlayer(whiteWarningSound, laserP.transform.position);
-            float clock2 = 0f;
+            float clock = 0f;
             Vector3 dest = new Vector3(0.25f, laserP.transform.localScale.y, 1);
-            while (clock2 < 0.75f)
+            while (clock < 0.75f)
             {
                 laserP.transform.localScale = Vector3.Lerp(laserP.transform.localScale, dest, 10 * Time.deltaTime);
-                clock2 += Time.deltaTime;
+                clock += Time.deltaTime;
                 yield return null;
             }
             Destroy(laserP);
             GameObject laserObj = Instantiate(laser, pos, Quaternion.identity);
             laserObj.transform.localScale = new Vector3(0, laserObj.transform.localScale.y, 1);
             SetSfxPlayer(laserSound, laserObj.transform.position);
-            clock2 = 0f;
+            clock = 0f;
             dest = new Vector3(0.25f, laserObj.transform.localScale.y, 1);
-            while (clock2 < 0.5f)
+            while (clock < 0.5f)
             {
                 laserObj.transform.localScale = Vector3.Lerp(laserObj.transform.localScale, dest, 10 * Time.deltaTime);
                 // Checks a 0.5-wide column from 50 units above the beam to 50 below, against the
@@ -602,15 +602,15 @@ public class GolemAdmin : EnemyMovementBase
                     player.GetHit(20, true, Vector2.zero);
                     hitAlready = true;
                 }
-                clock2 += Time.deltaTime;
+                clock += Time.deltaTime;
                 yield return null;
             }
-            clock2 = 0f;
+            clock = 0f;
             dest = new Vector3(0f, laserObj.transform.localScale.y, 1);
-            while (clock2 < 0.5f)
+            while (clock < 0.5f)
             {
                 laserObj.transform.localScale = Vector3.Lerp(laserObj.transform.localScale, dest, 10 * Time.deltaTime);
-                clock2 += Time.deltaTime;
+                clock += Time.deltaTime;
                 yield return null;
             }
             Destroy(laserObj);

@@ -46,7 +46,7 @@ public class RockPiercer : EnemyMovementBase
   float floorClock;
   bool platformLow = false;
   GameObject newestPlatform;
-  GameObject newestPlatform2;
+  GameObject secondNewestPlatform;
   float scrollSpeed = 1.5f;
   System.Collections.Generic.List<GameObject> allPlatforms = new();
   System.Collections.Generic.List<GameObject> allBlocks = new();
@@ -91,8 +91,8 @@ public class RockPiercer : EnemyMovementBase
       player.TakeOverCamera(transform.position+new Vector3(-3,0,0), true);
       // Respawn uses the second-newest platform, which has already had time to scroll into place,
       // lifted 1.2 above it.
-      if (newestPlatform2 != null) {
-        player.SetRespawnPosition(newestPlatform2.transform.position+new Vector3(0,1.2f));
+      if (secondNewestPlatform != null) {
+        player.SetRespawnPosition(secondNewestPlatform.transform.position+new Vector3(0,1.2f));
       }
 
       // The boss itself moves left at scrollSpeed; everything spawned stays put, so the stage
@@ -257,9 +257,9 @@ public class RockPiercer : EnemyMovementBase
     }
     GameObject newPlatform = Instantiate(platforms[Random.Range(0,platforms.Length)], platformSpawnPosition, Quaternion.identity);
     allPlatforms.Add(newPlatform);
-    // newestPlatform2 lags one spawn behind; it stays null until the second platform exists.
+    // secondNewestPlatform lags one spawn behind; it stays null until the second platform exists.
     if (newestPlatform != null) {
-      newestPlatform2 = newestPlatform;
+      secondNewestPlatform = newestPlatform;
     }
     newestPlatform = newPlatform;
   }
